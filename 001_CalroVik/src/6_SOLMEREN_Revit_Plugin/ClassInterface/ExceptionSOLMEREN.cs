@@ -1,0 +1,10 @@
+using System;
+
+namespace SOLMEREN
+{
+    class ExceptionSOLMEREN : Exception
+    {
+      public  ExceptionSOLMEREN(string message) : base(message) { }
+     
+    }
+}

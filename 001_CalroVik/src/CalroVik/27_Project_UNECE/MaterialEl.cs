@@ -1,0 +1,9 @@
+namespace SOLMEREN
+{
+    public class MaterialEl
+    {
+        public string Name { get; set; }
+
+        public string ID { get; set; }
+    }
+}
