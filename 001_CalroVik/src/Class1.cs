@@ -13,7 +13,6 @@ using Autodesk.Revit.DB.Architecture;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using Schema = Autodesk.Revit.DB.ExtensibleStorage.Schema;
 using System.Windows.Media.Animation;
-using CheckSOLMEREN;
 using Autodesk.Revit.ApplicationServices;
 using Autodesk.Revit.DB.Mechanical;
 using SOLMEREN;

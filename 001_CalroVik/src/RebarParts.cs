@@ -10,7 +10,6 @@ using System.Windows.Forms;
 using System.Runtime.Remoting.Messaging;
 using static SOLMEREN.Class1;
 using System.Globalization;
-using static SOLMEREN.SelectMainDirectory;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB.ExtensibleStorage;
 using System.Security.Policy;

@@ -12,7 +12,6 @@ using System.IO;
 using System.Windows.Forms;
 using System.Diagnostics;
 using static Autodesk.Revit.DB.UnitTypeId;
-using PreCalcYesNo;
 namespace SOLMEREN
 {
 [Autodesk.Revit.Attributes.Transaction(Autodesk.Revit.Attributes.TransactionMode.Manual)]

@@ -1,7 +1,6 @@
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
 using Autodesk.Revit.UI.Selection;
-using ClassLibrary1.Selection;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -159,7 +158,7 @@ namespace SOLMEREN
         /// </summary>
         /// <param name="stair">Лестница</param>
         /// <param name="cData">Внешняя команда</param>
-        public DuplicateSOLMEREN(Architecture.Stairs stair, ExternalCommandData cData)
+        public DuplicateSOLMEREN(Autodesk.Revit.DB.Architecture.Stairs stair, ExternalCommandData cData)
         {
             Guid paramGuid = Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
             this.solmerenElementExample = stair.get_Parameter(paramGuid).AsString();

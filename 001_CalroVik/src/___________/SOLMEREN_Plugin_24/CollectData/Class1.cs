@@ -14,20 +14,11 @@ using System.Windows;
 using Autodesk.Revit.DB.Analysis;
 using Autodesk.Revit.Exceptions;
 using System.Windows.Interop;
-using SOLMEREN.Calculate;
 using File = System.IO.File;
 using Button = System.Windows.Controls.Button;
 using Parameter = Autodesk.Revit.DB.Parameter;
-using SOLMEREN.Common;
 using System.Diagnostics;
-using SOLMEREN.Core.Services;
-using SOLMEREN.UI.Windows;
-using SOLMEREN.UI;
-using SOLMEREN.Core;
 using System.Windows.Controls;
-using SOLMEREN_Plugin_24;
-using SOLMEREN.Resources;
-using SOLMEREN.Setting;
 
 
 namespace SOLMEREN

@@ -1,0 +1,109 @@
+// Stand-in for Autodesk Revit's API: element collectors and filters over the in-memory model.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Autodesk.Revit.DB
+{
+    public abstract partial class ElementFilter
+    {
+        internal abstract bool Pass(Element e);
+        public bool PassesFilter(Element e) => Pass(e);
+        public bool PassesFilter(Document d, ElementId id) => Pass(d.GetElement(id));
+    }
+    public abstract partial class ElementQuickFilter : ElementFilter { }
+    public abstract partial class ElementSlowFilter : ElementFilter { }
+
+    public partial class ElementClassFilter : ElementQuickFilter
+    {
+        readonly Type type; readonly bool inverted;
+        public ElementClassFilter(Type t) : this(t, false) { }
+        public ElementClassFilter(Type t, bool inverted) { type = t; this.inverted = inverted; }
+        internal override bool Pass(Element e) => type.IsInstanceOfType(e) != inverted;
+    }
+    public partial class ElementCategoryFilter : ElementQuickFilter
+    {
+        readonly long cat; readonly bool inverted;
+        public ElementCategoryFilter(BuiltInCategory c) : this(c, false) { }
+        public ElementCategoryFilter(BuiltInCategory c, bool inverted) { cat = (int)c; this.inverted = inverted; }
+        public ElementCategoryFilter(ElementId c) { cat = c.Value; }
+        internal override bool Pass(Element e) => (e.Category?.Id.Value == cat) != inverted;
+    }
+    public partial class ElementMulticategoryFilter : ElementQuickFilter
+    {
+        readonly HashSet<BuiltInCategory> cats;
+        public ElementMulticategoryFilter(ICollection<BuiltInCategory> c) { cats = new HashSet<BuiltInCategory>(c); }
+        internal override bool Pass(Element e) => e.Category != null && cats.Contains(e.Category.BuiltInCategory);
+    }
+    public partial class ElementIsElementTypeFilter : ElementQuickFilter
+    {
+        readonly bool inverted;
+        public ElementIsElementTypeFilter() : this(false) { }
+        public ElementIsElementTypeFilter(bool inverted) { this.inverted = inverted; }
+        internal override bool Pass(Element e) => (e is ElementType) != inverted;
+    }
+    public partial class LogicalOrFilter : ElementLogicalFilter
+    {
+        public LogicalOrFilter(ElementFilter a, ElementFilter b) : base(new[] { a, b }) { }
+        public LogicalOrFilter(IList<ElementFilter> f) : base(f) { }
+        internal override bool Pass(Element e) => filters.Any(f => f.Pass(e));
+    }
+    public partial class LogicalAndFilter : ElementLogicalFilter
+    {
+        public LogicalAndFilter(ElementFilter a, ElementFilter b) : base(new[] { a, b }) { }
+        public LogicalAndFilter(IList<ElementFilter> f) : base(f) { }
+        internal override bool Pass(Element e) => filters.All(f => f.Pass(e));
+    }
+    public abstract partial class ElementLogicalFilter : ElementFilter
+    {
+        internal readonly IList<ElementFilter> filters;
+        protected ElementLogicalFilter(IList<ElementFilter> f) { filters = f; }
+    }
+    public partial class ExclusionFilter : ElementQuickFilter
+    {
+        readonly HashSet<ElementId> ids;
+        public ExclusionFilter(ICollection<ElementId> ids) { this.ids = new HashSet<ElementId>(ids); }
+        internal override bool Pass(Element e) => !ids.Contains(e.Id);
+    }
+    public partial class ElementParameterFilter : ElementSlowFilter
+    {
+        readonly FilterRule rule;
+        public ElementParameterFilter(FilterRule r) { rule = r; }
+        internal override bool Pass(Element e) => rule.Pass(e);
+    }
+    public abstract partial class FilterRule { internal abstract bool Pass(Element e); }
+
+    public partial class FilteredElementCollector : IEnumerable<Element>
+    {
+        readonly Document doc;
+        IEnumerable<Element> items;
+        public FilteredElementCollector(Document document) { doc = document; items = document.Elements.Values; }
+        public FilteredElementCollector(Document document, ElementId viewId) : this(document)
+        {
+            items = items.Where(e => !(e is ElementType) && !(e is View) && e.Category != null && (e.Data["ViewId"] == null || e.Ref("ViewId") == viewId));
+        }
+        public FilteredElementCollector(Document document, ICollection<ElementId> ids) : this(document)
+        {
+            var set = new HashSet<ElementId>(ids);
+            items = items.Where(e => set.Contains(e.Id));
+        }
+        FilteredElementCollector Where(Func<Element, bool> f) { items = items.Where(f).ToList(); return this; }
+        public FilteredElementCollector OfClass(Type t) => Where(t.IsInstanceOfType);
+        public FilteredElementCollector OfCategory(BuiltInCategory c) => Where(e => e.Category?.BuiltInCategory == c);
+        public FilteredElementCollector OfCategoryId(ElementId c) => Where(e => e.Category?.Id == c);
+        public FilteredElementCollector WhereElementIsElementType() => Where(e => e is ElementType);
+        public FilteredElementCollector WhereElementIsNotElementType() => Where(e => !(e is ElementType));
+        public FilteredElementCollector WherePasses(ElementFilter f) => Where(f.Pass);
+        public FilteredElementCollector Excluding(ICollection<ElementId> ids) => Where(e => !ids.Contains(e.Id));
+        public FilteredElementCollector IntersectWith(FilteredElementCollector other) { var s = new HashSet<ElementId>(other.ToElementIds()); return Where(e => s.Contains(e.Id)); }
+        public FilteredElementCollector UnionWith(FilteredElementCollector other) { items = items.Union(other.items).ToList(); return this; }
+        public IList<Element> ToElements() => items.ToList();
+        public ICollection<ElementId> ToElementIds() => items.Select(e => e.Id).ToList();
+        public Element FirstElement() => items.FirstOrDefault();
+        public ElementId FirstElementId() => items.FirstOrDefault()?.Id;
+        public int GetElementCount() => items.Count();
+        public IEnumerator<Element> GetEnumerator() => items.GetEnumerator();
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+}
