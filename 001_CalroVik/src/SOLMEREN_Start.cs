@@ -145,7 +145,7 @@ internal class SmetHideDataStorage
 
 
 
-            View view = doc.ActiveView;
+            Autodesk.Revit.DB.View view = doc.ActiveView;
             var LastElementsHide = new SmetHideDataStorage(doc);
 
 

@@ -992,13 +992,13 @@ namespace SOLMEREN
                     {
                         transaction.Start();
                         cfds.StoreSOLMEREN(elem, solmerenStringForDS);
-                        transStatus = transaction.Commit();
-                    }
                     AdnSettingsDataStorageHelper settings = new AdnSettingsDataStorageHelper(elem.Document);
                     string strForTitle = string.Empty;
                     if (!string.IsNullOrEmpty(messSOLMEREN))
                     {
                         settings.Write(messSOLMEREN);
+                    }
+                        transStatus = transaction.Commit();
                     }
                 }
                 catch (System.Exception ex)
@@ -1716,7 +1716,7 @@ namespace SOLMEREN
         /// Определяет арматурные стержни в элементе и удаляет данное свойство для них (на случай, если осталосдь после предыдущих установок)
         /// </summary>
         /// <param name="elemPick"></param>
-        private static void SetEmptyForRebars(Element elemPick)
+        internal static void SetEmptyForRebars(Element elemPick)
         {
             Document doc = elemPick.Document;
             RebarStorage rs = new RebarStorage();

@@ -400,52 +400,10 @@ namespace SOLMEREN
                         Elm_ID.AddRange(elemensIDSetted);
                         Transaction trans = new Transaction(doc, "Скрыть");
                         trans.Start();
-                        List<ElementId> HideElements = new List<ElementId>();
                         try
                         {
-                            foreach (ElementId idHidE in Elm_ID)
-                            {
-
-                                Element elo = doc.GetElement(idHidE);
-                                if (elo.CanBeHidden(acView))
-                                {
-                                    if (hide.SetIsHide(doc.GetElement(idHidE), true))
-                                        HideElements.Add(idHidE);
-                                }
-                                else if (elo.Category.Id.IntegerValue == -2000095)
-                                {
-                                    Group gr = (Group)elo;
-                                    ICollection<ElementId> ids = gr.GetMemberIds();
-                                    foreach (ElementId id_elem in ids)
-                                    {
-
-                                        Element element = doc.GetElement(id_elem);
-                                        if (element.Category != null)
-                                        {
-                                            if (CategoriesSOLMEREN.IsCategorySOLMEREN(element.Category))
-                                                if (element.CanBeHidden(acView))
-                                                {
-                                                    if (hide.SetIsHide(element, true))
-                                                        HideElements.Add(id_elem);
-                                                }
-                                        }
-
-                                    }
-                                }
-                            }
-
-                            int quaGood = HideElements.Count;
-                            if (quaGood != 0)
-                            {
-                                acView.HideElements(HideElements);
-
-
-                                DataLastElementsHide dataHide = new DataLastElementsHide(doc);
-                                string wr = string.Join(", ", HideElements);
-                                dataHide.WriteListHide(wr);
-
-                            }
-                            else
+                            int quaGood = HideElementsInView(doc, acView, Elm_ID).Count;
+                            if (quaGood == 0)
                             {
                                 System.Windows.Forms.MessageBox.Show("Нет элементов для скрытия после выгрузки", "SOLMEREN");
                             }
@@ -639,6 +597,50 @@ namespace SOLMEREN
                 
             }
             return selectList2;
+        }
+
+        public static List<ElementId> HideElementsInView(Document doc, View acView, IEnumerable<ElementId> Elm_ID)
+        {
+            HiddenElements hide = new HiddenElements();
+            List<ElementId> HideElements = new List<ElementId>();
+            foreach (ElementId idHidE in Elm_ID)
+            {
+
+                Element elo = doc.GetElement(idHidE);
+                if (elo.CanBeHidden(acView))
+                {
+                    if (hide.SetIsHide(doc.GetElement(idHidE), true))
+                        HideElements.Add(idHidE);
+                }
+                else if (elo.Category.Id.IntegerValue == -2000095)
+                {
+                    Group gr = (Group)elo;
+                    ICollection<ElementId> ids = gr.GetMemberIds();
+                    foreach (ElementId id_elem in ids)
+                    {
+
+                        Element element = doc.GetElement(id_elem);
+                        if (element.Category != null)
+                        {
+                            if (CategoriesSOLMEREN.IsCategorySOLMEREN(element.Category))
+                                if (element.CanBeHidden(acView))
+                                {
+                                    if (hide.SetIsHide(element, true))
+                                        HideElements.Add(id_elem);
+                                }
+                        }
+
+                    }
+                }
+            }
+            if (HideElements.Count != 0)
+            {
+                acView.HideElements(HideElements);
+                DataLastElementsHide dataHide = new DataLastElementsHide(doc);
+                string wr = string.Join(", ", HideElements);
+                dataHide.WriteListHide(wr);
+            }
+            return HideElements;
         }
 
         public bool ExistSOLMERENForRecompositor(Element el)
