@@ -11,7 +11,7 @@ namespace SOLMEREN {
     using Autodesk.Revit.UI;
     using Autodesk.Revit.UI.Selection;
 
-    internal class CollectorParameters {
+    internal partial class CollectorParameters {
         public StringBuilder sb1 { get; private set; }
 
         public static double FootToMetres(Parameter param) {
@@ -180,11 +180,11 @@ namespace SOLMEREN {
             return false;
         }
 
-        static double OpeningAreaForWall(Wall wall, out double wallAreaGross, out int i) {
+        internal static double OpeningAreaForWall(Wall wall, out double wallAreaGross, out int i) {
             Document doc = wall.Document;
             double wallArea = wall.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
-            Transaction tr = new Transaction(doc);
-            tr.Start("Temp");
+            SubTransaction tr = new SubTransaction(doc);
+            tr.Start();
             i = wall.FindInserts(true, true, true, true).Count();
             foreach (ElementId insert_id in wall.FindInserts(true, true, true, true)) {
                 Element DelInsert = doc.GetElement(insert_id);
@@ -195,9 +195,6 @@ namespace SOLMEREN {
 
             doc.Regenerate();
             wallAreaGross = wall.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
-            FailureHandlingOptions failOpt = tr.GetFailureHandlingOptions();
-            failOpt.SetClearAfterRollback(true);
-            tr.SetFailureHandlingOptions(failOpt);
             tr.RollBack();
             return wallAreaGross - wallArea;
         }
@@ -246,7 +243,7 @@ namespace SOLMEREN {
             return wallAreaGross - wallArea;
         }
 
-        static double AreaBruttoForFloor(Element floor) {
+        internal static double AreaBruttoForFloor(Element floor) {
             Document doc = floor.Document;
             Parameter p = floor.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED);
             if (p != null) {
@@ -255,8 +252,8 @@ namespace SOLMEREN {
                     // Собираем проемы внутри перекрытия
                     FilteredElementCollector coll = new FilteredElementCollector(doc);
                     ICollection<Element> interiorOpenings = coll.WhereElementIsNotElementType().OfClass(typeof(Opening)).ToElements();
-                    Transaction tr = new Transaction(doc);
-                    tr.Start("FloorArea");
+                    SubTransaction tr = new SubTransaction(doc);
+                    tr.Start();
                     List<ElementId> no = new List<ElementId>();
                     try {
                         if (interiorOpenings.Count != 0) {
@@ -278,8 +275,6 @@ namespace SOLMEREN {
                     }
 
                     var r = floor.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
-                    FailureHandlingOptions failOpt = tr.GetFailureHandlingOptions();
-                    tr.SetFailureHandlingOptions(failOpt.SetClearAfterRollback(true));
                     tr.RollBack();
                     return Math.Round(r * 0.092903, 3);
                 }

@@ -73,6 +73,12 @@ static class Program
         CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = ru;
         Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = ru;
         Environment.CurrentDirectory = "/";
+        // as Revit does, an add-in's own dependencies are found in its folder, whatever version they ask for
+        AppDomain.CurrentDomain.AssemblyResolve += (s, e) =>
+        {
+            var file = Path.Combine(Path.GetDirectoryName(AssemblyOf(appAddin)), new AssemblyName(e.Name).Name + ".dll");
+            return File.Exists(file) ? Assembly.LoadFrom(file) : null;
+        };
 
         var app = new Autodesk.Revit.ApplicationServices.Application();
         var ctl = new UIControlledApplication(app);

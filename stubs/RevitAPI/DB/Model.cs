@@ -145,6 +145,7 @@ namespace Autodesk.Revit.DB
 
         internal void Read(JObject json)
         {
+            var old = new Dictionary<long, Element>(Elements);   // a roll-back keeps the element objects the code holds
             Elements.Clear();
             Title = (string)json["Title"] ?? Title;
             PathName = (string)json["PathName"] ?? PathName;
@@ -153,7 +154,8 @@ namespace Autodesk.Revit.DB
             {
                 var type = typeof(Element).Assembly.GetTypes().FirstOrDefault(t => t.Name == ((string)o["Class"] ?? "Element") && typeof(Element).IsAssignableFrom(t))
                            ?? throw new InvalidDataException("unknown element class " + o["Class"]);
-                var e = (Element)Activator.CreateInstance(type, true);
+                var e = old.TryGetValue((long)o["Id"], out var was) && was.GetType() == type ? was : (Element)Activator.CreateInstance(type, true);
+                e.Params.Clear(); e.Entities.Clear();
                 e.Document = this;
                 e.Id = new ElementId((long)o["Id"]);
                 e.Data = (JObject)o.DeepClone();

@@ -70,8 +70,8 @@ namespace Autodesk.Revit.DB
                 : v?.Type == JTokenType.Integer && o["Unit"] == null ? StorageType.Integer
                 : v?.Type == JTokenType.Integer || v?.Type == JTokenType.Float ? StorageType.Double : StorageType.String;
             p.Unit = o["Unit"] == null ? null : UnitTypeId.FromSymbol((string)o["Unit"]);
-            p.Definition = p.Guid.HasValue ? (Definition)new ExternalDefinition(name, p.Guid.Value, p.StorageType == StorageType.Double ? SpecTypeId.Number : SpecTypeId.String.Text)
-                : new InternalDefinition(name, p.BuiltIn) { DataType = p.Unit?.Spec ?? (p.StorageType == StorageType.Double ? SpecTypeId.Number : SpecTypeId.String.Text) };
+            // in a document every parameter, a bound shared one too, has an internal definition
+            p.Definition = new InternalDefinition(name, p.BuiltIn) { DataType = p.Unit?.Spec ?? (p.StorageType == StorageType.Double ? SpecTypeId.Number : SpecTypeId.String.Text) };
             p.Raw = v == null || v.Type == JTokenType.Null ? (p.StorageType == StorageType.String ? null : (object)null)
                 : p.StorageType == StorageType.Double ? UnitUtils.ConvertToInternalUnits((double)v, p.Unit ?? UnitTypeId.General)
                 : p.StorageType == StorageType.Integer ? (int)v
@@ -177,7 +177,7 @@ namespace Autodesk.Revit.DB
                 if (e.Params.All(p => p.Definition.Name != d.Name))
                     e.Params.Add(new Parameter
                     {
-                        Owner = e, Definition = d, Guid = ext?.GUID,
+                        Owner = e, Definition = new InternalDefinition(d.Name, BuiltInParameter.INVALID) { DataType = d.GetDataType() }, Guid = ext?.GUID,
                         StorageType = d.GetDataType() == SpecTypeId.String.Text ? StorageType.String : d.GetDataType() == SpecTypeId.Int.Integer ? StorageType.Integer : StorageType.Double
                     });
             return true;

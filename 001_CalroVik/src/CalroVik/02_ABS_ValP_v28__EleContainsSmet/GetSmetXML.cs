@@ -320,7 +320,7 @@ namespace SOLMEREN
                         foreach (XmlNode item4 in xmlNodeList)
                         {
                             string value = item4.SelectSingleNode("@Value").Value;
-                            if (value.Contains(id + "+") || value == id)
+                            if (value.StartsWith(id + "+") || value == id)
                             {
                                 list.Add(item4);
                             }

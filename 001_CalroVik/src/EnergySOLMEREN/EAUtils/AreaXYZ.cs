@@ -5,11 +5,11 @@ using Autodesk.Revit.DB;
 
 namespace SOLMEREN
 {
-    public class Point
+    public class PointXY
     {
         public double X { get; set; }
         public double Y { get; set; }
-        public Point(double x, double y)
+        public PointXY(double x, double y)
         {
             X = x;
             Y = y;
@@ -26,16 +26,16 @@ namespace SOLMEREN
         public double GetAreaXYZ(List<XYZ> xyzIn)
         {
 
-            LinkedList<Point> xy = new LinkedList<Point>();
+            LinkedList<PointXY> xy = new LinkedList<PointXY>();
 
             foreach (var i in xyzIn)
             {
-                xy.AddLast(new Point(i.X, i.Y));
+                xy.AddLast(new PointXY(i.X, i.Y));
             }
 
             double area = 0;
 
-            LinkedListNode<Point> pt = xy.First;
+            LinkedListNode<PointXY> pt = xy.First;
             for (int i = 0; i < xy.Count - 1; i++)
             {
                 area += (pt.Value.X * pt.Next.Value.Y)

@@ -55,7 +55,7 @@ namespace SOLMEREN
                 }
                 else if (materialIds.Count > 1)
                 {
-                    int totalSquare = SetSOLMERENMain.GetBuiltInCategory(elem.Category);
+                    int totalSquare = (int)SetSOLMERENMain.GetBuiltInCategory(elem.Category);
 
                     // Если это окна
                     if (totalSquare == (int)BuiltInCategory.OST_Windows)

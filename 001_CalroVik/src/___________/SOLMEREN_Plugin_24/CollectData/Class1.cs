@@ -461,7 +461,7 @@ namespace SOLMEREN
                         }
                         else if (Area_formwork != null)
                         {
-                            result.Append(2 * s1);
+                            result.Append(2 * Math.Round(mass_armatura2, 6));
                         }
 
                         result.Append("\nПлощадь конструкций опалубки=");
@@ -994,6 +994,8 @@ namespace SOLMEREN
                 }
             }           
 
+            else if (CollectParametersOfElement(elem, bic) is string quantities)
+                result.Append(quantities);
             else
             {
                 TaskDialog taskDialog = new TaskDialog("Диалог");

@@ -1,0 +1,93 @@
+// Runs the add-in's commands as the host does (current directory "/", culture ru-RU) on stand-in models, and answers
+// the WinForms dialogs they open as a user would.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SOLMEREN.Tests
+{
+    static class TestHost
+    {
+        public static readonly string Root;
+        public static readonly Guid ABC = new Guid("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
+
+        static TestHost()
+        {
+            Root = AppDomain.CurrentDomain.BaseDirectory;
+            while (!File.Exists(Path.Combine(Root, "SOLMEREN.sln"))) Root = Path.GetDirectoryName(Root);
+            Environment.CurrentDirectory = "/";
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("ru-RU");
+            Environment.SetEnvironmentVariable("PATH", Path.Combine(Root, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
+        }
+
+        public static string Temp(string name) => Path.Combine(Path.GetTempPath(), "solmeren-tests-" + name);
+
+        public static UIApplication Open(string model = "examples/model.json")
+        {
+            Thread.CurrentThread.CurrentCulture = Thread.CurrentThread.CurrentUICulture = new CultureInfo("ru-RU");
+            var app = new Autodesk.Revit.ApplicationServices.Application();
+            var doc = app.OpenDocumentFile(Path.Combine(Root, model));
+            Revit_SOLMEREN.doc = doc;
+            TaskDialog.Answers.Clear(); TaskDialog.Shown.Clear(); Autodesk.Revit.UI.Selection.Selection.Picks.Clear();
+            return new UIApplication(app) { ActiveUIDocument = new UIDocument(doc) };
+        }
+
+        public static Document Doc(this UIApplication app) => app.ActiveUIDocument.Document;
+        public static Element El(this UIApplication app, long id) => app.Doc().GetElement(new ElementId(id));
+        public static string Abc(this UIApplication app, long id) => app.El(id).get_Parameter(ABC)?.AsString();
+
+        public static void Select(this UIApplication app, params long[] ids) =>
+            app.ActiveUIDocument.Selection.SetElementIds(ids.Select(i => new ElementId(i)).ToList());
+        public static void Pick(params long[][] picks)
+        {
+            foreach (var p in picks) Autodesk.Revit.UI.Selection.Selection.Picks.Enqueue(p.ToList());
+        }
+
+        // Runs the command; each answer is given to the next form that opens (in order).
+        public static Result Run(this UIApplication app, IExternalCommand command, params Action<Form>[] answers)
+        {
+            var pending = new Queue<Action<Form>>(answers);
+            var seen = new HashSet<Form>();
+            var timer = new System.Windows.Forms.Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (var f in Application.OpenForms.Cast<Form>().Where(f => f.Visible && seen.Add(f)).ToList())
+                {
+                    Assert.True(pending.Count > 0, "unexpected dialog: " + f.Text);
+                    pending.Dequeue()(f);
+                }
+            };
+            timer.Start();
+            try
+            {
+                string message = "";
+                var r = command.Execute(new ExternalCommandData { Application = app }, ref message, new ElementSet());
+                Assert.Empty(pending);
+                return r;
+            }
+            finally { timer.Stop(); timer.Dispose(); }
+        }
+
+        public static T Find<T>(this Control c, string name = null) where T : Control
+        {
+            foreach (Control x in c.Controls)
+            {
+                if (x is T t && (name == null || x.Name == name || x.Text == name)) return t;
+                var d = x.Find<T>(name);
+                if (d != null) return d;
+            }
+            return null;
+        }
+
+        public static void Click(this Form f, string buttonText) => f.Find<Button>(buttonText).PerformClick();
+    }
+}
