@@ -88,6 +88,10 @@ namespace SOLMEREN.Tests
             return null;
         }
 
+        // the text a dialog shows: its label, or a MessageBox's own text
+        public static string Text(this Form f) =>
+            f.Find<Label>()?.Text ?? (string)f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(f) ?? f.Text;
+
         public static void Click(this Form f, string buttonText) => f.Find<Button>(buttonText).PerformClick();
     }
 }

@@ -1,0 +1,55 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Autodesk.Revit.DB;
+using Autodesk.Revit.UI;
+using Xunit;
+
+namespace SOLMEREN.Tests
+{
+    // Panel "Технология": assign (1100), copy (2100), clear (3100) and mark (4100) estimate properties.
+    public class TechnologyTests
+    {
+        static UIApplication Assigned(params long[] walls)
+        {
+            var app = TestHost.Open();
+            Environment.SetEnvironmentVariable("SOLMEREN_KB_ANSWER", System.IO.Path.Combine(TestHost.Root, "examples", "kb-answer.txt"));
+            foreach (var w in walls)
+            {
+                TestHost.Pick(new[] { w });
+                Assert.Equal(Result.Succeeded, app.Run(new PropSOLMEREN()));
+            }
+            return app;
+        }
+
+        [Fact]
+        public void AssignWritesTheAnsweredKeyToParameterAndStorage()
+        {
+            var app = Assigned(1030);
+            Assert.Equal("\nУстройство стен железобетонных из бетона B25", app.Abc(1030));
+            Assert.Equal("?ФЕР06-01-001-16*Устройство стен железобетонных из бетона B25*#1030#@", new SOLMERENForDataStorage().GetTextSOLMEREN(app.El(1030)));
+            Assert.Null(app.Abc(1031));
+        }
+
+        [Fact]
+        public void AssignWithTheWindowCancelledChangesNothing()
+        {
+            var app = TestHost.Open();
+            Environment.SetEnvironmentVariable("SOLMEREN_KB_ANSWER", null);
+            TestHost.Pick(new long[] { 1030 });
+            app.Run(new PropSOLMEREN());
+            Assert.True(string.IsNullOrEmpty(app.Abc(1030)));
+        }
+
+        [Fact]
+        public void AssignOnACategoryThatCannotTakeThePropertySaysSo()
+        {
+            var app = TestHost.Open();
+            TestHost.Pick(new long[] { 1001 });
+            string text = null;
+            app.Run(new PropSOLMEREN(), f => { text = f.Text(); f.Close(); });
+            Assert.Contains("не может быть назначено", text);
+            Assert.Null(app.El(1001).get_Parameter(TestHost.ABC));
+        }
+    }
+}
