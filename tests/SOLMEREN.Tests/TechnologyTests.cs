@@ -16,6 +16,7 @@ namespace SOLMEREN.Tests
             Environment.SetEnvironmentVariable("SOLMEREN_KB_ANSWER", System.IO.Path.Combine(TestHost.Root, "examples", "kb-answer.txt"));
             foreach (var w in walls)
             {
+                app.Select();
                 TestHost.Pick(new[] { w });
                 Assert.Equal(Result.Succeeded, app.Run(new PropSOLMEREN()));
             }
@@ -50,6 +51,39 @@ namespace SOLMEREN.Tests
             app.Run(new PropSOLMEREN(), f => { text = f.Text(); f.Close(); });
             Assert.Contains("не может быть назначено", text);
             Assert.Null(app.El(1001).get_Parameter(TestHost.ABC));
+        }
+    
+        [Fact]
+        public void CopyGivesTheKeyToTheWallsOfTheSameTypeAndKeepsTheCheckBoxes()
+        {
+            var app = Assigned(1030);
+            app.Select(1030);
+            Assert.Equal(Result.Succeeded, app.Run(new CopyProperty(), f => { f.Find<CheckBox>("Включая скрытые элементы").Checked = true; f.Press("Да"); }, report => Assert.Contains("Установлено значение АВС", report.Text())));
+            Assert.Equal(app.Abc(1030), app.Abc(1031));
+            Assert.Null(app.Abc(1032));
+            Assert.Equal('1', new StorageForCopeCheckBox(app.Doc()).Read()[0]);
+        }
+
+        [Fact]
+        public void ClearRemovesTheKeyFromParameterAndStorage()
+        {
+            var app = Assigned(1030, 1031);
+            app.Select(1030);
+            Assert.Equal(Result.Succeeded, app.Run(new CleaningProperty()));
+            Assert.True(string.IsNullOrEmpty(app.Abc(1030)));
+            Assert.True(string.IsNullOrEmpty(new SOLMERENForDataStorage().GetTextSOLMEREN(app.El(1030))));
+            Assert.False(string.IsNullOrEmpty(app.Abc(1031)));
+        }
+
+        [Fact]
+        public void MarkAsAssignedStoresTheMarkOnTheSelectedElements()
+        {
+            var app = TestHost.Open();
+            app.Select(1030, 1041);
+            app.Run(new LikeSetSOLMEREN());
+            Assert.Equal("@@@", new SOLMERENForDataStorage().GetTextSOLMEREN(app.El(1030)));
+            Assert.Equal("@@@", new SOLMERENForDataStorage().GetTextSOLMEREN(app.El(1041)));
+            Assert.True(Class1.ExistSOLMEREN(app.El(1030)));
         }
     }
 }

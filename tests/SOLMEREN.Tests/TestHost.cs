@@ -62,8 +62,9 @@ namespace SOLMEREN.Tests
             {
                 foreach (var f in Application.OpenForms.Cast<Form>().Where(f => f.Visible && seen.Add(f)).ToList())
                 {
-                    Assert.True(pending.Count > 0, "unexpected dialog: " + f.Text);
+                    Assert.True(pending.Count > 0, "unexpected dialog: " + f.Text + ": " + f.Text());
                     pending.Dequeue()(f);
+                    if (f.Visible) f.Close();
                 }
             };
             timer.Start();
@@ -92,6 +93,6 @@ namespace SOLMEREN.Tests
         public static string Text(this Form f) =>
             f.Find<Label>()?.Text ?? (string)f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(f) ?? f.Text;
 
-        public static void Click(this Form f, string buttonText) => f.Find<Button>(buttonText).PerformClick();
+        public static void Press(this Form f, string buttonText) => f.Find<Button>(buttonText).PerformClick();
     }
 }
