@@ -93,6 +93,20 @@ namespace SOLMEREN.Tests
         public static string Text(this Form f) =>
             f.Find<Label>()?.Text ?? (string)f.GetType().GetField("msgbox_text", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)?.GetValue(f) ?? f.Text;
 
+        // an open or save dialog: types the file name and confirms
+        public static void ChooseFile(this Form f, string path)
+        {
+            f.Controls.OfType<ComboBox>().First(c => c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
+            f.Controls.OfType<Button>().First(b => b.Text == "Open" || b.Text == "Save").PerformClick();
+        }
+
+        // a folder dialog: the folder the user ends on
+        public static void ChooseFolder(this Form f, string path)
+        {
+            ((FolderBrowserDialog)f.GetType().GetField("owner", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(f)).SelectedPath = path;
+            f.Press("Cancel");
+        }
+
         public static void Press(this Form f, string buttonText) => f.Find<Button>(buttonText).PerformClick();
     }
 }
