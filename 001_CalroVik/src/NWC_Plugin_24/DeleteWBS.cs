@@ -130,7 +130,7 @@ namespace SOLMEREN {
                     AllowCancellation = true
                 };
                 if (allElements.Count == 0) {
-                    System.Windows.MessageBox.Show("В проекте нет элементов с заполненным свойством Код вида работ", "SOLMEREN");
+                    System.Windows.Forms.MessageBox.Show("В проекте нет элементов с заполненным свойством Код вида работ", "SOLMEREN");
 
                     return Result.Succeeded;
                 }
