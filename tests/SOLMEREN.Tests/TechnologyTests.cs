@@ -10,23 +10,10 @@ namespace SOLMEREN.Tests
     // Panel "Технология": assign (1100), copy (2100), clear (3100) and mark (4100) estimate properties.
     public class TechnologyTests
     {
-        static UIApplication Assigned(params long[] walls)
-        {
-            var app = TestHost.Open();
-            Environment.SetEnvironmentVariable("SOLMEREN_KB_ANSWER", System.IO.Path.Combine(TestHost.Root, "examples", "kb-answer.txt"));
-            foreach (var w in walls)
-            {
-                app.Select();
-                TestHost.Pick(new[] { w });
-                Assert.Equal(Result.Succeeded, app.Run(new PropSOLMEREN()));
-            }
-            return app;
-        }
-
         [Fact]
         public void AssignWritesTheAnsweredKeyToParameterAndStorage()
         {
-            var app = Assigned(1030);
+            var app = TestHost.Assigned(1030);
             Assert.Equal("\nУстройство стен железобетонных из бетона B25", app.Abc(1030));
             Assert.Equal("?ФЕР06-01-001-16*Устройство стен железобетонных из бетона B25*#1030#@", new SOLMERENForDataStorage().GetTextSOLMEREN(app.El(1030)));
             Assert.Null(app.Abc(1031));
@@ -56,7 +43,7 @@ namespace SOLMEREN.Tests
         [Fact]
         public void CopyGivesTheKeyToTheWallsOfTheSameTypeAndKeepsTheCheckBoxes()
         {
-            var app = Assigned(1030);
+            var app = TestHost.Assigned(1030);
             app.Select(1030);
             Assert.Equal(Result.Succeeded, app.Run(new CopyProperty(), f => { f.Find<CheckBox>("Включая скрытые элементы").Checked = true; f.Press("Да"); }, report => Assert.Contains("Установлено значение АВС", report.Text())));
             Assert.Equal(app.Abc(1030), app.Abc(1031));
@@ -67,7 +54,7 @@ namespace SOLMEREN.Tests
         [Fact]
         public void ClearRemovesTheKeyFromParameterAndStorage()
         {
-            var app = Assigned(1030, 1031);
+            var app = TestHost.Assigned(1030, 1031);
             app.Select(1030);
             Assert.Equal(Result.Succeeded, app.Run(new CleaningProperty()));
             Assert.True(string.IsNullOrEmpty(app.Abc(1030)));

@@ -41,6 +41,20 @@ namespace SOLMEREN.Tests
             return new UIApplication(app) { ActiveUIDocument = new UIDocument(doc) };
         }
 
+        // the walls given an estimate key through the assign job, the АВС window answering examples/kb-answer.txt
+        public static UIApplication Assigned(params long[] walls)
+        {
+            var app = Open();
+            Environment.SetEnvironmentVariable("SOLMEREN_KB_ANSWER", System.IO.Path.Combine(Root, "examples", "kb-answer.txt"));
+            foreach (var w in walls)
+            {
+                app.Select();
+                Pick(new[] { w });
+                Assert.Equal(Result.Succeeded, app.Run(new PropSOLMEREN()));
+            }
+            return app;
+        }
+
         public static Document Doc(this UIApplication app) => app.ActiveUIDocument.Document;
         public static Element El(this UIApplication app, long id) => app.Doc().GetElement(new ElementId(id));
         public static string Abc(this UIApplication app, long id) => app.El(id).get_Parameter(ABC)?.AsString();

@@ -13,6 +13,7 @@ namespace SOLMEREN
     {
         TreeView treeView1 = new TreeView();
         Button buttonOK = new Button(), buttonCancel = new Button();
+        TreeNode sectionNode;
 
         public SmetStructureForm(XmlDocument docXml, Document doc, string title)
         {
@@ -32,6 +33,7 @@ namespace SOLMEREN
             treeView1.Name = "treeView1";
             treeView1.Dock = DockStyle.Fill;
             treeView1.HideSelection = false;
+            treeView1.AfterSelect += (s, e) => sectionNode = e.Node.Parent ?? e.Node;
             buttonOK.Name = "buttonOK";
             buttonOK.Text = "OK";
             buttonOK.DialogResult = DialogResult.OK;
@@ -58,13 +60,11 @@ namespace SOLMEREN
         }
 
         /// <summary> Выбранный раздел (для выбранного элемента - его раздел) </summary>
-        public XmlNode Section => SectionNode?.Tag as XmlNode;
+        public XmlNode Section => sectionNode?.Tag as XmlNode;
 
         /// <summary> Элементы модели, отнесенные к выбранному разделу </summary>
-        public List<ElementId> SectionElements => SectionNode == null ? new List<ElementId>()
-            : SectionNode.Nodes.Cast<TreeNode>().Select(n => n.Tag).OfType<ElementId>().ToList();
-
-        TreeNode SectionNode => treeView1.SelectedNode?.Parent ?? treeView1.SelectedNode;
+        public List<ElementId> SectionElements => sectionNode == null ? new List<ElementId>()
+            : sectionNode.Nodes.Cast<TreeNode>().Select(n => n.Tag).OfType<ElementId>().ToList();
 
         /// <summary> Сметная структура документа; null, если ее нет (с сообщением) </summary>
         public static string ReadStructure(Document doc)
