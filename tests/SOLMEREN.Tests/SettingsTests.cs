@@ -46,5 +46,16 @@ namespace SOLMEREN.Tests
             Assert.Equal(file, new UserParamsStorage(app.Doc()).Read());
             Assert.Contains("\nМарка=С-1", Class1.CollectParametersForSOLMEREN(new ExternalCommandData { Application = app }, app.El(1030), false, "", Class1.Action.set));
         }
+    
+        [Theory]
+        [InlineData("12", "http://help.docs-portal.example/bim-manual/")]
+        [InlineData("13", "https://abc.example/products")]
+        [InlineData("14", "https://www.youtube.com/watch?v=gLzeIBq-rZM")]
+        public void HelpButtonsOpenTheirPages(string button, string url)
+        {
+            var output = TestHost.Host("--press " + button);
+            Assert.Contains("Result: Succeeded", output);
+            Assert.Contains("[browser] " + url, output);
+        }
     }
 }

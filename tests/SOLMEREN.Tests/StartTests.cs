@@ -11,22 +11,10 @@ namespace SOLMEREN.Tests
     // The start: Revit_SOLMEREN.OnStartup through the host's load path builds the ribbon; buttons run their commands.
     public class StartTests
     {
-        static string Host(string args)
-        {
-            var p = Process.Start(new ProcessStartInfo("mono", $"{Path.Combine(TestHost.Root, "stubs", "RevitHost", "bin", "RevitHost.exe")} --addin {Path.Combine(TestHost.Root, "bin", "SOLMEREN.addin")} {args}")
-            {
-                UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = System.Text.Encoding.UTF8,
-                EnvironmentVariables = { ["SOLMEREN_KB_ANSWER"] = Path.Combine(TestHost.Root, "examples", "kb-answer.txt") }
-            });
-            var output = p.StandardOutput.ReadToEnd();
-            p.WaitForExit();
-            return output;
-        }
-
         [Fact]
         public void TheHostStartsTheAddInWithEveryButtonOfTheRibbon()
         {
-            var output = Host("");
+            var output = TestHost.Host("");
             Assert.Contains("OnStartup: Succeeded", output);
             Assert.Contains("Tab: Сметная система АВС", output);
             var buttons = Regex.Matches(output, @"^\s+(\d+): .* -> SOLMEREN\.(\w+)\r?$", RegexOptions.Multiline).Cast<Match>().ToDictionary(m => m.Groups[1].Value, m => m.Groups[2].Value);
@@ -48,7 +36,7 @@ namespace SOLMEREN.Tests
         public void APressedButtonRunsItsCommandOnTheModel()
         {
             var saved = TestHost.Temp("pressed.json");
-            var output = Host($"--model {Path.Combine(TestHost.Root, "examples", "model.json")} --press 1100 --pick 1031 --save {saved}");
+            var output = TestHost.Host($"--model {Path.Combine(TestHost.Root, "examples", "model.json")} --press 1100 --pick 1031 --save {saved}");
             Assert.Contains("Result: Succeeded", output);
             Assert.Contains("Устройство стен железобетонных", File.ReadAllText(saved));
         }

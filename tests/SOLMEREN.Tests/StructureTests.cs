@@ -47,6 +47,7 @@ namespace SOLMEREN.Tests
         {
             var app = Structured();
             var file = TestHost.Temp("structure-out.xml");
+            File.Delete(file);
             Assert.Equal(Result.Succeeded, app.Run(new ExportSmetStructure(), f => f.ChooseFile(file)));
             Assert.Equal(2, new XmlDocument { InnerXml = File.ReadAllText(file) }.SelectNodes("//EstimateInformation/Item").Count);
         }

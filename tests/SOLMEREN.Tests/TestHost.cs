@@ -2,6 +2,7 @@
 // the WinForms dialogs they open as a user would.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
@@ -27,6 +28,19 @@ namespace SOLMEREN.Tests
             Environment.CurrentDirectory = "/";
             CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = new CultureInfo("ru-RU");
             Environment.SetEnvironmentVariable("PATH", Path.Combine(Root, "stubs", "bin") + ":" + Environment.GetEnvironmentVariable("PATH"));
+        }
+
+        // the host program, as README starts it: the add-in from bin/, the stand-in browser on PATH
+        public static string Host(string args)
+        {
+            var p = Process.Start(new ProcessStartInfo("mono", $"{Path.Combine(Root, "stubs", "RevitHost", "bin", "RevitHost.exe")} --addin {Path.Combine(Root, "bin", "SOLMEREN.addin")} {args}")
+            {
+                UseShellExecute = false, RedirectStandardOutput = true, StandardOutputEncoding = System.Text.Encoding.UTF8,
+                EnvironmentVariables = { ["SOLMEREN_KB_ANSWER"] = Path.Combine(Root, "examples", "kb-answer.txt"), ["LD_PRELOAD"] = Path.Combine(Root, "bin", "libmonourl.so") }
+            });
+            var output = p.StandardOutput.ReadToEnd();
+            p.WaitForExit();
+            return output;
         }
 
         public static string Temp(string name) => Path.Combine(Path.GetTempPath(), "solmeren-tests-" + name);
@@ -71,13 +85,14 @@ namespace SOLMEREN.Tests
         {
             var pending = new Queue<Action<Form>>(answers);
             var seen = new HashSet<Form>();
+            var unexpected = new List<string>();
             var timer = new System.Windows.Forms.Timer { Interval = 50 };
             timer.Tick += (s, e) =>
             {
                 foreach (var f in Application.OpenForms.Cast<Form>().Where(f => f.Visible && seen.Add(f)).ToList())
                 {
-                    Assert.True(pending.Count > 0, "unexpected dialog: " + f.Text + ": " + f.Text());
-                    pending.Dequeue()(f);
+                    if (pending.Count > 0) pending.Dequeue()(f);
+                    else unexpected.Add(f.Text + ": " + f.Text());
                     if (f.Visible) f.Close();
                 }
             };
@@ -86,6 +101,7 @@ namespace SOLMEREN.Tests
             {
                 string message = "";
                 var r = command.Execute(new ExternalCommandData { Application = app }, ref message, new ElementSet());
+                Assert.Empty(unexpected);
                 Assert.Empty(pending);
                 return r;
             }
