@@ -112,7 +112,7 @@ namespace SOLMEREN
             string str = string.Empty;
             mainPath = System.IO.Path.GetDirectoryName(
                 System.Reflection.Assembly.GetExecutingAssembly().GetName().CodeBase)
-                .Substring(6).Replace(@"\", @"/") + @"UserParams.txt";
+                .Substring(6).Replace(@"\", @"/") + @"/UserParams.txt";
             UserParamsStorage up = new UserParamsStorage(doc);
             string savingPath = up.Read();
             if (!String.IsNullOrEmpty(savingPath) && File.Exists(savingPath))
