@@ -1,9 +1,6 @@
 using System.Collections.Generic;
-using System.Linq;
-using System.Windows.Forms;
 using Autodesk.Revit.Attributes;
 using Autodesk.Revit.DB;
-using Autodesk.Revit.UI;
 
 namespace SOLMEREN
 {
@@ -11,24 +8,9 @@ namespace SOLMEREN
     /// Скрыть готовые - С кодом вида работ: на активном виде скрываются элементы, у которых назначен код вида работ
     /// </summary>
     [Transaction(TransactionMode.Manual)]
-    public class HideWBS : IExternalCommand
+    public class HideWBS : WithoutSOLMEREN
     {
-        public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
-        {
-            Document doc = commandData.Application.ActiveUIDocument.Document;
-            List<ElementId> ids = Class1.GetAllElementsActiveViewWithWBS(doc).ToList();
-            if (ids.Count == 0)
-            {
-                MessageBox.Show("На активном виде нет элементов с кодом вида работ.", "АВС");
-                return Result.Cancelled;
-            }
-            using (Transaction t = new Transaction(doc, "Скрыть элементы"))
-            {
-                t.Start();
-                ExportAlias.HideElementsInView(doc, doc.ActiveView, ids);
-                t.Commit();
-            }
-            return Result.Succeeded;
-        }
+        protected override IEnumerable<ElementId> Collect(Document doc) => Class1.GetAllElementsActiveViewWithWBS(doc);
+        protected override string NothingToHide => "На активном виде нет элементов с кодом вида работ.";
     }
 }

@@ -16,10 +16,10 @@ namespace SOLMEREN
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
             Document doc = commandData.Application.ActiveUIDocument.Document;
-            List<ElementId> ids = new ExportAlias().GetAllElementsActiveViewWithSOLMEREN(doc).ToList();
+            List<ElementId> ids = Collect(doc).ToList();
             if (ids.Count == 0)
             {
-                MessageBox.Show("На активном виде нет элементов со сметным свойством АВС.", "АВС");
+                MessageBox.Show(NothingToHide, "АВС");
                 return Result.Cancelled;
             }
             using (Transaction t = new Transaction(doc, "Скрыть элементы"))
@@ -30,5 +30,8 @@ namespace SOLMEREN
             }
             return Result.Succeeded;
         }
+
+        protected virtual IEnumerable<ElementId> Collect(Document doc) => new ExportAlias().GetAllElementsActiveViewWithSOLMEREN(doc);
+        protected virtual string NothingToHide => "На активном виде нет элементов со сметным свойством АВС.";
     }
 }
