@@ -8,7 +8,6 @@
  *   SOLMEREN_GET_WBS_BIM_PARAM  WBSConnector.cs      АВС window "choose work types"
  *   SOLMEREN_TRANSLATE_PARAM    ToNewFormat.cs       old 'RVT_' key -> new format
  *   SET_LINK_BY_PARENT_ID       PropSOLMEREN.cs      link elements under a section
- *   DELETE_ITEM_FROM_ES_BY_ID   PropSOLMEREN.cs      unlink elements
  *   SOLMEREN_SHOW_SAVE_DIALOG   ExportAlias.cs       АВС save window
  *   SOLMEREN_BIM_HELP_OPEN_WEB  Help script.cs       open АВС's web page
  *
@@ -37,7 +36,7 @@
  * from those lines and returns "?<code>*<name>" without the record's
  * "*#key#@" (ToNewFormat.cs appends "*#<layer>#@" or "*" itself).
  *
- * SET_LINK_BY_PARENT_ID / DELETE_ITEM_FROM_ES_BY_ID edit the structure XML as
+ * SET_LINK_BY_PARENT_ID edits the structure XML as
  * text (the rest of it is kept byte for byte): sections are Item elements
  * with an ID attribute, links are Links/Item elements with a Value attribute
  * "<elementId>" or "<elementId>+…".
@@ -1655,52 +1654,6 @@ static char *set_link(const char *ids_s, const char *section_id, const char *xml
     return sb_take(&out);
 }
 
-static char *delete_links(const char *ids_s, const char *xml)
-{
-    if (xml == NULL)
-        return NULL;
-    xdoc d;
-    if (!x_parse(&d, xml)) {
-        fputs(LOG_PREFIX "DELETE_ITEM_FROM_ES_BY_ID: malformed XML\n", stderr);
-        free(d.v);
-        return NULL;
-    }
-    idlist ids;
-    ids_parse(&ids, ids_s);
-    sbuf out = {0};
-    size_t copied = 0, removed_to = 0;
-    for (size_t i = 0; i < d.n; i++) {
-        const xnode *nd = &d.v[i];
-        if (nd->start < removed_to) /* inside an item already removed */
-            continue;
-        if (!x_is(&d, (int)i, "Item") || !x_is(&d, nd->parent, "Links"))
-            continue;
-        char *v = x_attr(&d, (int)i, "Value");
-        int hit = 0;
-        for (size_t k = 0; v != NULL && k < ids.n && !hit; k++)
-            hit = link_matches(v, ids.v[k]);
-        free(v);
-        if (!hit)
-            continue;
-        /* drop the item together with the indentation line it sits on */
-        size_t from = nd->start;
-        size_t b = from;
-        while (b > copied && (d.s[b - 1] == ' ' || d.s[b - 1] == '\t'))
-            b--;
-        if (b > copied && d.s[b - 1] == '\n') {
-            from = b - 1;
-            if (from > copied && d.s[from - 1] == '\r')
-                from--;
-        }
-        sb_addn(&out, d.s + copied, from - copied);
-        copied = removed_to = nd->etag_end;
-    }
-    sb_addn(&out, d.s + copied, d.len - copied);
-    ids_free(&ids);
-    free(d.v);
-    return sb_take(&out);
-}
-
 int SET_LINK_BY_PARENT_ID(const uint16_t *InputIDs, const uint16_t *ID, const uint16_t *xml, char **OutputXM)
 {
     char *ids = u16_to_u8(InputIDs);
@@ -1712,21 +1665,6 @@ int SET_LINK_BY_PARENT_ID(const uint16_t *InputIDs, const uint16_t *ID, const ui
     free(x);
     if (OutputXM)
         *OutputXM = res;
-    else
-        free(res);
-    return res != NULL;
-}
-
-int DELETE_ITEM_FROM_ES_BY_ID(const uint16_t *InputIDs, const uint16_t *xml, char **OutputXML, int a)
-{
-    (void)a; /* meaning unknown; nothing calls the function yet */
-    char *ids = u16_to_u8(InputIDs);
-    char *x = u16_to_u8(xml);
-    char *res = delete_links(ids, x);
-    free(ids);
-    free(x);
-    if (OutputXML)
-        *OutputXML = res;
     else
         free(res);
     return res != NULL;
