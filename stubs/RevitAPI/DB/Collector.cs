@@ -30,42 +30,6 @@ namespace Autodesk.Revit.DB
         public ElementCategoryFilter(ElementId c) { cat = c.Value; }
         internal override bool Pass(Element e) => (e.Category?.Id.Value == cat) != inverted;
     }
-    public partial class ElementMulticategoryFilter : ElementQuickFilter
-    {
-        readonly HashSet<BuiltInCategory> cats;
-        public ElementMulticategoryFilter(ICollection<BuiltInCategory> c) { cats = new HashSet<BuiltInCategory>(c); }
-        internal override bool Pass(Element e) => e.Category != null && cats.Contains(e.Category.BuiltInCategory);
-    }
-    public partial class ElementIsElementTypeFilter : ElementQuickFilter
-    {
-        readonly bool inverted;
-        public ElementIsElementTypeFilter() : this(false) { }
-        public ElementIsElementTypeFilter(bool inverted) { this.inverted = inverted; }
-        internal override bool Pass(Element e) => (e is ElementType) != inverted;
-    }
-    public partial class LogicalOrFilter : ElementLogicalFilter
-    {
-        public LogicalOrFilter(ElementFilter a, ElementFilter b) : base(new[] { a, b }) { }
-        public LogicalOrFilter(IList<ElementFilter> f) : base(f) { }
-        internal override bool Pass(Element e) => filters.Any(f => f.Pass(e));
-    }
-    public partial class LogicalAndFilter : ElementLogicalFilter
-    {
-        public LogicalAndFilter(ElementFilter a, ElementFilter b) : base(new[] { a, b }) { }
-        public LogicalAndFilter(IList<ElementFilter> f) : base(f) { }
-        internal override bool Pass(Element e) => filters.All(f => f.Pass(e));
-    }
-    public abstract partial class ElementLogicalFilter : ElementFilter
-    {
-        internal readonly IList<ElementFilter> filters;
-        protected ElementLogicalFilter(IList<ElementFilter> f) { filters = f; }
-    }
-    public partial class ExclusionFilter : ElementQuickFilter
-    {
-        readonly HashSet<ElementId> ids;
-        public ExclusionFilter(ICollection<ElementId> ids) { this.ids = new HashSet<ElementId>(ids); }
-        internal override bool Pass(Element e) => !ids.Contains(e.Id);
-    }
     public partial class ElementParameterFilter : ElementSlowFilter
     {
         readonly FilterRule rule;
@@ -91,18 +55,10 @@ namespace Autodesk.Revit.DB
         FilteredElementCollector Where(Func<Element, bool> f) { items = items.Where(f).ToList(); return this; }
         public FilteredElementCollector OfClass(Type t) => Where(t.IsInstanceOfType);
         public FilteredElementCollector OfCategory(BuiltInCategory c) => Where(e => e.Category?.BuiltInCategory == c);
-        public FilteredElementCollector OfCategoryId(ElementId c) => Where(e => e.Category?.Id == c);
-        public FilteredElementCollector WhereElementIsElementType() => Where(e => e is ElementType);
         public FilteredElementCollector WhereElementIsNotElementType() => Where(e => !(e is ElementType));
         public FilteredElementCollector WherePasses(ElementFilter f) => Where(f.Pass);
-        public FilteredElementCollector Excluding(ICollection<ElementId> ids) => Where(e => !ids.Contains(e.Id));
-        public FilteredElementCollector IntersectWith(FilteredElementCollector other) { var s = new HashSet<ElementId>(other.ToElementIds()); return Where(e => s.Contains(e.Id)); }
-        public FilteredElementCollector UnionWith(FilteredElementCollector other) { items = items.Union(other.items).ToList(); return this; }
         public IList<Element> ToElements() => items.ToList();
         public ICollection<ElementId> ToElementIds() => items.Select(e => e.Id).ToList();
-        public Element FirstElement() => items.FirstOrDefault();
-        public ElementId FirstElementId() => items.FirstOrDefault()?.Id;
-        public int GetElementCount() => items.Count();
         public IEnumerator<Element> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

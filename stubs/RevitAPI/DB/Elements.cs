@@ -13,11 +13,9 @@ namespace Autodesk.Revit.DB
     public partial class FamilySymbol : ElementType { public Family Family => new Family { Name = FamilyName }; }
     public partial class Family { public string Name { get; internal set; } }
     public partial class HostObjAttributes : ElementType { public CompoundStructure GetCompoundStructure() => Layers().Count == 0 ? null : new CompoundStructure(Layers()); }
-    public partial class WallType : HostObjAttributes { public WallKind Kind => Data["Kind"] == null ? WallKind.Basic : (WallKind)Enum.Parse(typeof(WallKind), (string)Data["Kind"]); public double Width => Layers().Sum(l => l.Width); }
+    public partial class WallType : HostObjAttributes { public double Width => Layers().Sum(l => l.Width); }
     public partial class FloorType : HostObjAttributes { }
     public partial class RoofType : HostObjAttributes { }
-    public partial class CeilingType : HostObjAttributes { }
-    public enum WallKind { Unknown = -1, Basic, Curtain, Stacked }
 
     public partial class HostObject : Element
     {
@@ -28,11 +26,9 @@ namespace Autodesk.Revit.DB
     {
         public WallType WallType => Document.GetElement(GetTypeId()) as WallType;
         public double Width => WallType?.Width ?? 0;
-        public bool IsStackedWall => WallType?.Kind == WallKind.Stacked;
         public bool IsStackedWallMember => Data["StackedWallOwnerId"] != null;
         public ElementId StackedWallOwnerId => Ref("StackedWallOwnerId");
         public IList<ElementId> GetStackedWallMemberIds() => Document.Elements.Values.Where(e => e.Ref("StackedWallOwnerId") == Id).Select(e => e.Id).ToList();
-        public bool Flipped => false;
     }
     public partial class Floor : HostObject { public FloorType FloorType => Document.GetElement(GetTypeId()) as FloorType; }
     public partial class Ceiling : HostObject { }
@@ -45,8 +41,6 @@ namespace Autodesk.Revit.DB
     {
         public FamilySymbol Symbol => Document.GetElement(GetTypeId()) as FamilySymbol;
         public Element Host => Document.GetElement(Ref("HostId"));
-        public Element SuperComponent => Document.GetElement(Ref("SuperComponentId"));
-        public ICollection<ElementId> GetSubComponentIds() => Document.Elements.Values.Where(e => e.Ref("SuperComponentId") == Id).Select(e => e.Id).ToList();
         public Structure.StructuralType StructuralType => Structure.StructuralType.NonStructural;
     }
     public partial class Level : Element { public double Elevation => ((double?)Data["Elevation"] ?? 0) / 304.8; }
@@ -58,12 +52,6 @@ namespace Autodesk.Revit.DB
         public ICollection<LinkElementId> GetSourceElementIds() => Refs("SourceIds").Select(i => new LinkElementId(i)).ToList();
     }
     public partial class LinkElementId { internal LinkElementId(ElementId id) { HostElementId = id; } public ElementId HostElementId { get; } }
-    public static partial class PartUtils
-    {
-        public static bool HasAssociatedParts(Document doc, ElementId id) => GetAssociatedParts(doc, id, true, true).Count > 0;
-        public static ICollection<ElementId> GetAssociatedParts(Document doc, ElementId id, bool includePartsWithAssociatedParts, bool includeAllChildren) =>
-            doc.Elements.Values.OfType<Part>().Where(p => p.Refs("SourceIds").Contains(id)).Select(p => p.Id).ToList();
-    }
 
     public partial class View : Element
     {
@@ -72,17 +60,9 @@ namespace Autodesk.Revit.DB
         public void HideElements(ICollection<ElementId> ids) => SetHidden(Hidden.Concat(ids.Select(i => i.Value)));
         public void UnhideElements(ICollection<ElementId> ids) { var h = Hidden; h.ExceptWith(ids.Select(i => i.Value)); SetHidden(h); }
         public bool IsTemplate => false;
-        public ViewType ViewType => ViewType.FloorPlan;
-        public Level GenLevel => Document.GetElement(LevelId) as Level;
-        public bool IsTemporaryHideIsolateActive() => false;
-        public bool IsInTemporaryViewMode(TemporaryViewMode mode) => false;
-        public void DisableTemporaryViewMode(TemporaryViewMode mode) { }
-        public void EnableRevealHiddenMode() { }
     }
-    public partial class View3D : View { }
     public partial class ViewPlan : View { }
     public partial class ViewSheet : View { }
-    public enum ViewType { Undefined, FloorPlan, CeilingPlan, Elevation, ThreeD, Schedule, DrawingSheet, Section }
     public enum TemporaryViewMode { RevealHiddenElements, TemporaryHideIsolate, WorksharingDisplay, RevealConstraints }
 
     public partial class CompoundStructure
@@ -90,13 +70,6 @@ namespace Autodesk.Revit.DB
         readonly List<CompoundStructureLayer> layers;
         internal CompoundStructure(List<CompoundStructureLayer> l) { layers = l; }
         public IList<CompoundStructureLayer> GetLayers() => layers;
-        public int LayerCount => layers.Count;
-        public double GetLayerWidth(int i) => layers[i].Width;
-        public ElementId GetMaterialId(int i) => layers[i].MaterialId;
-        public MaterialFunctionAssignment GetLayerFunction(int i) => layers[i].Function;
-        public double GetWidth() => layers.Sum(l => l.Width);
-        public int GetFirstCoreLayerIndex() => 0;
-        public int GetLastCoreLayerIndex() => layers.Count - 1;
     }
     // model file: "Layers": [{"Width": mm, "MaterialId": id, "Function": "Structure"}]
     public partial class CompoundStructureLayer
@@ -137,7 +110,6 @@ namespace Autodesk.Revit.DB.Architecture
         public int ActualTreadsNumber => (int?)Data["Treads"] ?? 0;
         public double Height => ((double?)Data["Height"] ?? 0) / 304.8;
         public double BaseElevation => 0;
-        public double TopElevation => Height;
     }
     public partial class StairsLanding : Element
     {
@@ -147,8 +119,6 @@ namespace Autodesk.Revit.DB.Architecture
     }
     public partial class StairsRunType : ElementType { public double StructuralDepth => ((double?)Data["StructuralDepth"] ?? 0) / 304.8; }
     public partial class StairsLandingType : ElementType { public double Thickness => ((double?)Data["Thickness"] ?? 0) / 304.8; }
-    public partial class StairsType : ElementType { }
-    public partial class Railing : Element { }
 }
 
 namespace Autodesk.Revit.DB
@@ -171,8 +141,6 @@ namespace Autodesk.Revit.DB.Structure
         public int Quantity => (int?)Data["Quantity"] ?? 1;
         public double TotalLength => ((double?)Data["TotalLength"] ?? 0) / 304.8;
         public double Volume => ((double?)Data["Volume"] ?? 0) / UnitUtils.CubicFoot;
-        public bool IsRebarInSystem() => false;
-        public IList<ElementId> GetAllRebarShapeIds() => new List<ElementId> { GetShapeId() };
     }
     public partial class RebarInSystem : Element
     {
@@ -187,12 +155,7 @@ namespace Autodesk.Revit.DB.Structure
     public partial class FabricSheet : Element
     {
         public ElementId HostId => Ref("HostId");
-        public ElementId FabricAreaOwnerId => Ref("FabricAreaId");
-        public double CutOverallLength => ((double?)Data["Length"] ?? 0) / 304.8;
-        public double CutOverallWidth => ((double?)Data["Width"] ?? 0) / 304.8;
-        public double SheetMass => (double?)Data["Mass"] ?? 0;
     }
-    public partial class FabricArea : Element { }
     public partial class FabricSheetType : ElementType { }
     public partial class RebarBarType : ElementType { public double BarDiameter => ((double?)Data["Diameter"] ?? 0) / 304.8; }
     public partial class RebarShape : ElementType { }
@@ -201,9 +164,6 @@ namespace Autodesk.Revit.DB.Structure
         readonly Element host;
         RebarHostData(Element h) { host = h; }
         public static RebarHostData GetRebarHostData(Element host) => new RebarHostData(host);
-        public bool IsValidHost() => true;
         public IList<Rebar> GetRebarsInHost() => host.Document.Elements.Values.OfType<Rebar>().Where(r => r.GetHostId() == host.Id).ToList();
-        public IList<FabricSheet> GetFabricSheetsInHost() => host.Document.Elements.Values.OfType<FabricSheet>().Where(r => r.HostId == host.Id).ToList();
-        public IList<RebarInSystem> GetRebarInSystemsInHost() => host.Document.Elements.Values.OfType<RebarInSystem>().Where(r => r.GetHostId() == host.Id).ToList();
     }
 }

@@ -20,9 +20,7 @@ namespace Autodesk.Revit.DB
         public static XYZ operator *(XYZ a, double k) => new XYZ(a.X * k, a.Y * k, a.Z * k);
         public static XYZ operator /(XYZ a, double k) => new XYZ(a.X / k, a.Y / k, a.Z / k);
         public XYZ Add(XYZ o) => this + o;
-        public XYZ Subtract(XYZ o) => this - o;
         public XYZ Multiply(double k) => this * k;
-        public XYZ Divide(double k) => this / k;
         public double DotProduct(XYZ o) => X * o.X + Y * o.Y + Z * o.Z;
         public XYZ CrossProduct(XYZ o) => new XYZ(Y * o.Z - Z * o.Y, Z * o.X - X * o.Z, X * o.Y - Y * o.X);
         public double GetLength() => Math.Sqrt(DotProduct(this));
@@ -46,7 +44,6 @@ namespace Autodesk.Revit.DB
         public static Transform Identity => new Transform();
         public XYZ Origin { get; set; } = XYZ.Zero;
         public XYZ OfPoint(XYZ p) => p + Origin;
-        public XYZ OfVector(XYZ v) => v;
         public Transform Inverse => new Transform { Origin = XYZ.Zero - Origin };
     }
 
@@ -54,10 +51,8 @@ namespace Autodesk.Revit.DB
     {
         public bool ComputeReferences { get; set; }
         public bool IncludeNonVisibleObjects { get; set; }
-        public ViewDetailLevel DetailLevel { get; set; }
         public View View { get; set; }
     }
-    public enum ViewDetailLevel { Undefined, Coarse, Medium, Fine }
 
     public abstract partial class GeometryObject { }
 
@@ -95,7 +90,6 @@ namespace Autodesk.Revit.DB
     public abstract partial class Face : GeometryObject
     {
         public double Area { get; internal set; }
-        public ElementId MaterialElementId { get; internal set; } = ElementId.InvalidElementId;
         public EdgeArrayArray EdgeLoops { get; } = new EdgeArrayArray();
         public XYZ ComputeNormal(UV uv) => (this as PlanarFace)?.FaceNormal ?? XYZ.BasisZ;
     }
@@ -121,7 +115,6 @@ namespace Autodesk.Revit.DB
     public partial class Line : Curve
     {
         public static Line CreateBound(XYZ p, XYZ q) => new Line { a = p, b = q };
-        public XYZ Direction => (b - a).Normalize();
         public XYZ Origin => a;
     }
 
@@ -139,11 +132,9 @@ namespace Autodesk.Revit.DB
     public partial class EdgeArray : ApiArray<Edge> { }
     public partial class EdgeArrayArray : ApiArray<EdgeArray> { }
     public partial class CurveArray : ApiArray<Curve> { }
-    public partial class CurveArrArray : ApiArray<CurveArray> { }
 
     public abstract partial class Location { }
     public partial class LocationCurve : Location { internal LocationCurve(Curve c) { Curve = c; } public Curve Curve { get; } }
-    public partial class LocationPoint : Location { public XYZ Point { get; internal set; } }
 }
 
 namespace Autodesk.Revit.DB

@@ -48,8 +48,6 @@ namespace Autodesk.Revit.DB
         public ElementId GetTypeId() => Ref("TypeId");
         public ParameterSet Parameters { get { var s = new ParameterSet(); foreach (var p in Params) s.Insert(p); return s; } }
         public Parameter LookupParameter(string name) => Params.FirstOrDefault(p => p.Definition.Name == name);
-        public IList<Parameter> GetParameters(string name) => Params.Where(p => p.Definition.Name == name).ToList();
-        public IList<Parameter> GetOrderedParameters() => Params.ToList();
         public Parameter get_Parameter(BuiltInParameter bip) => Params.FirstOrDefault(p => p.BuiltIn == bip) ?? BuiltInValue(bip);
         public Parameter get_Parameter(Guid guid) => Params.FirstOrDefault(p => p.Guid == guid);
         public Parameter get_Parameter(Definition d) => Params.FirstOrDefault(p => p.Definition.Name == d.Name);
@@ -76,14 +74,10 @@ namespace Autodesk.Revit.DB
             ? new BoundingBoxXYZ { Min = new XYZ((double)a[0], (double)a[1], (double)a[2]) / 304.8, Max = new XYZ((double)a[3], (double)a[4], (double)a[5]) / 304.8 }
             : null;
         public GeometryElement get_Geometry(Options options) => get_BoundingBox(null) is BoundingBoxXYZ b ? new GeometryElement(Solid.Box(b)) : new GeometryElement();
-        public IList<ElementId> GetDependentElements(ElementFilter filter) =>
-            Document.Elements.Values.Where(e => e.Ref("HostId") == Id && (filter == null || filter.PassesFilter(e))).Select(e => e.Id).ToList();
         internal List<CompoundStructureLayer> Layers() =>
             (Data["Layers"] as JArray ?? (Document?.GetElement(GetTypeId())?.Data["Layers"] as JArray))?.Select((l, i) => new CompoundStructureLayer(i, (JObject)l)).ToList() ?? new List<CompoundStructureLayer>();
         public Entity GetEntity(Schema schema) => Entities.TryGetValue(schema.GUID, out var e) ? e : new Entity();
         public void SetEntity(Entity entity) { Document.CheckModifiable(); Entities[entity.Schema.GUID] = entity; }
-        public bool DeleteEntity(Schema schema) { Document.CheckModifiable(); return Entities.Remove(schema.GUID); }
-        public IList<Guid> GetEntitySchemaGuids() => Entities.Keys.ToList();
         public bool CanBeHidden(View view) => true;
         public bool IsHidden(View view) => view.Hidden.Contains(Id.Value);
         public void Dispose() { }
@@ -103,8 +97,6 @@ namespace Autodesk.Revit.DB
         public ElementId ActiveViewId { get; set; } = ElementId.InvalidElementId;
         public bool IsModifiable => OpenTransaction != null;
         public bool IsReadOnly => false;
-        public bool IsFamilyDocument => false;
-        public bool IsWorkshared => false;
         public Settings Settings => new Settings(this);
         public Element GetElement(ElementId id) => id != null && Elements.TryGetValue(id.Value, out var e) ? e : null;
         public Element GetElement(string uniqueId) => Elements.Values.FirstOrDefault(e => e.UniqueId == uniqueId);
@@ -206,11 +198,9 @@ namespace Autodesk.Revit.DB
         public ElementId Id { get; private set; }
         public BuiltInCategory BuiltInCategory { get; private set; }
         public string Name => Categories.Names.TryGetValue(BuiltInCategory, out var n) ? n : BuiltInCategory.ToString().Replace("OST_", "");
-        public CategoryType CategoryType => CategoryType.Model;
         public bool AllowsBoundParameters => true;
         public override bool Equals(object obj) => obj is Category c && c.Id == Id;
         public override int GetHashCode() => Id.GetHashCode();
     }
 
-    public enum CategoryType { Invalid, Model, Annotation, Internal, AnalyticalModel }
 }

@@ -67,7 +67,6 @@ namespace Autodesk.Revit.DB
     {
         public static string GetLabelFor(BuiltInParameterGroup g) => g == BuiltInParameterGroup.PG_MATERIALS ? "Материалы и отделка" : "Данные";
         public static string GetLabelFor(BuiltInParameter p) => p.ToString();
-        public static string GetLabelForGroup(ForgeTypeId g) => "Данные";
     }
     public static class ElementTransformUtils
     {

@@ -44,7 +44,6 @@ namespace Autodesk.Revit.DB
                 default: return (string)Raw;
             }
         }
-        public ForgeTypeId GetUnitTypeId() => Unit ?? UnitTypeId.General;
         bool Put(object v)
         {
             if (IsReadOnly) throw new Exceptions.InvalidOperationException("The parameter is read-only.");
@@ -56,7 +55,6 @@ namespace Autodesk.Revit.DB
         public bool Set(double value) => StorageType == StorageType.Double ? Put(value) : StorageType == StorageType.Integer && Put((int)value);
         public bool Set(int value) => StorageType == StorageType.Integer ? Put(value) : StorageType == StorageType.Double && Put((double)value);
         public bool Set(ElementId value) => StorageType == StorageType.ElementId && Put(value);
-        public bool SetValueString(string value) => StorageType == StorageType.Double && double.TryParse(value, NumberStyles.Any, CultureInfo.CurrentCulture, out var d) && Set(UnitUtils.ConvertToInternalUnits(d, Unit ?? UnitTypeId.General));
 
         // model file: {"Name", "Guid"?, "BuiltIn"?, "StorageType"?, "Value", "Unit"? ("mm", "m2", "m3", "kg" …), "ReadOnly"?}
         internal static Parameter FromJson(Element owner, JObject o)
@@ -283,14 +281,9 @@ namespace Autodesk.Revit.DB
     public static partial class UnitTypeId
     {
         public static ForgeTypeId General { get; } = new ForgeTypeId("autodesk.unit.unit:general-1.0.1", "", 1);
-        public static ForgeTypeId Feet { get; } = new ForgeTypeId("autodesk.unit.unit:feet-1.0.1", "ft", 1, SpecTypeId.Length);
         public static ForgeTypeId Millimeters { get; } = new ForgeTypeId("autodesk.unit.unit:millimeters-1.0.1", "mm", 304.8, SpecTypeId.Length);
-        public static ForgeTypeId Centimeters { get; } = new ForgeTypeId("autodesk.unit.unit:centimeters-1.0.1", "cm", 30.48, SpecTypeId.Length);
-        public static ForgeTypeId Meters { get; } = new ForgeTypeId("autodesk.unit.unit:meters-1.0.1", "m", 0.3048, SpecTypeId.Length);
         public static ForgeTypeId SquareMeters { get; } = new ForgeTypeId("autodesk.unit.unit:squareMeters-1.0.1", "m2", 0.09290304, SpecTypeId.Area);
-        public static ForgeTypeId SquareFeet { get; } = new ForgeTypeId("autodesk.unit.unit:squareFeet-1.0.1", "ft2", 1, SpecTypeId.Area);
         public static ForgeTypeId CubicMeters { get; } = new ForgeTypeId("autodesk.unit.unit:cubicMeters-1.0.1", "m3", 0.028316846592, SpecTypeId.Volume);
-        public static ForgeTypeId CubicFeet { get; } = new ForgeTypeId("autodesk.unit.unit:cubicFeet-1.0.1", "ft3", 1, SpecTypeId.Volume);
         public static ForgeTypeId Kilograms { get; } = new ForgeTypeId("autodesk.unit.unit:kilograms-1.0.0", "kg", 1, SpecTypeId.Mass);
         internal static ForgeTypeId FromSymbol(string s) =>
             typeof(UnitTypeId).GetProperties().Select(p => (ForgeTypeId)p.GetValue(null)).FirstOrDefault(u => u.Symbol == s)

@@ -17,12 +17,8 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         public string SchemaName { get; internal set; }
         public bool IsValidObject => true;
         public static Schema Lookup(Guid guid) => registry.TryGetValue(guid, out var s) ? s : null;
-        public static IList<Schema> ListSchemas() => registry.Values.ToList();
         internal static Schema Register(Schema s) { registry[s.GUID] = s; return s; }
         public Field GetField(string name) => Fields.TryGetValue(name, out var f) ? f : null;
-        public IList<Field> ListFields() => Fields.Values.ToList();
-        public bool ReadAccessGranted() => true;
-        public bool WriteAccessGranted() => true;
     }
 
     public partial class Field
@@ -37,8 +33,6 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
     {
         internal Field Field;
         public FieldBuilder SetDocumentation(string d) => this;
-        public FieldBuilder SetSpec(ForgeTypeId spec) => this;
-        public FieldBuilder SetUnitType(object unitType) => this;
     }
 
     public partial class SchemaBuilder
@@ -46,21 +40,15 @@ namespace Autodesk.Revit.DB.ExtensibleStorage
         readonly Schema schema;
         public SchemaBuilder(Guid guid) { schema = new Schema { GUID = guid }; }
         public SchemaBuilder SetReadAccessLevel(AccessLevel a) => this;
-        public SchemaBuilder SetWriteAccessLevel(AccessLevel a) => this;
-        public SchemaBuilder SetVendorId(string v) => this;
-        public SchemaBuilder SetApplicationGUID(Guid g) => this;
         public SchemaBuilder SetDocumentation(string d) => this;
         public SchemaBuilder SetSchemaName(string name) { schema.SchemaName = name; return this; }
         public FieldBuilder AddSimpleField(string name, Type type) => Add(name, type);
-        public FieldBuilder AddArrayField(string name, Type type) => Add(name, typeof(IList<>).MakeGenericType(type));
-        public FieldBuilder AddMapField(string name, Type key, Type value) => Add(name, typeof(IDictionary<,>).MakeGenericType(key, value));
         FieldBuilder Add(string name, Type type)
         {
             var f = new Field { FieldName = name, ValueType = type, Schema = schema };
             schema.Fields[name] = f;
             return new FieldBuilder { Field = f };
         }
-        public bool Ready() => true;
         public Schema Finish()
         {
             if (Schema.Lookup(schema.GUID) != null)

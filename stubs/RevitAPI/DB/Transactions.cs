@@ -16,7 +16,6 @@ namespace Autodesk.Revit.DB
         public Transaction(Document document) { doc = document; }
         public Transaction(Document document, string name) : this(document) { Name = name; }
         string Name;
-        public void SetName(string name) => Name = name;
         public string GetName() => Name;
         public TransactionStatus Start(string name) { Name = name; return Start(); }
         public TransactionStatus Start()
@@ -69,41 +68,11 @@ namespace Autodesk.Revit.DB
         public void Dispose() { if (status == TransactionStatus.Started) RollBack(); }
     }
 
-    public partial class TransactionGroup : IDisposable
-    {
-        readonly Document doc;
-        JObject snapshot;
-        TransactionStatus status = TransactionStatus.Uninitialized;
-        public TransactionGroup(Document document) { doc = document; }
-        public TransactionGroup(Document document, string name) : this(document) { }
-        public TransactionStatus Start() { snapshot = doc.Write(); return status = TransactionStatus.Started; }
-        public TransactionStatus Start(string name) => Start();
-        public TransactionStatus Commit() => status = TransactionStatus.Committed;
-        public TransactionStatus Assimilate() => status = TransactionStatus.Committed;
-        public TransactionStatus RollBack() { doc.Read(snapshot); return status = TransactionStatus.RolledBack; }
-        public TransactionStatus GetStatus() => status;
-        public bool HasStarted() => status != TransactionStatus.Uninitialized;
-        public void Dispose() { }
-    }
-
     public partial class FailureHandlingOptions
     {
-        public IFailuresPreprocessor Preprocessor { get; private set; }
-        public FailureHandlingOptions SetFailuresPreprocessor(IFailuresPreprocessor p) { Preprocessor = p; return this; }
         public FailureHandlingOptions SetClearAfterRollback(bool b) => this;
-        public FailureHandlingOptions SetForcedModalHandling(bool b) => this;
     }
 
-    public interface IFailuresPreprocessor { FailureProcessingResult PreprocessFailures(FailuresAccessor failuresAccessor); }
-    public enum FailureProcessingResult { Continue, ProceedWithCommit, ProceedWithRollBack, WaitForUserInput }
-    public partial class FailuresAccessor
-    {
-        public System.Collections.Generic.IList<FailureMessageAccessor> GetFailureMessages() => new System.Collections.Generic.List<FailureMessageAccessor>();
-        public void DeleteWarning(FailureMessageAccessor m) { }
-        public void DeleteAllWarnings() { }
-    }
-    public partial class FailureMessageAccessor { public FailureSeverity GetSeverity() => FailureSeverity.Warning; }
-    public enum FailureSeverity { None, Warning, Error, DocumentCorruption }
 }
 
 namespace Autodesk.Revit.Exceptions
@@ -120,8 +89,6 @@ namespace Autodesk.Revit.Attributes
 {
     public enum TransactionMode { Automatic, Manual, ReadOnly }
     public enum RegenerationOption { Automatic, Manual }
-    public enum JournalingMode { UsingCommandData, NoCommandData }
     [AttributeUsage(AttributeTargets.Class)] public class TransactionAttribute : Attribute { public TransactionAttribute(TransactionMode m) { Mode = m; } public TransactionMode Mode { get; } }
     [AttributeUsage(AttributeTargets.Class)] public class RegenerationAttribute : Attribute { public RegenerationAttribute(RegenerationOption o) { } }
-    [AttributeUsage(AttributeTargets.Class)] public class JournalingAttribute : Attribute { public JournalingAttribute(JournalingMode m) { } }
 }

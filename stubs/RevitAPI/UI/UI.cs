@@ -10,16 +10,13 @@ namespace Autodesk.Revit.ApplicationServices
     public partial class ControlledApplication
     {
         public string VersionName { get; internal set; } = "Autodesk Revit 2024";
-        public string VersionNumber { get; internal set; } = "2024";
         public int VersionBuild { get; internal set; } = 20240315;
-        public string Language => "Russian";
     }
     public partial class Application : ControlledApplication
     {
         public string SharedParametersFilename { get; set; } = "";
         public DefinitionFile OpenSharedParameterFile() => DefinitionFile.Read(SharedParametersFilename);
         public Autodesk.Revit.Creation.Application Create { get; } = new Autodesk.Revit.Creation.Application();
-        public string Username => Environment.UserName;
     }
 }
 
@@ -29,7 +26,6 @@ namespace Autodesk.Revit.Creation
     {
         public CategorySet NewCategorySet() => new CategorySet();
         public InstanceBinding NewInstanceBinding(CategorySet c) => new InstanceBinding(c);
-        public TypeBinding NewTypeBinding(CategorySet c) => new TypeBinding(c);
         public Options NewGeometryOptions() => new Options();
     }
 }
@@ -44,7 +40,6 @@ namespace Autodesk.Revit.UI
     public partial class ExternalCommandData
     {
         public UIApplication Application { get; set; }
-        public IDictionary<string, string> JournalData { get; } = new Dictionary<string, string>();
         public View View => Application?.ActiveUIDocument?.Document.ActiveView;
     }
 
@@ -64,9 +59,6 @@ namespace Autodesk.Revit.UI
         public Document Document { get; }
         public Selection.Selection Selection { get; }
         public View ActiveView => Document.ActiveView;
-        public void RefreshActiveView() { }
-        public void ShowElements(ICollection<ElementId> ids) { }
-        public void ShowElements(ElementId id) { }
     }
 
     public partial class UIControlledApplication
@@ -75,7 +67,6 @@ namespace Autodesk.Revit.UI
         public Autodesk.Revit.ApplicationServices.ControlledApplication ControlledApplication { get; }
         public event EventHandler<Events.IdlingEventArgs> Idling;
         public event EventHandler<Events.DialogBoxShowingEventArgs> DialogBoxShowing;
-        public event EventHandler<Events.ViewActivatedEventArgs> ViewActivated;
         public void RaiseIdling(object sender, Events.IdlingEventArgs e) => Idling?.Invoke(sender, e);
         public readonly List<(string tab, RibbonPanel panel)> Panels = new List<(string, RibbonPanel)>();
         public readonly List<string> Tabs = new List<string>();
@@ -86,7 +77,6 @@ namespace Autodesk.Revit.UI
         }
         public RibbonPanel CreateRibbonPanel(string tab, string name) { var p = new RibbonPanel(name); Panels.Add((tab, p)); return p; }
         public RibbonPanel CreateRibbonPanel(string name) => CreateRibbonPanel("Надстройки", name);
-        public List<RibbonPanel> GetRibbonPanels(string tab) => Panels.Where(p => p.tab == tab).Select(p => p.panel).ToList();
     }
 
     public enum ContextualHelpType { None, Url, ContextId, ChmFile }
@@ -148,8 +138,6 @@ namespace Autodesk.Revit.UI
 
     public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8, CommandLink1 = 1001, CommandLink2 = 1002, CommandLink3 = 1003, CommandLink4 = 1004 }
     [Flags] public enum TaskDialogCommonButtons { None = 0, Ok = 1, Yes = 2, No = 4, Cancel = 8, Retry = 16, Close = 32 }
-    public enum TaskDialogCommandLinkId { CommandLink1 = 1001, CommandLink2, CommandLink3, CommandLink4 }
-    public enum TaskDialogIcon { TaskDialogIconNone, TaskDialogIconWarning, TaskDialogIconError, TaskDialogIconInformation, TaskDialogIconShield }
 
     // Prints itself; answers with the next of the host's answers, else its default button.
     public partial class TaskDialog
@@ -161,20 +149,14 @@ namespace Autodesk.Revit.UI
         public string MainInstruction { get; set; }
         public string MainContent { get; set; }
         public string ExpandedContent { get; set; }
-        public string FooterText { get; set; }
         public string VerificationText { get; set; }
         public bool AllowCancellation { get; set; }
-        public TaskDialogIcon MainIcon { get; set; }
         public TaskDialogCommonButtons CommonButtons { get; set; } = TaskDialogCommonButtons.Ok;
         public TaskDialogResult DefaultButton { get; set; }
-        readonly List<TaskDialogCommandLinkId> links = new List<TaskDialogCommandLinkId>();
-        public void AddCommandLink(TaskDialogCommandLinkId id, string text) { links.Add(id); MainContent += $"\n  [{(int)id}] {text}"; }
-        public void AddCommandLink(TaskDialogCommandLinkId id, string text, string more) => AddCommandLink(id, text);
         public TaskDialogResult Show()
         {
             var text = string.Join("\n", new[] { MainInstruction, MainContent, ExpandedContent }.Where(s => !string.IsNullOrEmpty(s)));
             return Answer(Title, text, DefaultButton != TaskDialogResult.None ? DefaultButton
-                : links.Count > 0 ? (TaskDialogResult)links[0]
                 : CommonButtons.HasFlag(TaskDialogCommonButtons.Ok) ? TaskDialogResult.Ok
                 : CommonButtons.HasFlag(TaskDialogCommonButtons.Yes) ? TaskDialogResult.Yes : TaskDialogResult.Close);
         }
@@ -200,7 +182,6 @@ namespace Autodesk.Revit.UI
         ExternalEvent(IExternalEventHandler h) { handler = h; }
         public static ExternalEvent Create(IExternalEventHandler h) => new ExternalEvent(h);
         public ExternalEventRequest Raise() { pending.Enqueue(this); return ExternalEventRequest.Accepted; }
-        public bool IsPending => pending.Contains(this);
         public static void RunPending(UIApplication app) { while (pending.Count > 0) pending.Dequeue().handler.Execute(app); }
         public void Dispose() { }
     }
@@ -240,7 +221,6 @@ namespace Autodesk.Revit.UI.Selection
         public IList<Reference> PickObjects(ObjectType t, string prompt) => PickObjects(t, null, prompt);
         public IList<Reference> PickObjects(ObjectType t, ISelectionFilter f) => PickObjects(t, f, "");
         public IList<Reference> PickObjects(ObjectType t, ISelectionFilter f, string prompt) => Next(prompt).Select(i => Ref(i, f)).ToList();
-        public IList<Element> PickElementsByRectangle(string prompt) => Next(prompt).Select(i => doc.GetElement(new ElementId(i))).ToList();
     }
 }
 
@@ -259,7 +239,6 @@ namespace Autodesk.Revit.DB
     {
         internal Reference(Element e) { ElementId = e.Id; }
         public ElementId ElementId { get; }
-        public ElementId LinkedElementId => ElementId.InvalidElementId;
     }
 }
 
@@ -267,11 +246,9 @@ namespace Autodesk.Revit.UI.Events
 {
     public partial class IdlingEventArgs : EventArgs { public void SetRaiseWithoutDelay() { } }
     public partial class DialogBoxShowingEventArgs : EventArgs { public string DialogId => ""; public bool OverrideResult(int r) => true; }
-    public partial class ViewActivatedEventArgs : EventArgs { public Document Document { get; internal set; } }
 }
 
 namespace Autodesk.Revit.DB.Events
 {
     public partial class DocumentClosingEventArgs : EventArgs { public Document Document { get; internal set; } }
-    public partial class DocumentChangedEventArgs : EventArgs { }
 }
