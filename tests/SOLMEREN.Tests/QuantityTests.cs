@@ -13,23 +13,12 @@ namespace SOLMEREN.Tests
         static string Lines(UIApplication app, long id) =>
             Class1.CollectParametersForSOLMEREN(new ExternalCommandData { Application = app }, app.El(id), false, "", Class1.Action.set);
 
-        // the example model with a change of the test's own
-        static UIApplication Changed(System.Action<JObject> change)
-        {
-            var json = JObject.Parse(File.ReadAllText(Path.Combine(TestHost.Root, "examples", "model.json")));
-            change(json);
-            var file = TestHost.Temp("changed-model.json");
-            File.WriteAllText(file, json.ToString());
-            return TestHost.Open(file);
-        }
-        static JObject Element(JObject model, long id) => model["Elements"].Cast<JObject>().First(e => (long)e["Id"] == id);
-
         [Fact]
         public void LookupTakesTheInstanceValueThenTheTypes()
         {
-            var app = Changed(m =>
+            var app = TestHost.Changed(m =>
             {
-                Element(m, 1020)["Parameters"] = new JArray(new JObject { ["Name"] = "Огнестойкость", ["Value"] = "REI 120" }, new JObject { ["Name"] = "Марка", ["Value"] = "тип" });
+                TestHost.Element(m, 1020)["Parameters"] = new JArray(new JObject { ["Name"] = "Огнестойкость", ["Value"] = "REI 120" }, new JObject { ["Name"] = "Марка", ["Value"] = "тип" });
             });
             Assert.Equal("REI 120", Class1.Select_Parameter(app.El(1030), "огнестойкость").AsString());
             Assert.Equal("С-1", Class1.Select_Parameter(app.El(1030), "марка").AsString());
@@ -69,10 +58,10 @@ namespace SOLMEREN.Tests
         [Fact]
         public void PaintedAreaOfAWall()
         {
-            var app = Changed(m =>
+            var app = TestHost.Changed(m =>
             {
-                Element(m, 1031)["PaintMaterialIds"] = new JArray(1013);
-                Element(m, 1031)["PaintAreas"] = new JObject { ["1013"] = 12.5 };
+                TestHost.Element(m, 1031)["PaintMaterialIds"] = new JArray(1013);
+                TestHost.Element(m, 1031)["PaintAreas"] = new JObject { ["1013"] = 12.5 };
             });
             Assert.Equal(1, Paint.IsPainted(app.El(1031), out var paints));
             Assert.Equal(12.5, Paint.GetAreaPaint(app.El(1031), paints[0]), 6);

@@ -72,5 +72,17 @@ namespace SOLMEREN.Tests
             Assert.Equal("@@@", new SOLMERENForDataStorage().GetTextSOLMEREN(app.El(1041)));
             Assert.True(Class1.ExistSOLMEREN(app.El(1030)));
         }
+    
+        [Fact]
+        public void AssignTranslatesAnOldKeyWithTheElementsValues()
+        {
+            var app = TestHost.Changed(m => TestHost.Element(m, 1030)["Parameters"].Last.AddAfterSelf(
+                new Newtonsoft.Json.Linq.JObject { ["Name"] = "АВС", ["Guid"] = TestHost.ABC.ToString(), ["Value"] = "?ФЕР06*Стена т.'RVT_Толщина' мм*#1030#@" }));
+            Environment.SetEnvironmentVariable("SOLMEREN_KB_ANSWER", null);
+            TestHost.Pick(new long[] { 1030 });
+            app.Run(new PropSOLMEREN());
+            Assert.Equal("\nСтена т.'200' мм", app.Abc(1030));
+            Assert.DoesNotContain("RVT_", new SOLMERENForDataStorage().GetTextSOLMEREN(app.El(1030)));
+        }
     }
 }

@@ -10,6 +10,7 @@ using System.Threading;
 using System.Windows.Forms;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -68,6 +69,17 @@ namespace SOLMEREN.Tests
             }
             return app;
         }
+
+        // the example model with a change of the test's own
+        public static UIApplication Changed(System.Action<JObject> change)
+        {
+            var json = JObject.Parse(File.ReadAllText(Path.Combine(Root, "examples", "model.json")));
+            change(json);
+            var file = Temp("changed-model.json");
+            File.WriteAllText(file, json.ToString());
+            return Open(file);
+        }
+        public static JObject Element(JObject model, long id) => model["Elements"].Cast<JObject>().First(e => (long)e["Id"] == id);
 
         public static Document Doc(this UIApplication app) => app.ActiveUIDocument.Document;
         public static Element El(this UIApplication app, long id) => app.Doc().GetElement(new ElementId(id));

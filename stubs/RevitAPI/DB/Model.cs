@@ -147,11 +147,18 @@ namespace Autodesk.Revit.DB
                 var type = typeof(Element).Assembly.GetTypes().FirstOrDefault(t => t.Name == ((string)o["Class"] ?? "Element") && typeof(Element).IsAssignableFrom(t))
                            ?? throw new InvalidDataException("unknown element class " + o["Class"]);
                 var e = old.TryGetValue((long)o["Id"], out var was) && was.GetType() == type ? was : (Element)Activator.CreateInstance(type, true);
+                var held = e.Params.ToList();   // and the parameter objects it holds
                 e.Params.Clear(); e.Entities.Clear();
                 e.Document = this;
                 e.Id = new ElementId((long)o["Id"]);
                 e.Data = (JObject)o.DeepClone();
-                foreach (JObject p in (e.Data["Parameters"] as JArray) ?? new JArray()) e.Params.Add(Parameter.FromJson(e, p));
+                foreach (JObject p in (e.Data["Parameters"] as JArray) ?? new JArray())
+                {
+                    var fresh = Parameter.FromJson(e, p);
+                    var same = held.FirstOrDefault(h => h.Definition.Name == fresh.Definition.Name && h.Guid == fresh.Guid && h.BuiltIn == fresh.BuiltIn);
+                    if (same != null) { same.Raw = fresh.Raw; held.Remove(same); }
+                    e.Params.Add(same ?? fresh);
+                }
                 foreach (JObject en in (e.Data["Entities"] as JArray) ?? new JArray()) { var x = Entity.FromJson(en); e.Entities[x.SchemaGUID] = x; }
                 e.Data.Remove("Parameters"); e.Data.Remove("Entities");
                 Elements[e.Id.Value] = e;
