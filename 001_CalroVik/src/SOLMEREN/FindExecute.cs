@@ -10,40 +10,23 @@ namespace SOLMEREN
     /// <summary>
     /// Окно ввода кода для поиска элементов
     /// </summary>
-    public class FindCodeForm : System.Windows.Forms.Form
+    public class FindCodeForm : DialogForm
     {
         public TextBox textBoxCode = new TextBox();
-        public Button buttonOk = new Button(), buttonCancel = new Button();
 
         public FindCodeForm(string caption)
         {
             Label label1 = new Label();
             label1.Text = caption;
             label1.Location = new System.Drawing.Point(10, 10);
-            label1.Size = new System.Drawing.Size(300, 15);
+            label1.Size = new System.Drawing.Size(270, 15);
             textBoxCode.Name = "textBoxCode";
             textBoxCode.Location = new System.Drawing.Point(10, 30);
-            textBoxCode.Size = new System.Drawing.Size(300, 20);
-            buttonOk.Name = "buttonOk";
-            buttonOk.Text = "OK";
-            buttonOk.DialogResult = DialogResult.OK;
-            buttonOk.Location = new System.Drawing.Point(154, 60);
-            buttonCancel.Name = "buttonCancel";
-            buttonCancel.Text = "Отмена";
-            buttonCancel.DialogResult = DialogResult.Cancel;
-            buttonCancel.Location = new System.Drawing.Point(235, 60);
-
-            this.Name = "FindCodeForm";
-            this.Text = "АВС";
-            this.ClientSize = new System.Drawing.Size(320, 95);
-            this.FormBorderStyle = FormBorderStyle.FixedDialog;
-            this.MaximizeBox = false;
-            this.MinimizeBox = false;
-            this.StartPosition = FormStartPosition.CenterScreen;
-            this.TopMost = true;
-            this.AcceptButton = buttonOk;
-            this.CancelButton = buttonCancel;
-            this.Controls.AddRange(new Control[] { label1, textBoxCode, buttonOk, buttonCancel });
+            textBoxCode.Size = new System.Drawing.Size(270, 20);
+            buttonOk.Top = buttonCancel.Top = 60;
+            Name = "FindCodeForm";
+            ClientSize = new System.Drawing.Size(290, 95);
+            Controls.AddRange(new Control[] { label1, textBoxCode });
         }
     }
 
