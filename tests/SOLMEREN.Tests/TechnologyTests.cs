@@ -52,13 +52,22 @@ namespace SOLMEREN.Tests
         }
 
         [Fact]
-        public void ClearRemovesTheKeyFromParameterAndStorage()
+        public void ClearRemovesTheKeyFromParameterAndStorageAndFromTheHostedRebars()
         {
-            var app = TestHost.Assigned(1030, 1031);
+            var app = TestHost.Assigned(1031);
+            var answer = TestHost.Temp("kb-arm.txt");
+            System.IO.File.WriteAllText(answer, "ФЕР06-01-001-16*Стена\nФЕР06-01-034*Армирование стен*#arm#@\n");
+            Environment.SetEnvironmentVariable("SOLMEREN_KB_ANSWER", answer);
+            app.Select();
+            TestHost.Pick(new long[] { 1030 });
+            app.Run(new PropSOLMEREN());
+            Assert.Equal("?ФЕР06-01-034*Армирование стен*#arm_1060#@", new SOLMERENForDataStorage().GetTextSOLMEREN(app.El(1060)));
             app.Select(1030);
             Assert.Equal(Result.Succeeded, app.Run(new CleaningProperty()));
             Assert.True(string.IsNullOrEmpty(app.Abc(1030)));
             Assert.True(string.IsNullOrEmpty(new SOLMERENForDataStorage().GetTextSOLMEREN(app.El(1030))));
+            Assert.True(string.IsNullOrEmpty(app.Abc(1060)));
+            Assert.True(string.IsNullOrEmpty(new SOLMERENForDataStorage().GetTextSOLMEREN(app.El(1060))));
             Assert.False(string.IsNullOrEmpty(app.Abc(1031)));
         }
 

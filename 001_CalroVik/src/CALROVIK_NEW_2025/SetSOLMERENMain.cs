@@ -493,6 +493,10 @@ namespace SOLMEREN
                     }
                 }
               
+                if (isSetRebar)
+                {
+                    new RebarSOLMEREN(elemPick);
+                }
                 AdnSettingsDataStorageHelper settings = new AdnSettingsDataStorageHelper(doc);
                 using (Transaction tranz = new Transaction(doc, "Сохранение настроек"))
                 {
