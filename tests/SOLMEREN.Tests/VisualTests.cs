@@ -11,9 +11,11 @@ namespace SOLMEREN.Tests
         static bool Hidden(UIApplication app, long id) => app.El(id).IsHidden(app.Doc().ActiveView);
 
         [Fact]
-        public void HideWithPropertyHidesTheWallsThatHaveAKey()
+        public void HideWithPropertyHidesTheWallsThatHaveAKeyOrTheAssignedMark()
         {
-            var app = TestHost.Assigned(1030, 1031);
+            var app = TestHost.Assigned(1030);
+            app.Select(1031);
+            app.Run(new LikeSetSOLMEREN());
             Assert.Equal(Result.Succeeded, app.Run(new WithoutSOLMEREN()));
             Assert.True(Hidden(app, 1030) && Hidden(app, 1031));
             Assert.False(Hidden(app, 1032));
@@ -43,12 +45,15 @@ namespace SOLMEREN.Tests
         }
 
         [Fact]
-        public void ShowAllShowsEveryHiddenElement()
+        public void ShowAllShowsEveryHiddenElementAndTakesOffTheHiddenMarks()
         {
-            var app = TestHost.Open();
-            using (var t = new Transaction(app.Doc(), "скрыть вручную")) { t.Start(); app.Doc().ActiveView.HideElements(new[] { new ElementId(1030), new ElementId(1041) }); t.Commit(); }
+            var app = TestHost.Assigned(1030);
+            app.Run(new WithoutSOLMEREN());
+            using (var t = new Transaction(app.Doc(), "скрыть вручную")) { t.Start(); app.Doc().ActiveView.HideElements(new[] { new ElementId(1041) }); t.Commit(); }
             Assert.Equal(Result.Succeeded, app.Run(new ViewAllElements()));
             Assert.Empty(new FilteredElementCollector(app.Doc()).Where(e => e.IsHidden(app.Doc().ActiveView)));
+            Assert.False(new HiddenElements().GetIsHidden(app.El(1030)));
+            Assert.Equal("", new DataLastElementsHide(app.Doc()).ReadListHide());
         }
     }
 }

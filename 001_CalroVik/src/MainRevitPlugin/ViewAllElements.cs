@@ -24,12 +24,7 @@ namespace SOLMEREN
                 MessageBox.Show("На активном виде нет скрытых элементов.", "АВС");
                 return Result.Cancelled;
             }
-            using (Transaction t = new Transaction(doc, "Показать элементы"))
-            {
-                t.Start();
-                view.UnhideElements(toShow);
-                t.Commit();
-            }
+            ViewElements.Show(doc, view, toShow);
             return Result.Succeeded;
         }
     }

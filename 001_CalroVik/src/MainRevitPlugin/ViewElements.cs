@@ -37,6 +37,16 @@ namespace SOLMEREN
                 MessageBox.Show("На активном виде нет элементов, скрытых командами АВС.", "АВС");
                 return Result.Cancelled;
             }
+            Show(doc, view, toShow);
+            return Result.Succeeded;
+        }
+
+        /// <summary>
+        /// Показывает элементы на виде, снимает с них отметки скрытия АВС и очищает список последних скрытых
+        /// </summary>
+        internal static void Show(Document doc, Autodesk.Revit.DB.View view, List<ElementId> toShow)
+        {
+            HiddenElements hide = new HiddenElements();
             using (Transaction t = new Transaction(doc, "Показать элементы"))
             {
                 t.Start();
@@ -46,10 +56,9 @@ namespace SOLMEREN
                     if (hide.GetIsHidden(doc.GetElement(id)))
                         hide.SetIsHide(doc.GetElement(id), false);
                 }
-                dataHide.WriteListHide(string.Empty);
+                new DataLastElementsHide(doc).WriteListHide(string.Empty);
                 t.Commit();
             }
-            return Result.Succeeded;
         }
     }
 }

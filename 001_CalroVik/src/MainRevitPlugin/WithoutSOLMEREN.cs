@@ -31,7 +31,7 @@ namespace SOLMEREN
             return Result.Succeeded;
         }
 
-        protected virtual IEnumerable<ElementId> Collect(Document doc) => new ExportAlias().GetAllElementsActiveViewWithSOLMEREN(doc);
+        protected virtual IEnumerable<ElementId> Collect(Document doc) => Class1.GetAllElementsActiveViewWithSOLMEREN(doc);
         protected virtual string NothingToHide => "На активном виде нет элементов со сметным свойством АВС.";
     }
 }
