@@ -50,11 +50,11 @@ namespace SOLMEREN.Tests
         };
 
         [Theory, MemberData(nameof(Searches))]
-        public void SearchSelectsTheElementsThatCarryTheCode(IExternalCommand search, string code, long[] found)
+        public void SearchSelectsTheElementsThatCarryTheCodeTypedWhereTheWindowOpens(IExternalCommand search, string code, long[] found)
         {
             var app = TestHost.Open();
             code = code ?? app.El(1031).get_Parameter(BuiltInParameter.IFC_GUID).AsString();
-            Assert.Equal(Result.Succeeded, app.Run(search, f => { f.Find<System.Windows.Forms.TextBox>("textBoxCode").Text = code; f.Find<System.Windows.Forms.Button>("buttonOk").PerformClick(); }));
+            Assert.Equal(Result.Succeeded, app.Run(search, f => { f.ActiveControl.Text = code; f.Find<System.Windows.Forms.Button>("buttonOk").PerformClick(); }));
             Assert.Equal(found, app.ActiveUIDocument.Selection.GetElementIds().Select(i => i.Value).OrderBy(i => i));
         }
 

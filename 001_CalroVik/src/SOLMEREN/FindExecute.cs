@@ -27,6 +27,7 @@ namespace SOLMEREN
             Name = "FindCodeForm";
             ClientSize = new System.Drawing.Size(290, 95);
             Controls.AddRange(new Control[] { label1, textBoxCode });
+            ActiveControl = textBoxCode;
         }
     }
 
