@@ -1,11 +1,12 @@
 // Stand-in for Revit itself, the host's part only: a console program that loads the add-in named in a Revit add-in
 // manifest (.addin), calls OnStartup, prints the ribbon, opens a model file (the Revit stand-in's JSON) as the active
 // document, raises Idling, then presses a ribbon button or runs a command class, with the selection, the answers to
-// element picks and to TaskDialogs given on the command line; prints the Result and message, saves the model.
+// element picks and to TaskDialogs (a button; "+checked" also ticks its verification box) given on the command line;
+// prints the Result and message, saves the model.
 // The add-in runs with the current directory at "/" and culture ru-RU, as on the product's users' machines.
 //
 //   RevitHost --addin <SOLMEREN.addin> [--model model.json] [--press <button id> | --command <FullClassName>]
-//             [--select 5,7] [--pick "5;7,8"] [--answer Yes,No] [--save out.json]
+//             [--select 5,7] [--pick "5;7,8"] [--answer Yes+checked,No] [--save out.json]
 //
 // Exit code: 0 when the start (and the command) succeeded or were cancelled, 1 when the command (without one: the
 // start) returned Failed, 2 on an exception (printed), 3 on a wrong command line.
@@ -53,7 +54,7 @@ static class Program
     {
         Console.Error.WriteLine(error);
         Console.Error.WriteLine("usage: RevitHost --addin <file.addin> [--model model.json] [--press <button id> | --command <FullClassName>] " +
-                                "[--select 5,7] [--pick \"5;7,8\"] [--answer Yes,No] [--save out.json]");
+                                "[--select 5,7] [--pick \"5;7,8\"] [--answer Yes+checked,No] [--save out.json]");
         return 3;
     }
 
@@ -119,8 +120,8 @@ static class Program
                 foreach (var pick in picks.Split(';'))
                     Autodesk.Revit.UI.Selection.Selection.Picks.Enqueue(Ids(pick).Select(e => e.Value).ToList());
             if (opt.TryGetValue("--answer", out var answers))
-                foreach (var a in answers.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-                    TaskDialog.Answers.Enqueue((TaskDialogResult)Enum.Parse(typeof(TaskDialogResult), a.Trim(), true));
+                foreach (var a in answers.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(a => a.Trim().Split('+')))
+                    TaskDialog.Answers.Enqueue(((TaskDialogResult)Enum.Parse(typeof(TaskDialogResult), a[0], true), a.Length > 1 && a[1] == "checked"));
             var before = Text(sel);
 
             Console.WriteLine("Command: " + type);

@@ -20,7 +20,7 @@ namespace SOLMEREN.Tests
         }
 
         [Fact]
-        public void RecomposerExportWritesTheElementsWithAKey()
+        public void RecomposerExportWritesTheElementsWithAKeyAndHidesThemWhenTicked()
         {
             var app = TestHost.Assigned(1030);
             var file = Fresh("export.rcfr");
@@ -28,7 +28,9 @@ namespace SOLMEREN.Tests
             File.WriteAllText(answer, file);
             Environment.SetEnvironmentVariable("SOLMEREN_SAVE_ANSWER", answer);
             app.Select(1030);
+            TaskDialog.Answers.Enqueue((TaskDialogResult.Yes, true));
             app.Run(new ExportAlias(), f => { }, f => { });
+            Assert.True(app.El(1030).IsHidden(app.Doc().ActiveView));
             var items = new XmlDocument { InnerXml = File.ReadAllText(file) }.SelectNodes("//SourceInformation/Data/Item");
             Assert.Equal("1030", items[0].Attributes["ID"].Value);
             Assert.Equal(1, items.Count);
@@ -65,7 +67,7 @@ namespace SOLMEREN.Tests
             var app = TestHost.Open();
             var file = Fresh("unknown.txt");
             File.WriteAllText(file, "Тип\n9999?ФЕР01*Неизвестно*#9999#@\n1020?ФЕР06*Стены*#1030#@");
-            TaskDialog.Answers.Enqueue(TaskDialogResult.No);
+            TaskDialog.Answers.Enqueue((TaskDialogResult.No, false));
             string report = null;
             app.Run(new SetSOLMERENFromFile(), f => f.ChooseFile(file), f => report = f.Text(), f => { });
             Assert.StartsWith("Не получилось установить свойство АВС", report);

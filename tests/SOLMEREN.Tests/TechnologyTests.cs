@@ -41,10 +41,13 @@ namespace SOLMEREN.Tests
         }
     
         [Fact]
-        public void CopyGivesTheKeyToTheWallsOfTheSameTypeAndKeepsTheCheckBoxes()
+        public void CopyGivesTheKeyToTheWallsOfTheSameTypeHiddenOnesOnlyWhenTickedAndKeepsTheCheckBoxes()
         {
             var app = TestHost.Assigned(1030);
+            using (var t = new Transaction(app.Doc(), "скрыть вручную")) { t.Start(); app.Doc().ActiveView.HideElements(new[] { new ElementId(1031) }); t.Commit(); }
             app.Select(1030);
+            app.Run(new CopyProperty(), f => { f.Find<CheckBox>("Включая скрытые элементы").Checked = false; f.Press("Да"); }, report => Assert.Contains("не найдены", report.Text()));
+            Assert.Null(app.Abc(1031));
             Assert.Equal(Result.Succeeded, app.Run(new CopyProperty(), f => { f.Find<CheckBox>("Включая скрытые элементы").Checked = true; f.Press("Да"); }, report => Assert.Contains("Установлено значение АВС", report.Text())));
             Assert.Equal(app.Abc(1030), app.Abc(1031));
             Assert.Null(app.Abc(1032));

@@ -43,9 +43,11 @@ namespace Autodesk.Revit.DB
         readonly Document doc;
         IEnumerable<Element> items;
         public FilteredElementCollector(Document document) { doc = document; items = document.Elements.Values; }
+        // the elements visible in the view: those hidden in it are left out
         public FilteredElementCollector(Document document, ElementId viewId) : this(document)
         {
-            items = items.Where(e => !(e is ElementType) && !(e is View) && e.Category != null && (e.Data["ViewId"] == null || e.Ref("ViewId") == viewId));
+            var view = (View)document.GetElement(viewId);
+            items = items.Where(e => !(e is ElementType) && !(e is View) && e.Category != null && (e.Data["ViewId"] == null || e.Ref("ViewId") == viewId) && !e.IsHidden(view));
         }
         public FilteredElementCollector(Document document, ICollection<ElementId> ids) : this(document)
         {

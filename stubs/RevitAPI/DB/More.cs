@@ -191,7 +191,7 @@ namespace Autodesk.Revit.UI
     public partial class TaskDialog : IDisposable
     {
         public bool TitleAutoPrefix { get; set; } = true;
-        public bool WasVerificationChecked() => false;
+        public bool WasVerificationChecked() => verificationChecked;
         public void Dispose() { }
     }
 }

@@ -139,10 +139,12 @@ namespace Autodesk.Revit.UI
     public enum TaskDialogResult { None = 0, Ok = 1, Cancel = 2, Retry = 4, Yes = 6, No = 7, Close = 8, CommandLink1 = 1001, CommandLink2 = 1002, CommandLink3 = 1003, CommandLink4 = 1004 }
     [Flags] public enum TaskDialogCommonButtons { None = 0, Ok = 1, Yes = 2, No = 4, Cancel = 8, Retry = 16, Close = 32 }
 
-    // Prints itself; answers with the next of the host's answers, else its default button.
+    // Prints itself; answers with the next of the host's answers (a button, and whether its verification box is ticked),
+    // else its default button.
     public partial class TaskDialog
     {
-        public static readonly Queue<TaskDialogResult> Answers = new Queue<TaskDialogResult>();
+        public static readonly Queue<(TaskDialogResult Button, bool Checked)> Answers = new Queue<(TaskDialogResult, bool)>();
+        bool verificationChecked;
         public static readonly List<string> Shown = new List<string>();
         public TaskDialog(string title) { Title = title; }
         public string Title { get; set; }
@@ -158,16 +160,17 @@ namespace Autodesk.Revit.UI
             var text = string.Join("\n", new[] { MainInstruction, MainContent, ExpandedContent }.Where(s => !string.IsNullOrEmpty(s)));
             return Answer(Title, text, DefaultButton != TaskDialogResult.None ? DefaultButton
                 : CommonButtons.HasFlag(TaskDialogCommonButtons.Ok) ? TaskDialogResult.Ok
-                : CommonButtons.HasFlag(TaskDialogCommonButtons.Yes) ? TaskDialogResult.Yes : TaskDialogResult.Close);
+                : CommonButtons.HasFlag(TaskDialogCommonButtons.Yes) ? TaskDialogResult.Yes : TaskDialogResult.Close, out verificationChecked);
         }
-        public static TaskDialogResult Show(string title, string text) => Answer(title, text, TaskDialogResult.Close);
+        public static TaskDialogResult Show(string title, string text) => Answer(title, text, TaskDialogResult.Close, out _);
         public static TaskDialogResult Show(string title, string text, TaskDialogCommonButtons buttons) =>
-            Answer(title, text, buttons.HasFlag(TaskDialogCommonButtons.Ok) ? TaskDialogResult.Ok : buttons.HasFlag(TaskDialogCommonButtons.Yes) ? TaskDialogResult.Yes : TaskDialogResult.Close);
-        static TaskDialogResult Answer(string title, string text, TaskDialogResult byDefault)
+            Answer(title, text, buttons.HasFlag(TaskDialogCommonButtons.Ok) ? TaskDialogResult.Ok : buttons.HasFlag(TaskDialogCommonButtons.Yes) ? TaskDialogResult.Yes : TaskDialogResult.Close, out _);
+        static TaskDialogResult Answer(string title, string text, TaskDialogResult byDefault, out bool ticked)
         {
-            var r = Answers.Count > 0 ? Answers.Dequeue() : byDefault;
+            var (r, c) = Answers.Count > 0 ? Answers.Dequeue() : (byDefault, false);
+            ticked = c;
             Shown.Add(title + ": " + text);
-            Console.WriteLine($"[TaskDialog] {title}: {text} -> {r}");
+            Console.WriteLine($"[TaskDialog] {title}: {text} -> {r}{(c ? "+checked" : "")}");
             return r;
         }
     }
