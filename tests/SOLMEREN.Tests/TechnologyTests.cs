@@ -44,7 +44,7 @@ namespace SOLMEREN.Tests
         public void CopyGivesTheKeyToTheWallsOfTheSameTypeHiddenOnesOnlyWhenTickedAndKeepsTheCheckBoxes()
         {
             var app = TestHost.Assigned(1030);
-            using (var t = new Transaction(app.Doc(), "скрыть вручную")) { t.Start(); app.Doc().ActiveView.HideElements(new[] { new ElementId(1031) }); t.Commit(); }
+            app.HideByHand(1031);
             app.Select(1030);
             app.Run(new CopyProperty(), f => { f.Find<CheckBox>("Включая скрытые элементы").Checked = false; f.Press("Да"); }, report => Assert.Contains("не найдены", report.Text()));
             Assert.Null(app.Abc(1031));

@@ -85,6 +85,11 @@ namespace SOLMEREN.Tests
         public static Element El(this UIApplication app, long id) => app.Doc().GetElement(new ElementId(id));
         public static string Abc(this UIApplication app, long id) => app.El(id).get_Parameter(ABC)?.AsString();
 
+        // the user hides an element in the active view by hand, not through an АВС command
+        public static void HideByHand(this UIApplication app, long id)
+        {
+            using (var t = new Transaction(app.Doc(), "скрыть вручную")) { t.Start(); app.Doc().ActiveView.HideElements(new[] { new ElementId(id) }); t.Commit(); }
+        }
         public static void Select(this UIApplication app, params long[] ids) =>
             app.ActiveUIDocument.Selection.SetElementIds(ids.Select(i => new ElementId(i)).ToList());
         public static void Pick(params long[][] picks)

@@ -37,7 +37,7 @@ namespace SOLMEREN.Tests
         {
             var app = TestHost.Assigned(1030);
             app.Run(new WithoutSOLMEREN());
-            using (var t = new Transaction(app.Doc(), "скрыть вручную")) { t.Start(); app.Doc().ActiveView.HideElements(new[] { new ElementId(1032) }); t.Commit(); }
+            app.HideByHand(1032);
             Assert.Equal(Result.Succeeded, app.Run(new ViewElements()));
             Assert.False(Hidden(app, 1030));
             Assert.True(Hidden(app, 1032));
@@ -49,7 +49,7 @@ namespace SOLMEREN.Tests
         {
             var app = TestHost.Assigned(1030);
             app.Run(new WithoutSOLMEREN());
-            using (var t = new Transaction(app.Doc(), "скрыть вручную")) { t.Start(); app.Doc().ActiveView.HideElements(new[] { new ElementId(1041) }); t.Commit(); }
+            app.HideByHand(1041);
             Assert.Equal(Result.Succeeded, app.Run(new ViewAllElements()));
             Assert.Empty(new FilteredElementCollector(app.Doc()).Where(e => e.IsHidden(app.Doc().ActiveView)));
             Assert.False(new HiddenElements().GetIsHidden(app.El(1030)));

@@ -191,7 +191,6 @@ namespace Autodesk.Revit.UI
     public partial class TaskDialog : IDisposable
     {
         public bool TitleAutoPrefix { get; set; } = true;
-        public bool WasVerificationChecked() => verificationChecked;
         public void Dispose() { }
     }
 }

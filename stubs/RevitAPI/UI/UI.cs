@@ -145,6 +145,7 @@ namespace Autodesk.Revit.UI
     {
         public static readonly Queue<(TaskDialogResult Button, bool Checked)> Answers = new Queue<(TaskDialogResult, bool)>();
         bool verificationChecked;
+        public bool WasVerificationChecked() => verificationChecked;
         public static readonly List<string> Shown = new List<string>();
         public TaskDialog(string title) { Title = title; }
         public string Title { get; set; }
