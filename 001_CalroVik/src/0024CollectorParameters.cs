@@ -132,6 +132,7 @@ namespace SOLMEREN {
 
                     tEXT += "\r\n";
                 } catch (Exception e) {
+                    return -1;
                 }
             }
 
@@ -296,7 +297,7 @@ namespace SOLMEREN {
 
                             FailureHandlingOptions failOpt = tr.GetFailureHandlingOptions();
                             tr.SetFailureHandlingOptions(failOpt.SetClearAfterRollback(true));
-                            tr.Commit();
+                            tr.RollBack();
                             return floorSquare;
                         }
                     }
@@ -312,8 +313,10 @@ namespace SOLMEREN {
             using (Transaction tr = new Transaction(wall.Document)) {
                 tr.Start("Временное копирование");
                 Wall copyWall = CopyWall(wall);
+                if (copyWall == null)
+                    return -1;
                 copyWall.Location.Move(new XYZ(0, 0, 10));
-                tr.Commit();
+                tr.RollBack();
 
 
                 wall.Document.Regenerate();
@@ -484,7 +487,7 @@ namespace SOLMEREN {
                     CurveArray curveList = GetCurveArrayFromEdgeArary(pFace.EdgeLoops.get_Item(maxLoopEdgeIndex));
                     int j2 = 0;
                     List<Curve> borderCurveList = new List<Curve>();
-                    while (curveList.get_Item(j2) != null) {
+                    while (j2 < curveList.Size) {
                         borderCurveList.Add(curveList.get_Item(j2));
                         j2++;
                     }
