@@ -149,7 +149,7 @@ namespace SOLMEREN
                     if (s.Contains("{делить}"))
                     {
                         var z = s.Replace("{делить}", "").Replace("{сумма}", "");
-                        return string.Empty;
+                        return z.Trim();
                     }
                 }
             return parameter;
@@ -189,7 +189,7 @@ namespace SOLMEREN
             char m = '\n';
             if (!String.IsNullOrEmpty(str))
                 return str.Split(m);
-            return null;
+            return new string[0];
         }
         public static string GetUserParameterForExport(Element elem, string p, string sb_exist)
         {
@@ -309,6 +309,11 @@ namespace SOLMEREN
                         {
                             s = s.Replace("{делить}", "").Trim();
                             s = s.Replace("{Делить}", "").Trim();
+                        }
+                        if (s.ToLower().Contains("{сумма}"))
+                        {
+                            s = s.Replace("{сумма}", "").Trim();
+                            s = s.Replace("{Сумма}", "").Trim();
                         }
                          if (s.ToLower().Contains("{примечание}"))
                          {
@@ -493,7 +498,7 @@ namespace SOLMEREN
                                         }
                                         else
                                         {
-                                            valueNP = d;
+                                            valueStr = Math.Round(d, 6).ToString();
                                         }
                                     }
                                 }
@@ -505,7 +510,11 @@ namespace SOLMEREN
                                 {
                                     if (valueStr != "0")
                                     {
-                                        valueStr.IndexOf('\n');
+                                        int indexnn = valueStr.IndexOf('\n');
+                                        if (indexnn != -1)
+                                        {
+                                            valueStr = valueStr.Remove(indexnn);
+                                        }
                                         valueStr = valueStr.Replace(".", ",");
                                     }
                                 }
@@ -665,7 +674,6 @@ namespace SOLMEREN
                             word = word && ParserCoeff(parameter, value);
                         }
                         rule = j.ToString();
-                        i++;
                         parameter = string.Empty;
                     }    
                     if (j == '~')
@@ -742,6 +750,8 @@ namespace SOLMEREN
             int indexSignal;
             string checkedANumericValue;
             double numCheckedValue, numConditionValueS;
+            if (string.IsNullOrEmpty(checkedValueS))
+                return false;
             if ((indexSignal = conditionString.IndexOf(">=")) > -1)
             {
                 checkedANumericValue = conditionString.Substring(indexSignal + 2, conditionString.Length - indexSignal - 2);

@@ -37,6 +37,30 @@ namespace SOLMEREN.Tests
         }
 
         [Fact]
+        public void RecomposerExportDropsAnUnmetCoefficientAndTakesAnEmptyUserParameterFile()
+        {
+            var app = TestHost.Changed(m =>
+            {
+                foreach (var (id, rule) in new[] { (1030, "Класс>3~1,5"), (1031, "Толщина>300~2") })
+                    TestHost.Element(m, id)["Entities"] = new Newtonsoft.Json.Linq.JArray(new Newtonsoft.Json.Linq.JObject { ["Schema"] = "b77287cd-bb06-47ac-88e0-717d5412f934",
+                        ["Fields"] = new Newtonsoft.Json.Linq.JObject { ["SOLMEREN"] = "?ФЕР06*Стена т.'RVT_Толщина.[" + rule + "]' мм*#" + id + "#@" } });
+            });
+            var file = Fresh("coeff.rcfr");
+            var answer = Fresh("save-answer.txt");
+            File.WriteAllText(answer, file);
+            Environment.SetEnvironmentVariable("SOLMEREN_SAVE_ANSWER", answer);
+            var userParams = Fresh("user-params-empty.txt");
+            File.WriteAllText(userParams, "");
+            using (var t = new Transaction(app.Doc(), "параметры")) { t.Start(); new UserParamsStorage(app.Doc()).Write(userParams); t.Commit(); }
+            app.Select(1030, 1031);
+            TaskDialog.Answers.Enqueue((TaskDialogResult.Yes, false));
+            app.Run(new ExportAlias(), f => { }, f => { });
+            var items = new XmlDocument { InnerXml = File.ReadAllText(file) }.SelectNodes("//SourceInformation/Data/Item");
+            Assert.Equal(2, items.Count);
+            Assert.Equal("?ФЕР06*Стена т.'200' мм*", items[1].Attributes["Code"].Value);
+        }
+
+        [Fact]
         public void ExportWithoutPropertyWritesEveryElementWithItsParameters()
         {
             var app = TestHost.Open();

@@ -41,10 +41,11 @@ namespace SOLMEREN.Tests
         {
             var app = TestHost.Open();
             var file = TestHost.Temp("user-params.txt");
-            File.WriteAllText(file, "Марка\n");
+            File.WriteAllText(file, "Марка\nДлина стержня{сумма}\n");
             Assert.Equal(Result.Succeeded, app.Run(new UserParams(), f => f.ChooseFile(file), f => { }));
             Assert.Equal(file, new UserParamsStorage(app.Doc()).Read());
             Assert.Contains("\nМарка=С-1", Class1.CollectParametersForSOLMEREN(new ExternalCommandData { Application = app }, app.El(1030), false, "", Class1.Action.set));
+            Assert.Contains("\nДлина стержня=2900", Class1.CollectParametersForSOLMEREN(new ExternalCommandData { Application = app }, app.El(1060), false, "", Class1.Action.set));
         }
     
         [Theory]

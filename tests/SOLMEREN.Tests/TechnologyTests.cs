@@ -75,6 +75,29 @@ namespace SOLMEREN.Tests
         }
 
         [Fact]
+        public void AssignShowsTheHostsRebarsSplitByTheMarkedParameterWithTheirVariants()
+        {
+            var app = TestHost.Changed(m =>
+            {
+                var bar = TestHost.Element(m, 1060);
+                ((Newtonsoft.Json.Linq.JArray)bar["Parameters"]).Add(new Newtonsoft.Json.Linq.JObject { ["Name"] = "Марка", ["Value"] = "К-1" });
+                ((Newtonsoft.Json.Linq.JArray)bar["Parameters"]).Add(new Newtonsoft.Json.Linq.JObject { ["Name"] = "Комментарии", ["Value"] = "Хомуты\nшаг=200" });
+                var other = (Newtonsoft.Json.Linq.JObject)bar.DeepClone();
+                other["Id"] = 1061;
+                other["Parameters"].First(p => (string)p["Name"] == "Длина стержня")["Value"] = 3100;
+                bar.AddAfterSelf(other);
+            });
+            var file = TestHost.Temp("user-params-rebar.txt");
+            System.IO.File.WriteAllText(file, "Марка{делить}\nДлина стержня\nКомментарии\n");
+            using (var t = new Transaction(app.Doc(), "параметры")) { t.Start(); new UserParamsStorage(app.Doc()).Write(file); t.Commit(); }
+            var part = Assert.Single(Assert.Single(new RebarParts(app.El(1030)).JsonRebars).Parts);
+            Assert.Equal("Марка = К-1", part.Name);
+            Assert.Contains(part.Attributes, a => a.Name == "Длина стержня" && a.Value == "варианты");
+            Assert.Contains(part.Attributes, a => a.Name == "Комментарии" && a.Value == "Хомуты");
+            Assert.DoesNotContain(part.Attributes, a => a.Name == "шаг");
+        }
+
+        [Fact]
         public void MarkAsAssignedStoresTheMarkOnTheSelectedElements()
         {
             var app = TestHost.Open();
