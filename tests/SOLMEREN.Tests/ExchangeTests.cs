@@ -37,6 +37,30 @@ namespace SOLMEREN.Tests
         }
 
         [Fact]
+        public void RecomposerExportFillsTheKeyOfAStackedWallsLayerWithTheLayersValue()
+        {
+            var app = TestHost.Changed(m =>
+            {
+                var elements = (Newtonsoft.Json.Linq.JArray)m["Elements"];
+                elements.Add(Newtonsoft.Json.Linq.JObject.Parse("{'Id': 1090, 'Class': 'Wall', 'Category': 'OST_StackedWalls', 'Name': 'Стена составная', 'LevelId': 1001, 'Box': [0, 7750, 0, 6000, 8250, 3000], " +
+                    "'Entities': [{'Schema': 'b77287cd-bb06-47ac-88e0-717d5412f934', 'Fields': {'SOLMEREN': \"?ФЕР08-02*Кладка стен т.'RVT_Толщина базового слоя' мм*#101#@\"}}]}"));
+                var member = (Newtonsoft.Json.Linq.JObject)TestHost.Element(m, 1032).DeepClone();
+                member["Id"] = 1091;
+                member["StackedWallOwnerId"] = 1090;
+                elements.Add(member);
+            });
+            var file = Fresh("stacked.rcfr");
+            var answer = Fresh("save-answer-stacked.txt");
+            File.WriteAllText(answer, file);
+            Environment.SetEnvironmentVariable("SOLMEREN_SAVE_ANSWER", answer);
+            app.Select(1090);
+            TaskDialog.Answers.Enqueue((TaskDialogResult.Yes, false));
+            app.Run(new ExportAlias(), f => { }, f => { });
+            var item = new XmlDocument { InnerXml = File.ReadAllText(file) }.SelectSingleNode("//SourceInformation/Data/Item[@ID='1090']");
+            Assert.Equal("?ФЕР08-02*Кладка стен т.'380' мм*", item.Attributes["Code"].Value);
+        }
+
+        [Fact]
         public void ExportWithoutPropertyWritesEveryElementWithItsParameters()
         {
             var app = TestHost.Open();
@@ -44,6 +68,28 @@ namespace SOLMEREN.Tests
             Assert.Equal(Result.Succeeded, app.Run(new LoadAllElementsParametersXML_All(), f => f.ChooseFile(file)));
             var item = new XmlDocument { InnerXml = File.ReadAllText(file) }.SelectSingleNode("//Category[@Name='Стены']//Item[@Id='1032']");
             Assert.Contains("Толщина базового слоя=380", item.Attributes["Parameters"].Value);
+        }
+
+        [Fact]
+        public void ExportWithoutPropertyWritesEveryLineOfAWallPartWithoutAreaAndOfAFoundationWithoutWidth()
+        {
+            var app = TestHost.Changed(m =>
+            {
+                var elements = (Newtonsoft.Json.Linq.JArray)m["Elements"];
+                elements.Add(Newtonsoft.Json.Linq.JObject.Parse("{'Id': 1070, 'Class': 'Part', 'Category': 'OST_Parts', 'Name': 'Часть', 'LevelId': 1001, 'SourceIds': [1030], 'Box': [0, -100, 0, 3000, 100, 3000]}"));
+                elements.Add(Newtonsoft.Json.Linq.JObject.Parse("{'Id': 1080, 'Class': 'FamilySymbol', 'Category': 'OST_StructuralFoundation', 'Name': 'ФМ-1', 'FamilyName': 'Фундамент столбчатый'}"));
+                elements.Add(Newtonsoft.Json.Linq.JObject.Parse("{'Id': 1081, 'Class': 'FamilyInstance', 'Category': 'OST_StructuralFoundation', 'Name': 'ФМ-1', 'TypeId': 1080, 'LevelId': 1001, 'Box': [0, 0, -900, 1200, 1200, 0], " +
+                    "'Parameters': [{'Name': 'Высота', 'Value': 900, 'Unit': 'mm'}]}"));
+            });
+            var file = Fresh("all-parts.xml");
+            Assert.Equal(Result.Succeeded, app.Run(new LoadAllElementsParametersXML_All(), f => f.ChooseFile(file)));
+            var xml = new XmlDocument { InnerXml = File.ReadAllText(file) };
+            var part = xml.SelectSingleNode("//Item[@Id='1070']").Attributes["Parameters"].Value;
+            Assert.Contains("Наличие проемов=Нет", part);
+            Assert.Contains("Количество=1", part);
+            var foundation = xml.SelectSingleNode("//Item[@Id='1081']").Attributes["Parameters"].Value;
+            Assert.Contains("Высота=900", foundation);
+            Assert.Contains("Количество=1", foundation);
         }
 
         [Fact]

@@ -192,17 +192,17 @@ namespace SOLMEREN
             int intCount = StrIdent.Count();
             for (int i = 1; i <= intCount; i++)
             {
-                int position = StrIdent[i].IndexOf("=");
+                int position = StrIdent[i - 1].IndexOf("=");
                 if (position != -1)
                 {
-                    StrParameter[i - 1] = StrIdent[i].Remove(position);
-                    if (i < intCount - 1
+                    StrParameter[i - 1] = StrIdent[i - 1].Remove(position);
+                    if (i < intCount
                         && !sub_str.Contains("RVT_" + StrParameter[i - 1]))
                         continue;
 
-                    if (i == intCount - 1 && !sub_str.Contains("RVT_" + StrParameter[i - 1]))
+                    if (i == intCount && !sub_str.Contains("RVT_" + StrParameter[i - 1]))
                         break;
-                    StrValue[i - 1] = StrIdent[i].Remove(0, position + 1);
+                    StrValue[i - 1] = StrIdent[i - 1].Remove(0, position + 1);
                     if (StrParameter[i - 1].ToLower() != "код изделия")
                         StrValue[i - 1] = StrValue[i - 1].Replace(".", ",");
                     StrValue[i - 1] = StrValue[i - 1].Replace("***", "=");
@@ -223,7 +223,7 @@ namespace SOLMEREN
                     pos = sub_str_work.IndexOf("#");
                     if (pos != -1)
                         sub_str_work = sub_str_work.Remove(pos);
-                    if (i == StrIdent.Count() - 1 && (sub_str_work.Contains("RVT")))
+                    if (i == StrIdent.Count() && (sub_str_work.Contains("RVT")))
                      {
                          Err = "\r\n" + Class1.Show_Name_Family_Full(elm)
                                 + " ID= " + elm.Id + "  " + sub_str;

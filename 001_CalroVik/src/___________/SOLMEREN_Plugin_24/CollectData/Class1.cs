@@ -354,7 +354,8 @@ namespace SOLMEREN
                         }
                     }
 
-                    mass_armatura2 = elem.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble() * Math.Pow(footToM, 2);
+                    if (elem.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED) != null)
+                        mass_armatura2 = elem.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble() * Math.Pow(footToM, 2);
 
                     if (square2 != 0)
                     {
@@ -387,7 +388,7 @@ namespace SOLMEREN
                             else
                                 result.Append(((Wall)elem).FindInserts(true, true, true, true).Count()+"&*");
                         }
-                        var plmax = Area_formwork.AsDouble();
+                        var plmax = Area_formwork != null ? Area_formwork.AsDouble() : 0;
                         s1 = Math.Round(plmax * sqFootToM, 6);
                         result.Append("\nПлощадь конструкций опалубки нетто=");
                         if (Area_formwork2 != null)
@@ -867,7 +868,7 @@ namespace SOLMEREN
                     {
                         result.Append(Math.Round(width_found.AsDouble() * footToM * 1000, 6));
                     }
-                    else
+                    else if (floor != null && floor.get_Parameter(BuiltInParameter.FLOOR_ATTR_THICKNESS_PARAM) != null)
                     {
                         result.Append(Math.Round(floor.get_Parameter(BuiltInParameter.FLOOR_ATTR_THICKNESS_PARAM).AsDouble() * footToM * 1000, 6));
                     }
