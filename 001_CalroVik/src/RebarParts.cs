@@ -42,8 +42,8 @@ namespace SOLMEREN
             countRebar = countList;
             var listRebarJson = new Parts_[countList];
             int count = 0;
-            ListGroup.Sort((GroupRebar a, GroupRebar b) => a.name.CompareTo(b.name));
-            foreach (GroupRebar rebarGroup in ListGroup)
+            ListGroup?.Sort((GroupRebar a, GroupRebar b) => a.name.CompareTo(b.name));
+            foreach (GroupRebar rebarGroup in ListGroup ?? new List<GroupRebar>())
             {
                 Element elem1 = doc.GetElement(rebarGroup.firstId);
                 if (!string.IsNullOrEmpty(parameterName))
@@ -623,7 +623,7 @@ namespace SOLMEREN
                                 ElementId typeId = fabricSheet.GetTypeId();
                                 FabricSheetType fabricSheetType = doc.GetElement(typeId) as FabricSheetType;
                                 FabricWireType fabricWireType = doc.GetElement(fabricSheetType.MajorDirectionWireType) as FabricWireType;
-                                _ = fabricWireType.WireDiameter;
+                                stringBuilder.Append(fabricWireType.WireDiameter * 304.8);
                             }
                         }
                     }

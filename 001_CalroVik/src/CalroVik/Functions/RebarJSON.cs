@@ -111,7 +111,7 @@ namespace SOLMEREN
             double mass1m = 0;
             if (Class1.uslovie(par))
             {
-                double m1 = par.AsDouble();
+                double m1 = Class1.FootToMetresMM(par, true);
                 if (m1 != 0)
                 {
                     mass1m = Math.Round(m1, 6);

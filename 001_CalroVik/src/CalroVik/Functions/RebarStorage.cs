@@ -35,7 +35,7 @@ namespace SOLMEREN
             try
             {
                 SchemaBuilder schemaBuilder = new SchemaBuilder(schemaId);
-                Transaction tx = new Transaction(elem.Document, "Добавление арматуры");
+                using Transaction tx = new Transaction(elem.Document, "Добавление арматуры");
                 tx.Start();
                 schemaBuilder.SetReadAccessLevel(AccessLevel.Public);
                 Schema schema = GetSOLMEREN();
