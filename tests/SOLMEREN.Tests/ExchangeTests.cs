@@ -78,11 +78,7 @@ namespace SOLMEREN.Tests
         public void CostImportSetsTheEstimateCostsAndClearingRemovesThem()
         {
             var app = TestHost.Open();
-            var file = Fresh("cost.rcfx");
-            File.WriteAllText(file, "<Root><SourceInformation><Data>" +
-                "<Item LevelType=\"5\" BIM_ID=\"1030\" EstimLink=\"E1\" Volume=\"2.5\"/><Item LevelType=\"5\" BIM_ID=\"1030\" EstimLink=\"E2\" Volume=\"1\"/>" +
-                "<Item LevelType=\"5\" BIM_ID=\"1031\" EstimLink=\"E1\" Volume=\"5\"/></Data></SourceInformation>" +
-                "<EstimateInformation><Item ID=\"E1\" Volume=\"10\" Cost=\"1000.50\"/><Item ID=\"E2\" Volume=\"4\" Cost=\"400\"/></EstimateInformation></Root>");
+            var file = CostFile();
             app.Run(new CostExecute(), f => f.ChooseFile(file), f => { });
             Assert.Equal(350.125, app.El(1030).get_Parameter(Cost).AsDouble(), 6);
             Assert.Equal(500.25, app.El(1031).get_Parameter(Cost).AsDouble(), 6);
@@ -91,6 +87,48 @@ namespace SOLMEREN.Tests
             app.Run(new CostClearExecute());
             Assert.Equal(0, app.El(1030).get_Parameter(Cost).AsDouble());
             Assert.Equal(500.25, app.El(1031).get_Parameter(Cost).AsDouble(), 6);
+        }
+
+        static string CostFile()
+        {
+            var file = Fresh("cost.rcfx");
+            File.WriteAllText(file, "<Root><SourceInformation><Data>" +
+                "<Item LevelType=\"5\" BIM_ID=\"1030\" EstimLink=\"E1\" Volume=\"2.5\"/><Item LevelType=\"5\" BIM_ID=\"1030\" EstimLink=\"E2\" Volume=\"1\"/>" +
+                "<Item LevelType=\"5\" BIM_ID=\"1031\" EstimLink=\"E1\" Volume=\"5\"/></Data></SourceInformation>" +
+                "<EstimateInformation><Item ID=\"E1\" Volume=\"10\" Cost=\"1000.50\"/><Item ID=\"E2\" Volume=\"4\" Cost=\"400\"/></EstimateInformation></Root>");
+            return file;
+        }
+
+        [Fact]
+        public void CostImportUnderACultureWithADecimalPointReadsTheSameCosts()
+        {
+            var app = TestHost.Open();
+            var file = CostFile();
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+            try { app.Run(new CostExecute(), f => f.ChooseFile(file), f => { }); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("ru-RU"); }
+            Assert.Equal(350.125, app.El(1030).get_Parameter(Cost).AsDouble(), 6);
+            Assert.Equal(500.25, app.El(1031).get_Parameter(Cost).AsDouble(), 6);
+        }
+
+        [Fact]
+        public void CostImportAddsAMissingCostDefinitionToTheSharedParameterFileAndKeepsTheOthers()
+        {
+            var shared = Path.Combine(Path.GetDirectoryName(typeof(CostExecute).Assembly.Location), "SharedParams.txt");
+            var original = File.ReadAllText(shared);
+            try
+            {
+                File.WriteAllLines(shared, Array.FindAll(File.ReadAllLines(shared), l => !l.Contains(Cost.ToString())));
+                var app = TestHost.Open();
+                var file = CostFile();
+                app.Run(new CostExecute(), f => f.ChooseFile(file), f => { });
+                Assert.Equal(350.125, app.El(1030).get_Parameter(Cost).AsDouble(), 6);
+                var text = File.ReadAllText(shared);
+                Assert.Contains("GROUP\t1\tSOLMEREN_Parameters", text);
+                Assert.Contains(TestHost.ABC.ToString(), text);
+                Assert.Contains(Cost.ToString(), text);
+            }
+            finally { File.WriteAllText(shared, original); }
         }
     }
 }

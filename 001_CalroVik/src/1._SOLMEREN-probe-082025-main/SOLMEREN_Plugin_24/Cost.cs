@@ -605,7 +605,7 @@ namespace SOLMEREN
                         {
                             double coefficient = volumeItem / volumeEstimate;
 
-                            double costEstimate = Convert.ToDouble(attrCol.GetNamedItem("Cost").Value.Replace('.', ','));
+                            double costEstimate = Class1.ConvertToDoubleSeparator(attrCol.GetNamedItem("Cost").Value, separator, new NumberFormatInfo());
                             tempInt = coefficient * costEstimate;
                             return tempInt;
                         }
@@ -680,11 +680,11 @@ namespace SOLMEREN
 
             if (def == null)
             {
-                using (StreamWriter stream = new StreamWriter(sharedParametersPath))
+                using (StreamWriter stream = new StreamWriter(sharedParametersPath, true))
                 {
                     stream.WriteLine(stringSharedParams);
-                    def = dg.Definitions[kSharedParams];
                 }
+                def = doc.Application.OpenSharedParameterFile().Groups[kSharedParamsGroupSOLMEREN].Definitions[kSharedParams];
             }
 
 
