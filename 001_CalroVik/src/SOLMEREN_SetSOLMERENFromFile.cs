@@ -62,11 +62,11 @@ namespace SOLMEREN
                 List<ElementId> alreadyHide = new List<ElementId>();
                 IntPtr h = Process.GetCurrentProcess().MainWindowHandle;
                 int count = 0;
-                Transaction t = new Transaction(doc, "Импорт свойств");
+                using Transaction t = new Transaction(doc, "Импорт свойств");
                 t.Start();
                 int a = 0;
 
-                StreamReader reader = new StreamReader(filePath, Encoding.Default);
+                using StreamReader reader = new StreamReader(filePath, Encoding.Default);
                 string firstStr = reader.ReadLine();
                 if (firstStr == "Экземпляр")
                 {
@@ -276,6 +276,7 @@ namespace SOLMEREN
                                         {
                                             List<ElementId> fromStackWall = DuplicateSOLMEREN.ChekParameterForStackedWallForImportByType(commandData, solmerenChecked, listCommonIds, out stringError);
                                             listWithNotAddingSOLMEREN.AddRange(fromStackWall);
+                                            listSucsessed = fromStackWall;
 
 
                                             sb_fail.Append(stringError);

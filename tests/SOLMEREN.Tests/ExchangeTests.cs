@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace SOLMEREN.Tests
@@ -72,6 +73,62 @@ namespace SOLMEREN.Tests
             app.Run(new SetSOLMERENFromFile(), f => f.ChooseFile(file), f => report = f.Text(), f => { });
             Assert.StartsWith("Не получилось установить свойство АВС", report);
             Assert.Equal("\nСтены", app.Abc(1030));
+        }
+
+        [Fact]
+        public void ImportByIdReportsALineWithAnIdThatIsNoNumberAndGoesOn()
+        {
+            var app = TestHost.Open();
+            var file = Fresh("bad-id.txt");
+            File.WriteAllText(file, "Экземпляр\n1O31?ФЕР01*Опечатка*#1031#@\n1030?ФЕР06*Стены*#1030#@");
+            string report = null;
+            Assert.Equal(Result.Succeeded, app.Run(new SetSOLMERENFromFile(), f => f.ChooseFile(file), f => report = f.Text(), f => { }));
+            Assert.StartsWith("Не получилось установить свойство АВС", report);
+            Assert.Equal("\nСтены", app.Abc(1030));
+            Assert.True(string.IsNullOrEmpty(app.Abc(1031)));
+        }
+
+        // a stacked wall of one member of the brick wall type
+        static void StackedWall(JObject m)
+        {
+            var member = (JObject)TestHost.Element(m, 1032).DeepClone();
+            member["Id"] = 2002; member["StackedWallOwnerId"] = 2000;
+            ((JArray)m["Elements"]).Add(JObject.Parse("{Id: 2001, Class: 'WallType', Category: 'OST_StackedWalls', Name: 'Составная стена', Kind: 'Stacked'}"));
+            ((JArray)m["Elements"]).Add(JObject.Parse("{Id: 2000, Class: 'Wall', Category: 'OST_StackedWalls', Name: 'Составная стена', TypeId: 2001, LevelId: 1001, Box: [0, 3750, 0, 6000, 4250, 3000]}"));
+            ((JArray)m["Elements"]).Add(member);
+        }
+
+        [Fact]
+        public void ImportByTypeChecksTheFirstCollectedParameterOfAStackedWall()
+        {
+            var app = TestHost.Changed(StackedWall);
+            var file = Fresh("stacked.txt");
+            File.WriteAllText(file, "Тип\n2001?ФЕР08-02-001*Кладка т.'RVT_Толщина базового слоя' мм*#1021#@");
+            string done = null;
+            Assert.Equal(Result.Succeeded, app.Run(new SetSOLMERENFromFile(), f => f.ChooseFile(file), f => done = f.Text()));
+            Assert.StartsWith("Установлено значение АВС для  1 ", done);
+            Assert.Contains("ФЕР08-02-001", new SOLMERENForDataStorage().GetTextSOLMEREN(app.El(2000)));
+        }
+
+        [Fact]
+        public void ImportByTypeDoesNotTakeAParameterWhoseNameOnlyEndsAnother()
+        {
+            var app = TestHost.Changed(m =>
+            {
+                foreach (var w in new[] { 1030, 1031 })
+                    foreach (var p in TestHost.Element(m, w)["Parameters"])
+                        if ((string)p["Name"] == "Марка") p["Name"] = "ADSK_Марка";
+            });
+            var userParams = Fresh("adsk-params.txt");
+            File.WriteAllText(userParams, "ADSK_Марка\n");
+            app.Run(new UserParams(), f => f.ChooseFile(userParams), f => { });
+            var file = Fresh("mark.txt");
+            File.WriteAllText(file, "Тип\n1020?ФЕР06*Стена марки 'RVT_Марка'*#1030#@");
+            string report = null;
+            app.Run(new SetSOLMERENFromFile(), f => f.ChooseFile(file), f => report = f.Text(), f => { });
+            Assert.StartsWith("Не получилось установить свойство АВС", report);
+            Assert.True(string.IsNullOrEmpty(app.Abc(1030)));
+            Assert.True(string.IsNullOrEmpty(app.Abc(1031)));
         }
 
         [Fact]

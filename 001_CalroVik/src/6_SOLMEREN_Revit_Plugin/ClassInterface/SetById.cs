@@ -93,7 +93,13 @@ namespace SOLMEREN
                 }
 
                 string elementId = readLine.Substring(0, index);
-                ElementId elId = new ElementId(Convert.ToInt32(elementId.Trim()));
+                int intId;
+                if (!int.TryParse(elementId.Trim(), out intId))
+                {
+                    sbError.Append("\n" + elementId + " :  Неправильный формат");
+                    continue;
+                }
+                ElementId elId = new ElementId(intId);
                 if (setOfId.Contains<ElementId>(elId))
                 {
                     string rawValueSOLMEREN = readLine.Substring(index + 1);
@@ -198,7 +204,7 @@ namespace SOLMEREN
                 }
 
                 int index = str.IndexOf("RVT"); // Знак подстроки, после которого идет значения RVT-Параметра
-                if (index != -1)
+                if (index != -1 && str.Length >= index + 4)
                 {
                     string strValue = str.Remove(0, index + 4);
                     int indexDot = strValue.LastIndexOf(".");

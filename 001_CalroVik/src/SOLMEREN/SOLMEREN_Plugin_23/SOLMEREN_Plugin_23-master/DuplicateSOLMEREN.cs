@@ -203,8 +203,8 @@ namespace SOLMEREN
                         param = CollectParam(cD, EachElement, Class1.Action.copy);
                         if (string.IsNullOrEmpty(param))
                         {
-                            list = null;
-                            return err.Append(EachElement.Id.ToString() + ": нет параметров");
+                            err.Append("\n" + EachElement.Id.ToString() + ": нет параметров");
+                            continue;
                         }
 
                         foreach (var eachParamEx in this.parametersExample)
@@ -706,8 +706,8 @@ namespace SOLMEREN
                         param = CollectParam(cD, EachElement, Class1.Action.copy);
                         if (string.IsNullOrEmpty(param))
                         {
-                            list = null;
-                            return err.Append(EachElement.Id.ToString() + ": нет параметров");
+                            err.Append("\n" + EachElement.Id.ToString() + ": нет параметров");
+                            continue;
                         }
 
                         foreach (var eachParamEx in this.parametersExample)
@@ -721,7 +721,7 @@ namespace SOLMEREN
                                     {
 
                                         string sp = "\n" + param;
-                                        bool a = sp.Contains(_params.Trim() + "=");
+                                        bool a = sp.Contains("\n" + _params.Trim() + "=");
                                         bool b = sp.Contains("\n" + _params + "=\n");
                                         if (!a || b)
                                         {
@@ -1040,6 +1040,14 @@ namespace SOLMEREN
                     {
                         elId = eachParamSolmeren.Substring(firstind + 2, lastind - firstind - 2);
                     }
+                    else
+                    {
+                        err.Append(Environment.NewLine);
+                        err.Append(wallSt.Id?.ToString() + ":");
+                        err.Append("Неправильный формат строки:\n");
+                        err.Append(eachParamSolmeren);
+                        continue;
+                    }
                     string elemDigit = Class1.Only_Digital(elId);
                     string param = string.Empty;
                     if (elemDigit.Length > 3)
@@ -1065,7 +1073,7 @@ namespace SOLMEREN
                     bool isParams0 = true;
                     foreach (string _params in parametersExample.Params)
                     {
-                        if (!param.Contains("\n" + _params + "=") || param.Contains("\n" + _params + "=\n"))
+                        if (!("\n" + param).Contains("\n" + _params + "=") || ("\n" + param).Contains("\n" + _params + "=\n"))
                         {
                             err.Append(Environment.NewLine);
                             err.Append(el.Id?.ToString() + ":");
@@ -1212,7 +1220,7 @@ namespace SOLMEREN
                         bool isParams0 = true;
                         foreach (string _params in eachParamSolmeren.Params)
                         {
-                            if (!param.Contains("\n" + _params + "=") || param.Contains("\n" + _params + "=\n"))
+                            if (!("\n" + param).Contains("\n" + _params + "=") || ("\n" + param).Contains("\n" + _params + "=\n"))
                             {
                                 err.Append(Environment.NewLine);
                                 err.Append(el.Id?.ToString() + ":");
@@ -1276,7 +1284,7 @@ namespace SOLMEREN
                     }
 
                     int index0 = strParam.IndexOf("RVT");
-                    if (index0 != -1)
+                    if (index0 != -1 && strParam.Length >= index0 + 4)
                     {
                         string parameterEach = strParam.Remove(0, index0 + 4);
                         if (parameterEach.Contains("."))
