@@ -3,6 +3,7 @@ using System.IO;
 using System.Xml;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace SOLMEREN.Tests
@@ -145,14 +146,66 @@ namespace SOLMEREN.Tests
         }
 
         [Fact]
+        public void ImportByIdReportsALineWithAnIdThatIsNoNumberAndGoesOn()
+        {
+            var app = TestHost.Open();
+            var file = Fresh("bad-id.txt");
+            File.WriteAllText(file, "Экземпляр\n1O31?ФЕР01*Опечатка*#1031#@\n1030?ФЕР06*Стены*#1030#@");
+            string report = null;
+            Assert.Equal(Result.Succeeded, app.Run(new SetSOLMERENFromFile(), f => f.ChooseFile(file), f => report = f.Text(), f => { }));
+            Assert.StartsWith("Не получилось установить свойство АВС", report);
+            Assert.Equal("\nСтены", app.Abc(1030));
+            Assert.True(string.IsNullOrEmpty(app.Abc(1031)));
+        }
+
+        // a stacked wall of one member of the brick wall type
+        static void StackedWall(JObject m)
+        {
+            var member = (JObject)TestHost.Element(m, 1032).DeepClone();
+            member["Id"] = 2002; member["StackedWallOwnerId"] = 2000;
+            ((JArray)m["Elements"]).Add(JObject.Parse("{Id: 2001, Class: 'WallType', Category: 'OST_StackedWalls', Name: 'Составная стена', Kind: 'Stacked'}"));
+            ((JArray)m["Elements"]).Add(JObject.Parse("{Id: 2000, Class: 'Wall', Category: 'OST_StackedWalls', Name: 'Составная стена', TypeId: 2001, LevelId: 1001, Box: [0, 3750, 0, 6000, 4250, 3000]}"));
+            ((JArray)m["Elements"]).Add(member);
+        }
+
+        [Fact]
+        public void ImportByTypeChecksTheFirstCollectedParameterOfAStackedWall()
+        {
+            var app = TestHost.Changed(StackedWall);
+            var file = Fresh("stacked.txt");
+            File.WriteAllText(file, "Тип\n2001?ФЕР08-02-001*Кладка т.'RVT_Толщина базового слоя' мм*#1021#@");
+            string done = null;
+            Assert.Equal(Result.Succeeded, app.Run(new SetSOLMERENFromFile(), f => f.ChooseFile(file), f => done = f.Text()));
+            Assert.StartsWith("Установлено значение АВС для  1 ", done);
+            Assert.Contains("ФЕР08-02-001", new SOLMERENForDataStorage().GetTextSOLMEREN(app.El(2000)));
+        }
+
+        [Fact]
+        public void ImportByTypeDoesNotTakeAParameterWhoseNameOnlyEndsAnother()
+        {
+            var app = TestHost.Changed(m =>
+            {
+                foreach (var w in new[] { 1030, 1031 })
+                    foreach (var p in TestHost.Element(m, w)["Parameters"])
+                        if ((string)p["Name"] == "Марка") p["Name"] = "ADSK_Марка";
+            });
+            var userParams = Fresh("adsk-params.txt");
+            File.WriteAllText(userParams, "ADSK_Марка\n");
+            app.Run(new UserParams(), f => f.ChooseFile(userParams), f => { });
+            var file = Fresh("mark.txt");
+            File.WriteAllText(file, "Тип\n1020?ФЕР06*Стена марки 'RVT_Марка'*#1030#@");
+            string report = null;
+            app.Run(new SetSOLMERENFromFile(), f => f.ChooseFile(file), f => report = f.Text(), f => { });
+            Assert.StartsWith("Не получилось установить свойство АВС", report);
+            Assert.True(string.IsNullOrEmpty(app.Abc(1030)));
+            Assert.True(string.IsNullOrEmpty(app.Abc(1031)));
+        }
+
+        [Fact]
         public void CostImportSetsTheEstimateCostsAndClearingRemovesThem()
         {
             var app = TestHost.Open();
-            var file = Fresh("cost.rcfx");
-            File.WriteAllText(file, "<Root><SourceInformation><Data>" +
-                "<Item LevelType=\"5\" BIM_ID=\"1030\" EstimLink=\"E1\" Volume=\"2.5\"/><Item LevelType=\"5\" BIM_ID=\"1030\" EstimLink=\"E2\" Volume=\"1\"/>" +
-                "<Item LevelType=\"5\" BIM_ID=\"1031\" EstimLink=\"E1\" Volume=\"5\"/></Data></SourceInformation>" +
-                "<EstimateInformation><Item ID=\"E1\" Volume=\"10\" Cost=\"1000.50\"/><Item ID=\"E2\" Volume=\"4\" Cost=\"400\"/></EstimateInformation></Root>");
+            var file = CostFile();
             app.Run(new CostExecute(), f => f.ChooseFile(file), f => { });
             Assert.Equal(350.125, app.El(1030).get_Parameter(Cost).AsDouble(), 6);
             Assert.Equal(500.25, app.El(1031).get_Parameter(Cost).AsDouble(), 6);
@@ -161,6 +214,48 @@ namespace SOLMEREN.Tests
             app.Run(new CostClearExecute());
             Assert.Equal(0, app.El(1030).get_Parameter(Cost).AsDouble());
             Assert.Equal(500.25, app.El(1031).get_Parameter(Cost).AsDouble(), 6);
+        }
+
+        static string CostFile()
+        {
+            var file = Fresh("cost.rcfx");
+            File.WriteAllText(file, "<Root><SourceInformation><Data>" +
+                "<Item LevelType=\"5\" BIM_ID=\"1030\" EstimLink=\"E1\" Volume=\"2.5\"/><Item LevelType=\"5\" BIM_ID=\"1030\" EstimLink=\"E2\" Volume=\"1\"/>" +
+                "<Item LevelType=\"5\" BIM_ID=\"1031\" EstimLink=\"E1\" Volume=\"5\"/></Data></SourceInformation>" +
+                "<EstimateInformation><Item ID=\"E1\" Volume=\"10\" Cost=\"1000.50\"/><Item ID=\"E2\" Volume=\"4\" Cost=\"400\"/></EstimateInformation></Root>");
+            return file;
+        }
+
+        [Fact]
+        public void CostImportUnderACultureWithADecimalPointReadsTheSameCosts()
+        {
+            var app = TestHost.Open();
+            var file = CostFile();
+            System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("en-US");
+            try { app.Run(new CostExecute(), f => f.ChooseFile(file), f => { }); }
+            finally { System.Threading.Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("ru-RU"); }
+            Assert.Equal(350.125, app.El(1030).get_Parameter(Cost).AsDouble(), 6);
+            Assert.Equal(500.25, app.El(1031).get_Parameter(Cost).AsDouble(), 6);
+        }
+
+        [Fact]
+        public void CostImportAddsAMissingCostDefinitionToTheSharedParameterFileAndKeepsTheOthers()
+        {
+            var shared = Path.Combine(Path.GetDirectoryName(typeof(CostExecute).Assembly.Location), "SharedParams.txt");
+            var original = File.ReadAllText(shared);
+            try
+            {
+                File.WriteAllLines(shared, Array.FindAll(File.ReadAllLines(shared), l => !l.Contains(Cost.ToString())));
+                var app = TestHost.Open();
+                var file = CostFile();
+                app.Run(new CostExecute(), f => f.ChooseFile(file), f => { });
+                Assert.Equal(350.125, app.El(1030).get_Parameter(Cost).AsDouble(), 6);
+                var text = File.ReadAllText(shared);
+                Assert.Contains("GROUP\t1\tSOLMEREN_Parameters", text);
+                Assert.Contains(TestHost.ABC.ToString(), text);
+                Assert.Contains(Cost.ToString(), text);
+            }
+            finally { File.WriteAllText(shared, original); }
         }
     }
 }
