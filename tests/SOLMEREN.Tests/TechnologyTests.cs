@@ -55,6 +55,28 @@ namespace SOLMEREN.Tests
         }
 
         [Fact]
+        public void CopyWithTheStructureLinksTheCopyOnlyWhereTheSourceIsLinked()
+        {
+            // wall 11030: its id ends in the source's id 1030; it is linked by layer
+            var app = TestHost.Changed(m => ((Newtonsoft.Json.Linq.JArray)m["Elements"]).Add(new Newtonsoft.Json.Linq.JObject(TestHost.Element(m, 1032)) { ["Id"] = 11030 }));
+            Environment.SetEnvironmentVariable("SOLMEREN_KB_ANSWER", System.IO.Path.Combine(TestHost.Root, "examples", "kb-answer.txt"));
+            TestHost.Pick(new long[] { 1030 });
+            app.Run(new PropSOLMEREN());
+            using (var t = new Transaction(app.Doc(), "структура"))
+            {
+                t.Start();
+                new AdnSettingsDataStorageHelper(app.Doc()).Write("<Estimate><EstimateInformation><Item ID=\"10\"><Links><Item Value=\"1030\" /></Links></Item>"
+                    + "<Item ID=\"20\"><Links><Item Value=\"11030+-1+?\" /></Links></Item></EstimateInformation></Estimate>");
+                t.Commit();
+            }
+            app.Select(1030);
+            app.Run(new CopyProperty(), f => { f.Find<CheckBox>("С отнесением к сметной структуре").Checked = true; f.Press("Да"); }, report => { });
+            var xml = new System.Xml.XmlDocument { InnerXml = new AdnSettingsDataStorageHelper(app.Doc()).Read() };
+            Assert.Equal(new[] { "1030", "1031" }, xml.SelectNodes("//Item[@ID='10']/Links/Item/@Value").Cast<System.Xml.XmlNode>().Select(v => v.Value));
+            Assert.Equal(new[] { "11030+-1+?" }, xml.SelectNodes("//Item[@ID='20']/Links/Item/@Value").Cast<System.Xml.XmlNode>().Select(v => v.Value));
+        }
+
+        [Fact]
         public void ClearRemovesTheKeyFromParameterAndStorageAndFromTheHostedRebars()
         {
             var app = TestHost.Assigned(1031);

@@ -23,7 +23,7 @@ namespace SOLMEREN
                     {
                         foreach (XmlNode item4 in item3.SelectNodes("Item"))
                         {
-                            if (item4.SelectSingleNode("@Value").Value.Contains(id + "+-1"))
+                            if (item4.SelectSingleNode("@Value").Value.StartsWith(id + "+-1"))
                             {
                                 foreach (ElementGroup item5 in ELTP)
                                 {
@@ -89,6 +89,10 @@ namespace SOLMEREN
                                     newChild.Attributes.Append(xmlAttribute);
                                 }
                             }
+                            if (value == id)
+                            {
+                                item3.RemoveChild(item4);
+                            }
                         }
                     }
                 }
@@ -145,7 +149,7 @@ namespace SOLMEREN
                         foreach (XmlNode item5 in item4.SelectNodes("Item"))
                         {
                             string value = item5.SelectSingleNode("@Value").Value;
-                            if (value.Contains(id + "+") || value == id)
+                            if (value.StartsWith(id + "+") || value == id)
                             {
                                 flag = true;
                                 foreach (ElementId item6 in list)
@@ -216,7 +220,7 @@ namespace SOLMEREN
                             foreach (XmlNode item8 in xmlNodeList2)
                             {
                                 string value = item8.SelectSingleNode("@Value").Value;
-                                if (value.Contains(text + "+") || value == text)
+                                if (value.StartsWith(text + "+") || value == text)
                                 {
                                     item6.RemoveChild(item8);
                                 }
@@ -241,7 +245,7 @@ namespace SOLMEREN
                             foreach (XmlNode item11 in xmlNodeList2)
                             {
                                 string value2 = item11.SelectSingleNode("@Value").Value;
-                                if (value2.Contains(id + "+") || value2 == id)
+                                if (value2.StartsWith(id + "+") || value2 == id)
                                 {
                                     Application.DoEvents();
                                     PropSOLMEREN.SetStatusText(windowHandle, "Отнесение к сметной структуре основных элементов.");
@@ -260,7 +264,7 @@ namespace SOLMEREN
                             foreach (XmlNode item13 in xmlNodeList2)
                             {
                                 string value3 = item13.SelectSingleNode("@Value").Value;
-                                if (!value3.Contains(id + "+-1") && value3 != id)
+                                if (!value3.StartsWith(id + "+-1") && value3 != id)
                                 {
                                     continue;
                                 }
@@ -376,7 +380,7 @@ namespace SOLMEREN
                         foreach (XmlNode item4 in xmlNodeList)
                         {
                             string value = item4.SelectSingleNode("@Value").Value;
-                            if (value.Contains(id + "+") || value == id)
+                            if (value.StartsWith(id + "+") || value == id)
                             {
                                 list.Add(item4);
                             }
@@ -414,7 +418,7 @@ namespace SOLMEREN
                         foreach (XmlNode item4 in xmlNodeList)
                         {
                             string value = item4.SelectSingleNode("@Value").Value;
-                            if (value.Contains(id + "+") || value == id)
+                            if (value.StartsWith(id + "+") || value == id)
                             {
                                 list.Add(item4);
                             }
@@ -485,11 +489,7 @@ namespace SOLMEREN
                     list.Add(((object)elem.Id).ToString() + "+" + text5 + "+?" + text4);
                 }
             }
-            if (SetIdElement(document, text2, list))
-            {
-                return RemoveElement(document, text2);
-            }
-            return false;
+            return SetIdElement(document, text2, list);
         }
         public static void ClearStructure(Document doc, out XmlDocument docXOutput)
         {
