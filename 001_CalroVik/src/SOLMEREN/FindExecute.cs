@@ -61,8 +61,10 @@ namespace SOLMEREN
                     ids = (Find(uidoc.Document, code) ?? ids).ToList();
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                message = ex.Message;
+                return Result.Failed;
             }
 
             uidoc.Selection.SetElementIds(ids);

@@ -11,8 +11,10 @@ namespace SOLMEREN
         /// </summary>
         public static void Show()
         {
-            DialogForm df = new DialogForm();
-            df.ShowDialog();
+            using (DialogForm df = new DialogForm())
+            {
+                df.ShowDialog();
+            }
         }
     }
 }

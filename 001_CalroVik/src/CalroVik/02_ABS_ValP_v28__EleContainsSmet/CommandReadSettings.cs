@@ -22,7 +22,7 @@ namespace SOLMEREN
             }
             XmlDocument docXml = new XmlDocument();
             docXml.LoadXml(xml);
-            SmetStructureForm form = new SmetStructureForm(docXml, uidoc.Document, "Сметная структура");
+            using SmetStructureForm form = new SmetStructureForm(docXml, uidoc.Document, "Сметная структура");
             if (form.ShowDialog() != DialogResult.OK || form.Section == null)
             {
                 return Result.Cancelled;

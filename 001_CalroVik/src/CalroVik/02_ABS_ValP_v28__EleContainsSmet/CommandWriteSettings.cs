@@ -32,7 +32,7 @@ namespace SOLMEREN
             }
             XmlDocument docXml = new XmlDocument();
             docXml.LoadXml(xml);
-            SmetStructureForm form = new SmetStructureForm(docXml, doc, "Назначить раздел");
+            using SmetStructureForm form = new SmetStructureForm(docXml, doc, "Назначить раздел");
             if (form.ShowDialog() != DialogResult.OK || form.Section == null)
             {
                 return Result.Cancelled;

@@ -49,6 +49,11 @@ namespace SOLMEREN
                     RootFolder = Environment.SpecialFolder.MyComputer
                 };
                 var dllName = "SOLMEREN_Plugin_24.dll";
+                if (assemblyPath.IndexOf(dllName) == -1)
+                {
+                    MessageBox.Show("Файл SOLMEREN.addin не соответствует формату");
+                    return Result.Failed;
+                }
                 dialog.SelectedPath = assemblyPath.Remove(assemblyPath.IndexOf(dllName));
                 var initialPath = dialog.SelectedPath;
                 dialog.ShowDialog();

@@ -68,7 +68,7 @@ namespace SOLMEREN
         public bool StoreWBS(Element elem, string dataToStore)
         {
             SchemaBuilder schemaBuilder = new SchemaBuilder(schemaId);
-            SubTransaction transaction = new SubTransaction(elem.Document);
+            using SubTransaction transaction = new SubTransaction(elem.Document);
             transaction.Start();
 
 
@@ -123,7 +123,7 @@ namespace SOLMEREN
         public bool StoreWBSForList(IList<Element> elemList, string dataToStore)
         {
             SchemaBuilder schemaBuilder = new SchemaBuilder(schemaId);
-            SubTransaction transaction = new SubTransaction(elemList.First().Document);
+            using SubTransaction transaction = new SubTransaction(elemList.First().Document);
             transaction.Start();
 
 
@@ -153,7 +153,7 @@ namespace SOLMEREN
         public bool StoreWBSForList(Document doc, IList<ElementId> elemIdList, string dataToStore)
         {
             SchemaBuilder schemaBuilder = new SchemaBuilder(schemaId);
-            SubTransaction transaction = new SubTransaction(doc);
+            using SubTransaction transaction = new SubTransaction(doc);
             transaction.Start();
 
 
