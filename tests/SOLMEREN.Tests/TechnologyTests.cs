@@ -54,6 +54,93 @@ namespace SOLMEREN.Tests
             Assert.Equal('1', new StorageForCopeCheckBox(app.Doc()).Read()[0]);
         }
 
+        // an element of the model given the "АВС" parameter, and the stored key when there is one
+        static void WithKey(Newtonsoft.Json.Linq.JObject model, long id, string key)
+        {
+            var e = TestHost.Element(model, id);
+            if (e["Parameters"] == null) e["Parameters"] = new Newtonsoft.Json.Linq.JArray();
+            ((Newtonsoft.Json.Linq.JArray)e["Parameters"]).Add(new Newtonsoft.Json.Linq.JObject { ["Name"] = "АВС", ["Guid"] = TestHost.ABC.ToString(), ["StorageType"] = "String", ["Value"] = key == null ? null : "\nКлюч" });
+            if (key != null) e["Entities"] = Newtonsoft.Json.Linq.JArray.Parse("[{\"Schema\": \"b77287cd-bb06-47ac-88e0-717d5412f934\", \"Fields\": {\"SOLMEREN\": \"" + key + "\"}}]");
+        }
+        static string Stored(UIApplication app, long id) => new SOLMERENForDataStorage().GetTextSOLMEREN(app.El(id));
+
+        [Fact]
+        public void CopyOnStackedWallsKeepsEveryPieceOfTheKey()
+        {
+            var app = TestHost.Changed(m =>
+            {
+                var elements = (Newtonsoft.Json.Linq.JArray)m["Elements"];
+                elements.Add(Newtonsoft.Json.Linq.JObject.Parse("{\"Id\": 1022, \"Class\": \"WallType\", \"Category\": \"-2003500\", \"Name\": \"Составная стена\"}"));
+                foreach (var (wall, first) in new[] { (1070L, 1072L), (1071L, 1074L) })
+                {
+                    elements.Add(Newtonsoft.Json.Linq.JObject.Parse($"{{\"Id\": {wall}, \"Class\": \"Wall\", \"Category\": \"-2003500\", \"Name\": \"Составная стена\", \"TypeId\": 1022, \"LevelId\": 1001, \"Box\": [0, 5000, 0, 6000, 5200, 6000]}}"));
+                    elements.Add(Newtonsoft.Json.Linq.JObject.Parse($"{{\"Id\": {first}, \"Class\": \"Wall\", \"Category\": \"OST_Walls\", \"TypeId\": 1020, \"StackedWallOwnerId\": {wall}}}"));
+                    elements.Add(Newtonsoft.Json.Linq.JObject.Parse($"{{\"Id\": {first + 1}, \"Class\": \"Wall\", \"Category\": \"OST_Walls\", \"TypeId\": 1021, \"StackedWallOwnerId\": {wall}}}"));
+                }
+                WithKey(m, 1070, "?ФЕР06-01-001-16*Стена*#1072#@?ФЕР08-02-001*Кладка*#1073#@?ФЕР15-02-016*Штукатурка*@?ФЕР26-01-039*Утепление*#2#@");
+            });
+            app.Select(1070);
+            Assert.Equal(Result.Succeeded, app.Run(new CopyProperty(), f => f.Press("Да"), report => Assert.Contains("для  1 элементов", report.Text())));
+            Assert.Equal("?ФЕР06-01-001-16*Стена*#1074#@?ФЕР08-02-001*Кладка*#1075#@?ФЕР15-02-016*Штукатурка*#1071#@?ФЕР26-01-039*Утепление*#2#@", Stored(app, 1071));
+        }
+
+        [Fact]
+        public void CopyFromARoomGivesTheKeyToTheRoomsOfTheSameName()
+        {
+            var app = TestHost.Changed(m =>
+            {
+                foreach (var (id, name) in new[] { (1080L, "Кухня"), (1081L, "Кухня"), (1082L, "Спальня") })
+                {
+                    ((Newtonsoft.Json.Linq.JArray)m["Elements"]).Add(Newtonsoft.Json.Linq.JObject.Parse($"{{\"Id\": {id}, \"Class\": \"Room\", \"Category\": \"OST_Rooms\", \"Name\": \"{name}\", \"LevelId\": 1001, \"Box\": [0, 0, 0, 3000, 3000, 3000], \"Parameters\": [{{\"Name\": \"Имя\", \"BuiltIn\": \"ROOM_NAME\", \"Value\": \"{name}\"}}]}}"));
+                    WithKey(m, id, id == 1080 ? "?ФЕР11-01-011*Полы*#1080#@" : null);
+                }
+            });
+            app.Select(1080);
+            Assert.Equal(Result.Succeeded, app.Run(new CopyProperty(), f => f.Press("Да"), report => Assert.Contains("Установлено значение АВС", report.Text())));
+            Assert.Equal("?ФЕР11-01-011*Полы*#1081#@", Stored(app, 1081));
+            Assert.True(string.IsNullOrEmpty(Stored(app, 1082)));
+        }
+
+        [Fact]
+        public void CopyFromARebarByItsHostsCategoryLeavesTheRebarsOfOtherHosts()
+        {
+            var app = TestHost.Changed(m =>
+            {
+                foreach (var (id, host) in new[] { (1061L, 1031L), (1062L, 1041L) })
+                {
+                    var rebar = (Newtonsoft.Json.Linq.JObject)TestHost.Element(m, 1060).DeepClone();
+                    rebar["Id"] = id; rebar["HostId"] = host;
+                    ((Newtonsoft.Json.Linq.JArray)m["Elements"]).Add(rebar);
+                    WithKey(m, id, null);
+                }
+                WithKey(m, 1060, "?ФЕР06-01-034*Армирование*#1060#@");
+            });
+            app.Select(1060);
+            Assert.Equal(Result.Succeeded, app.Run(new CopyProperty(), f => { f.Find<CheckBox>("Дублировать по категории элемента-родителя").Checked = true; f.Press("Да"); },
+                report => Assert.Contains("для  1 элементов", report.Text())));
+            Assert.Equal("?ФЕР06-01-034*Армирование*#1061#@", Stored(app, 1061));
+            Assert.True(string.IsNullOrEmpty(Stored(app, 1062)));
+        }
+
+        [Fact]
+        public void CopyComparingAParameterEmptyOnBothWallsTakesThemAsEqual()
+        {
+            var app = TestHost.Changed(m =>
+            {
+                foreach (var id in new long[] { 1030, 1031 })
+                    ((Newtonsoft.Json.Linq.JArray)TestHost.Element(m, id)["Parameters"]).Add(Newtonsoft.Json.Linq.JObject.Parse("{\"Name\": \"Комментарии\", \"Value\": \"\"}"));
+                WithKey(m, 1030, "?ФЕР06-01-001-16*Стена*#1030#@");
+                WithKey(m, 1031, null);
+            });
+            app.Select(1030);
+            Assert.Equal(Result.Succeeded, app.Run(new CopyProperty(), f =>
+            {
+                f.Find<TreeView>().Nodes.Cast<TreeNode>().SelectMany(n => n.Nodes.Cast<TreeNode>()).First(n => n.Text == "Комментарии").Checked = true;
+                f.Press("Да");
+            }, report => Assert.Contains("Установлено значение АВС", report.Text())));
+            Assert.Equal("?ФЕР06-01-001-16*Стена*#1031#@", Stored(app, 1031));
+        }
+
         [Fact]
         public void ClearRemovesTheKeyFromParameterAndStorageAndFromTheHostedRebars()
         {

@@ -158,7 +158,7 @@ namespace SOLMEREN
 
                 curentNode = tree.Nodes.Add(lstFp[0].GroupParameterS);
                 tree.HideSelection = false;
-                curentNode.Nodes.Add(Convert.ToString(0), lstFp[0].p.Definition.Name, 0);
+                curentNode.Nodes.Add(Convert.ToString(0), lstFp[0].p.Definition.Name, 0).Tag = lstFp[0].p.StorageType == Autodesk.Revit.DB.StorageType.Double || lstFp[0].p.StorageType == Autodesk.Revit.DB.StorageType.Integer ? 1 : 0;
                 for (int i1 = 1; i1 < lstFp.Count; i1++)
                 {
                     string gR = lstFp[i1].GroupParameterS;
@@ -681,8 +681,8 @@ namespace SOLMEREN
                     {
                         listForCheck = ElementsDuble.ToList();
                     }
-                    else if ((flagRebarChecked == false && flagRealChecked2 == false) || (flagRebarChecked == true & flagRealChecked2 == true
-                        && !checkBox2.Checked && !checkBox3.Checked)) // Ни один из чекбоксов не выбран
+                    else if ((flagRebarChecked == false && flagRealChecked2 == false) || (flagRebarChecked == true && !checkBox2.Checked
+                        && !(flagRealChecked2 == true && checkBox3.Checked))) // Ни один из чекбоксов не выбран
                     {
                         foreach (Autodesk.Revit.DB.Element item in ElementsDuble)
                         {
@@ -722,12 +722,13 @@ namespace SOLMEREN
                 List<ElementGroup> _listgroup = new List<ElementGroup>();
                 if (elem.GetType() == typeof(Autodesk.Revit.DB.Structure.Rebar) || elem.GetType() == typeof(Autodesk.Revit.DB.Structure.RebarInSystem) || elem.GetType() == typeof(Autodesk.Revit.DB.Structure.FabricSheet))
                 {
-                    ElementsDuble = Class1.rebarListElement(elem, (flagRebarHostChecked == true && checkBox5.CheckState == System.Windows.Forms.CheckState.Checked), ElementsDuble);
+                    ElementsDuble = Class1.rebarListElement(elem, (flagRebarHostChecked == true && checkBox5.CheckState == System.Windows.Forms.CheckState.Checked), listForCheck);
                     if (ElementsDuble.Count() == 1 && ElementsDuble.First().Id == elem.Id)
                     {
                         Autodesk.Revit.UI.TaskDialog.Show("SOLMEREN", "Нет элементов, удовлетворяющих выбранным условиям.");
                         return Autodesk.Revit.UI.Result.Succeeded;
                     }
+                    listForCheck = ElementsDuble.ToList();
                 }
                 EC = listForCheck.Count();
                 bool flagRebar = flagBtn && checkBox4.CheckState == System.Windows.Forms.CheckState.Checked;
@@ -1441,8 +1442,8 @@ namespace SOLMEREN
                             string idStr = string.Empty;
                             idStr = newStr.Substring(indexnachStr + 2, indexkonStr - indexnachStr - 2);
                             string digital = Class1.Only_Digital(idStr);
-                            Autodesk.Revit.DB.ElementId idType = doc.GetElement(new Autodesk.Revit.DB.ElementId(Convert.ToInt32(digital))).GetTypeId();
-                            if (digital.Length > 3 && !(idStr.Contains('.')) && !(idStr.Contains('!')))
+                            Autodesk.Revit.DB.ElementId idType = int.TryParse(digital, out int idNumber) ? doc.GetElement(new Autodesk.Revit.DB.ElementId(idNumber))?.GetTypeId() : null;
+                            if (idType != null && digital.Length > 3 && !(idStr.Contains('.')) && !(idStr.Contains('!')))
                             {
                                 if ((idType.Equals(item.GetTypeId())))
                                 {
@@ -1466,7 +1467,7 @@ namespace SOLMEREN
                         }
                         else
                         {
-                            newStr = newStr.Replace("*@", "*#" + item.Id.ToString() + "#@");
+                            newStrMod = newStr.Replace("*@", "*#" + item.Id.ToString() + "#@");
                         }
                         if (!string.IsNullOrEmpty(newStrMod))
                         {

@@ -183,7 +183,7 @@ namespace SOLMEREN
                         if (!string.IsNullOrEmpty(parameter.AsValueString())
                             && !string.IsNullOrWhiteSpace(parameter.AsValueString()))
                             return true;
-                    if (copiedParameter.AsElementId() != null && copiedParameter.AsValueString() != "-1")
+                    if (copiedParameter.AsElementId() != null && copiedParameter.AsElementId() != new ElementId(-1))
                     {
                         if (parameter.AsElementId() != null && parameter.AsElementId() != new ElementId(-1))
                             if (parameter.AsElementId() == copiedParameter.AsElementId() && index.HasRange == false
@@ -307,7 +307,7 @@ namespace SOLMEREN
             {
                 parameter = "Объем";
             }
-            if (parameter.Contains("асса"))
+            if (parameter.Contains("асса") && !parameter.Contains("на единицу длины"))
             {
                 parameter = "Масса";
             }
