@@ -24,14 +24,14 @@ namespace SOLMEREN
                 {
                     case StorageType.Double:
                         double dblVal = builtinParam.AsDouble();
-                        break;
+                        return dblVal.ToString();
                     case StorageType.Integer:
                         int intVal = builtinParam.AsInteger();
-                        break;
+                        return intVal.ToString();
                     case StorageType.ElementId:
                         ElementId eid = new ElementId(BuiltInParameter.INVALID);
                         ElementId idVal = builtinParam.AsElementId();
-                        return eid.ToString();
+                        return idVal.ToString();
                     case StorageType.String:
                         string strval = builtinParam.AsValueString();
                         if (strval != null && strval != "0")
@@ -65,14 +65,14 @@ namespace SOLMEREN
                 {
                     case StorageType.Double:
                         double dblVal = builtinParam.AsDouble();
-                        break;
+                        return dblVal.ToString();
                     case StorageType.Integer:
                         int intVal = builtinParam.AsInteger();
-                        break;
+                        return intVal.ToString();
                     case StorageType.ElementId:
                         ElementId eid = new ElementId(BuiltInParameter.INVALID);
                         ElementId idVal = builtinParam.AsElementId();
-                        return eid.ToString();
+                        return idVal.ToString();
                     case StorageType.String:
                         string strval = builtinParam.AsValueString();
                         if (strval != null && strval != "0")
@@ -377,12 +377,12 @@ namespace SOLMEREN
                     Solid solid = obj as Solid;
                     if (solid == null) continue; //  фейл
 
-                    foreach (PlanarFace face in solid.Faces)
+                    foreach (Face face in solid.Faces)
                     {
-                        if (face.FaceNormal.Z == 1 || face.FaceNormal.Z == -1)
+                        if (face is PlanarFace planarFace && (planarFace.FaceNormal.Z == 1 || planarFace.FaceNormal.Z == -1))
                         {
                             sum_area += face.Area * 0.092903039; // в кв.м.
-                            foreach (CurveLoop curvLoop in face.GetEdgesAsCurveLoops().ToList())
+                            foreach (CurveLoop curvLoop in planarFace.GetEdgesAsCurveLoops().ToList())
                             {
                                 perimetr += curvLoop.GetExactLength();
                             }
@@ -408,13 +408,13 @@ namespace SOLMEREN
 
                             if (solid == null) continue; //  фейл
 
-                            foreach (PlanarFace face in solid.Faces)
+                            foreach (Face face in solid.Faces)
                             {
-                                if (face.FaceNormal.Z == 1 || face.FaceNormal.Z == -1)
+                                if (face is PlanarFace planarFace && (planarFace.FaceNormal.Z == 1 || planarFace.FaceNormal.Z == -1))
                                 {
                                     sum_area += face.Area * 0.092903039; // в кв.м.
 
-                                    foreach (CurveLoop curvLoop in face.GetEdgesAsCurveLoops().ToList())
+                                    foreach (CurveLoop curvLoop in planarFace.GetEdgesAsCurveLoops().ToList())
                                     {
                                         perimetr += curvLoop.GetExactLength();
                                     }
@@ -567,6 +567,7 @@ namespace SOLMEREN
                 if (null != solid2)
                 {
                     volume = Math.Round(solid2.Volume * 0.3048 * 0.3048 * 0.3048, 6);
+                    if (volume != 0) break;
                 }
             }
 
