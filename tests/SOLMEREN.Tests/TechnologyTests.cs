@@ -96,5 +96,30 @@ namespace SOLMEREN.Tests
             Assert.Equal("\nСтена т.'200' мм", app.Abc(1030));
             Assert.DoesNotContain("RVT_", new SOLMERENForDataStorage().GetTextSOLMEREN(app.El(1030)));
         }
+
+        [Fact]
+        public void AssignKeepsAnOldKeyThatCannotBeTranslated()
+        {
+            const string old = "?ФЕР06*Проем т.'RVT_Ширина проема' мм*#1030#@";
+            var app = TestHost.Changed(m => TestHost.Element(m, 1030)["Parameters"].Last.AddAfterSelf(
+                new Newtonsoft.Json.Linq.JObject { ["Name"] = "АВС", ["Guid"] = TestHost.ABC.ToString(), ["Value"] = old }));
+            Environment.SetEnvironmentVariable("SOLMEREN_KB_ANSWER", null);
+            TestHost.Pick(new long[] { 1030 });
+            app.Run(new PropSOLMEREN());
+            Assert.Equal(old, app.Abc(1030));
+        }
+
+        [Fact]
+        public void AssignWithARebarRecordThatCannotBeSetStillAssignsTheHost()
+        {
+            var app = TestHost.Open();
+            var answer = TestHost.Temp("kb-arm-text.txt");
+            System.IO.File.WriteAllText(answer, "ФЕР06-01-001-16*Стена\nАрмирование стен#arm#@\n");
+            Environment.SetEnvironmentVariable("SOLMEREN_KB_ANSWER", answer);
+            TestHost.Pick(new long[] { 1030 });
+            Assert.Equal(Result.Succeeded, app.Run(new PropSOLMEREN(), f => Assert.Contains("Не установлено свойство АВС для арматур", f.Text())));
+            Assert.Equal("\nСтена", app.Abc(1030));
+            Assert.True(string.IsNullOrEmpty(app.Abc(1060)));
+        }
     }
 }

@@ -274,13 +274,16 @@ namespace SOLMEREN
                         solmerenStingNewFormat = string.Empty;
                         strABCsetToForShare = string.Empty;
                     }
-                    SOLMERENForDataStorage cfds = new SOLMERENForDataStorage();
-                    Transaction trans = new Transaction(doc, "Смена формата строки АВС");
-                    trans.Start();
-                    p.Set(strABCsetToForShare);
-                    cfds.StoreSOLMEREN(elemPick, solmerenStingNewFormat);
-                    trans.Commit();
-                    SOLMERENStrVal = strABCsetToForShare;
+                    if (!string.IsNullOrEmpty(solmerenStingNewFormat))
+                    {
+                        SOLMERENForDataStorage cfds = new SOLMERENForDataStorage();
+                        Transaction trans = new Transaction(doc, "Смена формата строки АВС");
+                        trans.Start();
+                        p.Set(strABCsetToForShare);
+                        cfds.StoreSOLMEREN(elemPick, solmerenStingNewFormat);
+                        trans.Commit();
+                        SOLMERENStrVal = strABCsetToForShare;
+                    }
                 }
                 // Проверяем, составная ли система:
                 bool isMultiLayers = IsMultiLayers(doc, elemPick, out CSLL);
@@ -643,8 +646,8 @@ namespace SOLMEREN
                 {
                     transaction.Start();
                     Autodesk.Revit.DB.InternalDefinition intDef = definition as Autodesk.Revit.DB.InternalDefinition;
-                    if (elemPick.GroupId.IntegerValue != -1 && !intDef.VariesAcrossGroups
-                        || elemPick.GroupId.IntegerValue == -1 && intDef.VariesAcrossGroups)
+                    if (elemPick.GroupId.IntegerValue != -1 && intDef?.VariesAcrossGroups == false
+                        || elemPick.GroupId.IntegerValue == -1 && intDef?.VariesAcrossGroups == true)
                     {
 
                         SubTransaction subtrans = new SubTransaction(doc);
@@ -813,8 +816,8 @@ namespace SOLMEREN
                
                 InternalDefinition intDef = definition as InternalDefinition;
 
-                if (elemPick.GroupId.IntegerValue != -1 && !intDef.VariesAcrossGroups
-                        || elemPick.GroupId.IntegerValue == -1 && intDef.VariesAcrossGroups)
+                if (elemPick.GroupId.IntegerValue != -1 && intDef?.VariesAcrossGroups == false
+                        || elemPick.GroupId.IntegerValue == -1 && intDef?.VariesAcrossGroups == true)
                 {
 
                     if (intDef != null)
@@ -1395,7 +1398,7 @@ namespace SOLMEREN
             {
                 Document doc = cData.Application.ActiveUIDocument.Document;
                 string valStorage = string.Empty;
-                Transaction transaction = new Transaction(doc, "Установить значение всем арматурам");
+                using Transaction transaction = new Transaction(doc, "Установить значение всем арматурам");
                 transaction.Start();
                 foreach (var item in dict)
                 {
@@ -1444,7 +1447,7 @@ namespace SOLMEREN
             {
                 Document doc = cData.Application.ActiveUIDocument.Document;
                 string valStorage = string.Empty;
-                Transaction transaction = new Transaction(doc, "Установить значение всем арматурам");
+                using Transaction transaction = new Transaction(doc, "Установить значение всем арматурам");
                 transaction.Start();
                 if (fabreecScheet != null)
                 {
@@ -1543,8 +1546,8 @@ namespace SOLMEREN
                                     }
            
                                 }
-                                if (elInGroup.GroupId.IntegerValue != -1 && !intDef.VariesAcrossGroups
-                                        || elInGroup.GroupId.IntegerValue == -1 && intDef.VariesAcrossGroups)
+                                if (elInGroup.GroupId.IntegerValue != -1 && intDef?.VariesAcrossGroups == false
+                                        || elInGroup.GroupId.IntegerValue == -1 && intDef?.VariesAcrossGroups == true)
                                 {
 
                                     if (intDef != null)
@@ -1603,7 +1606,7 @@ namespace SOLMEREN
                 Document doc = cData.Application.ActiveUIDocument.Document;
                 RebarStorage rs = new RebarStorage();
                 string valStorage = string.Empty;
-                Transaction transaction = new Transaction(doc, "Установить значение всем арматурам");
+                using Transaction transaction = new Transaction(doc, "Установить значение всем арматурам");
                 transaction.Start();
              
                 foreach (var item in dict)
@@ -1749,6 +1752,7 @@ namespace SOLMEREN
                 catch (Exception ex)
                 {
                     transaction.RollBack();
+                    return;
                 }
             }
             transaction.Commit();
