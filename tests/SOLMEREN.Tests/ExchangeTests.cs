@@ -75,6 +75,18 @@ namespace SOLMEREN.Tests
         }
 
         [Fact]
+        public void ImportPutsTheMissingAsteriskBeforeTheKey()
+        {
+            var app = TestHost.Open();
+            var file = Fresh("no-asterisk.txt");
+            File.WriteAllText(file, "Тип\n1020?ФЕР06*Стены#1030#@");
+            TaskDialog.Answers.Enqueue((TaskDialogResult.No, false));
+            app.Run(new SetSOLMERENFromFile(), f => f.ChooseFile(file), f => Assert.Contains("Установлено значение АВС", f.Text()));
+            Assert.Equal("\nСтены", app.Abc(1030));
+            Assert.Equal("\nСтены", app.Abc(1031));
+        }
+
+        [Fact]
         public void CostImportSetsTheEstimateCostsAndClearingRemovesThem()
         {
             var app = TestHost.Open();

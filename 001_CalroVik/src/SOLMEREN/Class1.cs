@@ -398,7 +398,7 @@ namespace SOLMEREN
 
                         var param = firstEl.get_Parameter(guidSOLMEREN);
 
-                        if (param == null || string.IsNullOrEmpty(param.AsString()))
+                        if (param != null && string.IsNullOrEmpty(param.AsString()))
                         {
 
 
@@ -472,7 +472,7 @@ namespace SOLMEREN
                         var repStr = string.Empty;
                         try
                         {
-                            repStr = Regex.Escape("#") + "[0-9]" + Regex.Escape("#@");
+                            repStr = Regex.Escape("#") + "[0-9]+" + Regex.Escape("#@");
                             Regex regex = new Regex(repStr);
                             var match = regex.Match(str);
                             var s1 = "*" + match;
@@ -511,8 +511,8 @@ namespace SOLMEREN
         {
             try
             {
-                var reg = Regex.Escape("*#") + "[0-9]" + Regex.Escape("#@");
-                var reg2 = Regex.Escape("*#") + "arm_[0-9]" + Regex.Escape("#@");
+                var reg = Regex.Escape("*#") + "[0-9]+" + Regex.Escape("#@");
+                var reg2 = Regex.Escape("*#") + "arm_[0-9]+" + Regex.Escape("#@");
                 Regex regex = new Regex(reg);
                 Regex regex1 = new Regex(reg2);
                 var match = regex.Match(data);
@@ -601,7 +601,7 @@ namespace SOLMEREN
             double areaBefore = 0;
             double areaAfter = 0;
 
-            var walls = wallWorld.Union(wallWorldFace);
+            var walls = wallWorld.Union(wallWorldFace).ToList();
 
             foreach (var wall in walls)
             {
