@@ -196,7 +196,7 @@ namespace SOLMEREN
                         var value = string.Empty;
                         int index1 = sub_str.IndexOf("*#");
                         int index2 = sub_str.LastIndexOf('#');
-                        if (index1 != 0 && index2 != -1)
+                        if (index1 != -1 && index2 != -1)
                             value_layer = sub_str.Substring(index1 + 2, index2 - index1 - 2);
                         else
                         {
@@ -376,8 +376,9 @@ namespace SOLMEREN
                             double delta_y = 0;
                             double delta_x = 0;
 
+                            list_z.AddRange(list_z3);
                             if (list_z3.Count != 0)
-                                ss = Math.Abs(list_z3.Max() - list_z3.Min()) * 304.8;//feet to mm
+                                ss = Math.Abs(list_z.Max() - list_z.Min()) * 304.8;//feet to mm
                             if (list_x.Count != 0)
                                 delta_x = Math.Abs(list_x.Max() - list_x.Min());
                             if (list_y.Count != 0)
@@ -425,8 +426,9 @@ namespace SOLMEREN
                                         double delta_y = 0;
                                         double delta_x = 0;
 
+                                        list_z.AddRange(list_z3);
                                         if (list_z3.Count != 0)
-                                            ss = Math.Abs(list_z3.Max() - list_z3.Min()) * 304.8;//feet to mm
+                                            ss = Math.Abs(list_z.Max() - list_z.Min()) * 304.8;//feet to mm
                                         if (list_x.Count != 0)
                                             delta_x = Math.Abs(list_x.Max() - list_x.Min());
                                         if (list_y.Count != 0)
