@@ -102,7 +102,9 @@ namespace SOLMEREN {
                             if (!string.IsNullOrEmpty(new WBSForDataStorage().GetTextWBS(wall))) {
                                 allElements.Add(wall.Id);
                             }
-                            allElements.Add(wall.Id);
+                            else if (!string.IsNullOrEmpty(ForCsv.GetStringParameterWBS(wall))) {
+                                allElements.Add(wall.Id);
+                            }
                         }
                         else if (!string.IsNullOrEmpty(ForCsv.GetStringParameterWBS(element))) {
                             allElements.Add(element.Id);
@@ -201,7 +203,7 @@ namespace SOLMEREN {
                     if (taskDialogResult == TaskDialogResult.Yes) {
                         ForCsv.SaveTextToFile(textClear);
                     }
-                    return Result.Cancelled;
+                    return Result.Succeeded;
                 }
                 uiapp.ActiveUIDocument.Selection.SetElementIds(allElements);
                 return Result.Succeeded;

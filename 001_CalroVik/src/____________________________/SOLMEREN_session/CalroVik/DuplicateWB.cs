@@ -24,6 +24,10 @@ namespace SOLMEREN
             SetWBSMain secondMain = new SetWBSMain();
             UIApplication uiapp = commandData.Application;
             Element oneEl = secondMain.SelectElement(uiapp);
+            if (oneEl == null)
+            {
+                return Result.Cancelled;
+            }
 
             if (!Class1.ExistWBS(oneEl))
             {
@@ -81,7 +85,7 @@ namespace SOLMEREN
             if (D1.Show() == TaskDialogResult.Yes)
             {
                 int count2 = ELTP.Count();
-                if (withChecked)
+                if (withChecked && bc != StackedWallCategory)
                 {
                     strException.Append(exampleWBS.SetWBSWithCheckElementTransaction(commandData, ELTP, out elemCopy, withPaint));
                 }
@@ -169,7 +173,7 @@ namespace SOLMEREN
                                 string s2 = String.Empty;
                                 string wallIdOldElemStr = str.Substring(i1 + 1, i2 - i1 - 1);
                                 string only = Class1.Only_Digital(wallIdOldElemStr);
-                                ElementId checkElemet = doc.GetElement(new ElementId(Convert.ToInt32(only))).GetTypeId();
+                                ElementId checkElemet = int.TryParse(only, out int idOld) ? doc.GetElement(new ElementId(idOld))?.GetTypeId() : null;
                                 if (only.Length > 3 && !wallIdOldElemStr.Contains('.') && !wallIdOldElemStr.Contains('!'))
                                 {
                                     if (checkElemet == el.GetTypeId())
@@ -196,7 +200,7 @@ namespace SOLMEREN
                             else
                             {
                                 //без привязки к стене типа
-                                str = str.Replace("*@", "*#" + el.Id.ToString() + "#@");
+                                st1 = str.Replace("*@", "*#" + el.Id.ToString() + "#@");
                             }
                             if (!string.IsNullOrEmpty(st1))
                             {
@@ -385,6 +389,7 @@ namespace SOLMEREN
                             seachstr = CollectParam(cD, el, Class1.Action.copy);
                             if (string.IsNullOrEmpty(seachstr))
                             {
+                                tr.RollBack();
                                 list = null;
                                 return exceptStr.Append(el.Id?.ToString() + ": нет параметров");
                             }
@@ -402,11 +407,11 @@ namespace SOLMEREN
                                         if (re != -1 && re2 != -1)//получаем материал краской
                                         {
                                             string checkId = valEach.Substring(re + 1, re2 - re - 1);
-                                            ElementId defIdMatColor = new ElementId(Convert.ToInt32(checkId));
+                                            ElementId defIdMatColor = new ElementId(int.TryParse(checkId, out int idMatColor) ? idMatColor : -1);
                                             if (!elems.Contains(defIdMatColor))
                                             {
                                                 Element red = doc.GetElement(defIdMatColor);
-                                                string nameApp = red.Name;
+                                                string nameApp = red?.Name ?? "Материал не определен";
                                                 exceptStr.Append(Environment.NewLine);
                                                 exceptStr.Append(el.Id?.ToString() + ":");
                                                 exceptStr.Append("У элемента отсутствует материал " + nameApp + " в инструменте 'Краска'");
