@@ -357,8 +357,8 @@ namespace SOLMEREN
 					T.Start();
 					
 								var ddd = (def as InternalDefinition);
-								if ((elemPick.GroupId.IntegerValue != -1 && ddd.VariesAcrossGroups == false) ||
-									(elemPick.GroupId.IntegerValue == -1 && ddd.VariesAcrossGroups == true))
+								if (ddd != null && ((elemPick.GroupId.IntegerValue != -1 && ddd.VariesAcrossGroups == false) ||
+									(elemPick.GroupId.IntegerValue == -1 && ddd.VariesAcrossGroups == true)))
 								{
 									var subtran = new SubTransaction(doc);
 									subtran.Start();
@@ -404,7 +404,7 @@ namespace SOLMEREN
 			{
 				var doc = elemPick.Document;
 
-				Transaction T = new Transaction(doc);
+				Transaction T = new Transaction(doc, "Установка значения АВС");
 				T.Start();
 				SOLMERENForDataStorage estlSOLMEREN = new SOLMERENForDataStorage();
 				bool tmpVal = estlSOLMEREN.StoreSOLMEREN(elemPick, valStorage);
@@ -462,8 +462,8 @@ namespace SOLMEREN
 				}
 					var ddd = (def as InternalDefinition);
 
-					if ((elemPick.GroupId.IntegerValue != -1 && ddd.VariesAcrossGroups == false) ||
-						(elemPick.GroupId.IntegerValue == -1 && ddd.VariesAcrossGroups == true))
+					if (ddd != null && ((elemPick.GroupId.IntegerValue != -1 && ddd.VariesAcrossGroups == false) ||
+						(elemPick.GroupId.IntegerValue == -1 && ddd.VariesAcrossGroups == true)))
 					{
 						if (ddd != null)
 						{
@@ -992,8 +992,8 @@ namespace SOLMEREN
 
 								}
 
-								if ((par.GroupId.IntegerValue != -1 && dddd.VariesAcrossGroups == false) ||
-									(par.GroupId.IntegerValue == -1 && dddd.VariesAcrossGroups == true))
+								if (dddd != null && ((par.GroupId.IntegerValue != -1 && dddd.VariesAcrossGroups == false) ||
+									(par.GroupId.IntegerValue == -1 && dddd.VariesAcrossGroups == true)))
 								{
 									if (dddd != null)
 									{
@@ -1192,6 +1192,7 @@ namespace SOLMEREN
 				catch (Exception ex)
 				{
 					T.RollBack();
+					return;
 				}
 			}
 
