@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Xml;
 using Autodesk.Revit.DB;
 using Autodesk.Revit.UI;
@@ -83,6 +84,38 @@ namespace SOLMEREN.Tests
             app.Run(new ExportAlias(), f => { }, f => { });
             var item = new XmlDocument { InnerXml = File.ReadAllText(file) }.SelectSingleNode("//SourceInformation/Data/Item[@ID='1090']");
             Assert.Equal("?ФЕР08-02*Кладка стен т.'380' мм*", item.Attributes["Code"].Value);
+        }
+
+        [Fact]
+        public void RecomposerExportWritesEveryCodeOfTheGrossWallsWithTheirFormworkArea()
+        {
+            var kb = Fresh("kb-gross.txt");
+            File.WriteAllText(kb, "ФЕР06-01-001*Стены 'RVT_Площадь брутто' м2?ФЕР06-01-002*Опалубка 'RVT_Площадь конструкций опалубки' м2\n");
+            Environment.SetEnvironmentVariable("SOLMEREN_KB_ANSWER", kb);
+            var app = TestHost.Changed(m =>
+            {
+                var face = (JObject)TestHost.Element(m, 1031).DeepClone();
+                face["Id"] = 1080;
+                face["Class"] = "FaceWall";
+                ((JArray)m["Elements"]).Add(face);
+            });
+            foreach (var wall in new long[] { 1030, 1080 })
+            {
+                app.Select();
+                TestHost.Pick(new[] { wall });
+                app.Run(new PropSOLMEREN());
+            }
+            var file = Fresh("gross.rcfr");
+            var answer = Fresh("save-answer.txt");
+            File.WriteAllText(answer, file);
+            Environment.SetEnvironmentVariable("SOLMEREN_SAVE_ANSWER", answer);
+            app.Select(1030, 1080);
+            TaskDialog.Answers.Enqueue((TaskDialogResult.Yes, false));
+            app.Run(new ExportAlias(), f => { }, f => { });
+            var items = new XmlDocument { InnerXml = File.ReadAllText(file) }.SelectNodes("//SourceInformation/Data/Item");
+            Assert.Equal(new[] { "1030 ?ФЕР06-01-001*Стены '18' м2*", "1030 ?ФЕР06-01-002*Опалубка '36' м2*",
+                                 "1080 ?ФЕР06-01-001*Стены '12' м2*", "1080 ?ФЕР06-01-002*Опалубка '24' м2*" },
+                items.Cast<XmlNode>().Select(i => i.Attributes["ID"].Value + " " + i.Attributes["Code"].Value));
         }
 
         [Fact]

@@ -1045,7 +1045,7 @@ namespace SOLMEREN
             }
             return inf;
         }
-        public void GetItemWalls(BruttoWall wall, out Item itemOut)
+        public void GetItemWalls(BruttoWall wall, out List<Item> itemOut)
         {
             double areaCoefficient = 0.3048 * 0.3048;
             double volumeCoefficient = 0.3048 * 0.3048 * 0.3048;
@@ -1055,7 +1055,7 @@ namespace SOLMEREN
             string layerName = string.Empty;
             string addressValue = string.Empty;
             string mtrl = string.Empty;
-            Item item = new Item();
+            List<Item> items = new List<Item>();
 
 
             Element el = wall.el;
@@ -1067,7 +1067,7 @@ namespace SOLMEREN
             paramUser = Class1.CollectParametersForSOLMEREN(commandData, el, false, "высота", Class1.Action.export);
             paramUser = "Площадь брутто=" + Math.Round(wall.areaGross * areaCoefficient, 6) + "\n" + paramUser;
             paramUser = "Объем брутто=" + Math.Round(wall.volumeGross * volumeCoefficient, 6) + "\n" + paramUser;
-            paramUser = "Площадь конструкций опалубки=" + Math.Round(wall.volumeGross * areaCoefficient * 2, 6) + "\n" + paramUser;
+            paramUser = "Площадь конструкций опалубки=" + Math.Round(wall.areaGross * areaCoefficient * 2, 6) + "\n" + paramUser;
             paramUser = "Количество проемов=" + wall.countOpening.ToString() + "\n" + paramUser;
             paramUser = "Площадь проемов=" + S.ToString() + "\n" + paramUser;
             if(S>0.000001)
@@ -1085,9 +1085,10 @@ namespace SOLMEREN
                 string comment = Class1.GetValueParameterFromRevitAlias(commandData, el, code, out errElemId, paramUser);
                 if (string.IsNullOrEmpty(comment))
                 {
-                    Err.Append("\n" + el + "  " + errElemId);
+                    Err.Append("\n" + el.Id + "  " + errElemId);
                     continue;
                 }
+                Item item = new Item();
 
 
                 int materialIndex = comment.IndexOf('$');
@@ -1153,8 +1154,9 @@ namespace SOLMEREN
                 item.BIM_UID = bimUid;
                 item.IFC_Guid = ifc_guid;
                 item.UserParams = userParameterForExport;
+                items.Add(item);
             }
-            itemOut = item;
+            itemOut = items;
 
         }
         bool GetBruttoWall(List<BruttoWall> walls, out List<Item> itemsBruttoWalls)
@@ -1167,7 +1169,7 @@ namespace SOLMEREN
             {
                 double areaNet = wall.el.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
                 double volumeNet = wall.el.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED).AsDouble();
-                IList<ElementId> midd = ((HostObject)(Wall)wall.el).FindInserts(true, true, true, true);
+                IList<ElementId> midd = ((HostObject)wall.el).FindInserts(true, true, true, true);
                 IDelTemp.AddRange(midd.ToList());
                 wall.volumeNet = volumeNet;
                 wall.areaNet = areaNet;
@@ -1186,15 +1188,15 @@ namespace SOLMEREN
 
                 foreach (var wall in objectsB)
                 {
-                    Item item = new Item();
+                    List<Item> items = new List<Item>();
 
                     double valueGross = wall.el.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
                     double volumeGross = wall.el.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED).AsDouble();
                     wall.volumeGross = volumeGross;
                     wall.areaGross = valueGross;
 
-                    GetItemWalls(wall, out item);
-                    itemsB.Add(item);
+                    GetItemWalls(wall, out items);
+                    itemsB.AddRange(items);
                     Elm_ID.Add(wall.el.Id);
                 }
                 FailureHandlingOptions failOpt = transactions.GetFailureHandlingOptions();
@@ -1206,6 +1208,8 @@ namespace SOLMEREN
             catch (Exception)
             {
                 transactions.RollBack();
+                foreach (var wall in objectsB.Where(w => !Elm_ID.Contains(w.el.Id)))
+                    Err.Append("\n" + wall.el.Id.ToString());
                 itemsBruttoWalls = itemsB;
                 return false;
 
