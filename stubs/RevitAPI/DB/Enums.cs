@@ -29,6 +29,7 @@ namespace Autodesk.Revit.DB
             [BuiltInCategory.OST_FabricReinforcement] = "Арматурные сетки", [BuiltInCategory.OST_Stairs] = "Лестницы",
             [BuiltInCategory.OST_Levels] = "Уровни", [BuiltInCategory.OST_GenericModel] = "Обобщенные модели", [BuiltInCategory.OST_Parts] = "Части",
             [BuiltInCategory.OST_Rooms] = "Помещения", [BuiltInCategory.OST_Materials] = "Материалы", [BuiltInCategory.OST_Views] = "Виды",
+            [BuiltInCategory.OST_StackedWalls] = "Составные стены",
         };
     }
 

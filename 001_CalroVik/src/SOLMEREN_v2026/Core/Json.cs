@@ -566,7 +566,7 @@ namespace SOLMEREN
                 }
             }
             el.ID = elem.Id.ToString();
-            el.Material = new MaterialEl() { Name = elem.Name, ID = elem.GetMaterialIds(false).First().ToString() };
+            el.Material = new MaterialEl() { Name = elem.Name, ID = elem.GetMaterialIds(false).FirstOrDefault()?.ToString() ?? "-1" };
 
             el.Name = Class1.Show_Name_Family_Full(elem) + "  ID=" + elem.Id;
             string SOLMEREN = string.Empty;
@@ -579,7 +579,7 @@ namespace SOLMEREN
             int num = 0;
             foreach (CompoundStructureLayer cs in CSL)
             {
-                if (!SOLMEREN.Contains("*#j"))
+                if (!SOLMEREN.Contains("*#" + num.ToString() + "#"))
                 {
                     SOLMEREN = SOLMEREN.Replace("#" + num.ToString() + "#", "*#" + num.ToString() + "#");
                 }
@@ -918,7 +918,7 @@ namespace SOLMEREN
             ej.EstimateProperties = SOLMEREN;// строка параметров; 
 
             StringBuilder sB = new StringBuilder();
-            foreach (var p in part[1].Attributes)
+            foreach (var p in part.ElementAtOrDefault(1)?.Attributes ?? new Attribut[0])
             {
                 sB.Append("\n");
                 sB.Append("    " + p.Name + " " + p.Value);
