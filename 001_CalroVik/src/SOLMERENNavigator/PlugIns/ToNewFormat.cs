@@ -300,7 +300,8 @@ namespace SOLMEREN
                                 }
 
                                 string inf = CollectorParameter(cData, elemPick, csLayer, layerID, width);
-                                string templance = GetNewValue(cData, elemPick, val, inf, strLayerId, out dataStorageNew);
+                                string templance = GetNewValue(cData, elemPick, val, inf, strLayerId, out string storageNew);
+                                dataStorageNew += "\n" + storageNew;
                                 if (templance == null)
                                 {
                                     DialogResult result1 = MessageBox.Show("При работе с моделью возникла ошибка запроса в Базу знаний.Продолжить?", "SOLMEREN", System.Windows.Forms.MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
@@ -320,7 +321,8 @@ namespace SOLMEREN
                             else
                             {
                                 string inf = CollectorParameter(cData, elemPick, true);
-                                string templance = GetNewValue(cData, elemPick, val, inf, out dataStorageNew);
+                                string templance = GetNewValue(cData, elemPick, val, inf, out string storageNew);
+                                dataStorageNew += "\n" + storageNew;
                                 if (templance == null)
                                 {
                                     DialogResult result1 = MessageBox.Show("При работе с моделью возникла ошибка запроса в Базу знаний.Продолжить?", "SOLMEREN", System.Windows.Forms.MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
@@ -338,7 +340,7 @@ namespace SOLMEREN
                             }
                         }
                     }
-                    setSOLMEREN.setSOLMERENTransaction(elemPick, ff.Trim(), dataStorageNew);
+                    setSOLMEREN.setSOLMERENTransaction(elemPick, ff.Trim(), dataStorageNew.Trim());
                 }
             }
             //Составная конструкция или ключ не многослойный
@@ -715,7 +717,7 @@ namespace SOLMEREN
                     valStorage = string.Empty;
                     return null;
                 }
-                return valStorage;
+                return val;
             }
             catch (Exception)
             {
@@ -878,7 +880,7 @@ namespace SOLMEREN
                     return null;
                 }
                 val = Marshal.PtrToStringAuto(OutputP);
-                if (val == null)
+                if (string.IsNullOrEmpty(val))
                 {
                     return null;
                 }
