@@ -389,9 +389,8 @@ namespace SOLMEREN
                             seachstr = CollectParam(cD, el, Class1.Action.copy);
                             if (string.IsNullOrEmpty(seachstr))
                             {
-                                tr.RollBack();
-                                list = null;
-                                return exceptStr.Append(el.Id?.ToString() + ": нет параметров");
+                                exceptStr.Append("\n" + el.Id?.ToString() + ": нет параметров");
+                                continue;
                             }
                             foreach (ParametersExample item2 in this.parametersExample)
                             {
