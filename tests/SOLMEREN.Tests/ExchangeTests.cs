@@ -67,22 +67,17 @@ namespace SOLMEREN.Tests
         {
             var app = TestHost.Changed(m =>
             {
-                var elements = (Newtonsoft.Json.Linq.JArray)m["Elements"];
-                elements.Add(Newtonsoft.Json.Linq.JObject.Parse("{'Id': 1090, 'Class': 'Wall', 'Category': 'OST_StackedWalls', 'Name': 'Стена составная', 'LevelId': 1001, 'Box': [0, 7750, 0, 6000, 8250, 3000], " +
-                    "'Entities': [{'Schema': 'b77287cd-bb06-47ac-88e0-717d5412f934', 'Fields': {'SOLMEREN': \"?ФЕР08-02*Кладка стен т.'RVT_Толщина базового слоя' мм*#101#@\"}}]}"));
-                var member = (Newtonsoft.Json.Linq.JObject)TestHost.Element(m, 1032).DeepClone();
-                member["Id"] = 1091;
-                member["StackedWallOwnerId"] = 1090;
-                elements.Add(member);
+                TestHost.StackedWall(m);
+                TestHost.Element(m, 2000)["Entities"] = JArray.Parse("[{'Schema': 'b77287cd-bb06-47ac-88e0-717d5412f934', 'Fields': {'SOLMEREN': \"?ФЕР08-02*Кладка стен т.'RVT_Толщина базового слоя' мм*#101#@\"}}]");
             });
             var file = Fresh("stacked.rcfr");
             var answer = Fresh("save-answer-stacked.txt");
             File.WriteAllText(answer, file);
             Environment.SetEnvironmentVariable("SOLMEREN_SAVE_ANSWER", answer);
-            app.Select(1090);
+            app.Select(2000);
             TaskDialog.Answers.Enqueue((TaskDialogResult.Yes, false));
             app.Run(new ExportAlias(), f => { }, f => { });
-            var item = new XmlDocument { InnerXml = File.ReadAllText(file) }.SelectSingleNode("//SourceInformation/Data/Item[@ID='1090']");
+            var item = new XmlDocument { InnerXml = File.ReadAllText(file) }.SelectSingleNode("//SourceInformation/Data/Item[@ID='2000']");
             Assert.Equal("?ФЕР08-02*Кладка стен т.'380' мм*", item.Attributes["Code"].Value);
         }
 
@@ -191,20 +186,10 @@ namespace SOLMEREN.Tests
             Assert.True(string.IsNullOrEmpty(app.Abc(1031)));
         }
 
-        // a stacked wall of one member of the brick wall type
-        static void StackedWall(JObject m)
-        {
-            var member = (JObject)TestHost.Element(m, 1032).DeepClone();
-            member["Id"] = 2002; member["StackedWallOwnerId"] = 2000;
-            ((JArray)m["Elements"]).Add(JObject.Parse("{Id: 2001, Class: 'WallType', Category: 'OST_StackedWalls', Name: 'Составная стена', Kind: 'Stacked'}"));
-            ((JArray)m["Elements"]).Add(JObject.Parse("{Id: 2000, Class: 'Wall', Category: 'OST_StackedWalls', Name: 'Составная стена', TypeId: 2001, LevelId: 1001, Box: [0, 3750, 0, 6000, 4250, 3000]}"));
-            ((JArray)m["Elements"]).Add(member);
-        }
-
         [Fact]
         public void ImportByTypeChecksTheFirstCollectedParameterOfAStackedWall()
         {
-            var app = TestHost.Changed(StackedWall);
+            var app = TestHost.Changed(TestHost.StackedWall);
             var file = Fresh("stacked.txt");
             File.WriteAllText(file, "Тип\n2001?ФЕР08-02-001*Кладка т.'RVT_Толщина базового слоя' мм*#1021#@");
             string done = null;

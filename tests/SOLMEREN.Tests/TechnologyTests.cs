@@ -22,19 +22,11 @@ namespace SOLMEREN.Tests
         [Fact]
         public void AssignWritesTheAnsweredKeyToTheStorageOfAStackedWallOfOneWall()
         {
-            var app = TestHost.Changed(m =>
-            {
-                var member = (Newtonsoft.Json.Linq.JObject)TestHost.Element(m, 1031).DeepClone();
-                member["Id"] = 1071;
-                member["StackedWallOwnerId"] = 1070;
-                var elements = (Newtonsoft.Json.Linq.JArray)m["Elements"];
-                elements.Add(new Newtonsoft.Json.Linq.JObject { ["Id"] = 1070, ["Class"] = "Wall", ["Category"] = "OST_StackedWalls", ["Name"] = "Составная стена", ["LevelId"] = 1001 });
-                elements.Add(member);
-            });
+            var app = TestHost.Changed(TestHost.StackedWall);
             Environment.SetEnvironmentVariable("SOLMEREN_KB_ANSWER", System.IO.Path.Combine(TestHost.Root, "examples", "kb-answer.txt"));
-            TestHost.Pick(new long[] { 1070 });
+            TestHost.Pick(new long[] { 2000 });
             Assert.Equal(Result.Succeeded, app.Run(new PropSOLMEREN()));
-            Assert.Equal("?ФЕР06-01-001-16*Устройство стен железобетонных из бетона B25*#1070#@", new SOLMERENForDataStorage().GetTextSOLMEREN(app.El(1070)));
+            Assert.Equal("?ФЕР06-01-001-16*Устройство стен железобетонных из бетона B25*#2000#@", new SOLMERENForDataStorage().GetTextSOLMEREN(app.El(2000)));
         }
 
         [Fact]

@@ -81,6 +81,16 @@ namespace SOLMEREN.Tests
         }
         public static JObject Element(JObject model, long id) => model["Elements"].Cast<JObject>().First(e => (long)e["Id"] == id);
 
+        // a stacked wall (2000, of the type 2001) of one member (2002), a copy of the brick wall 1032
+        public static void StackedWall(JObject model)
+        {
+            var member = (JObject)Element(model, 1032).DeepClone();
+            member["Id"] = 2002; member["StackedWallOwnerId"] = 2000;
+            ((JArray)model["Elements"]).Add(JObject.Parse("{Id: 2001, Class: 'WallType', Category: 'OST_StackedWalls', Name: 'Составная стена', Kind: 'Stacked'}"));
+            ((JArray)model["Elements"]).Add(JObject.Parse("{Id: 2000, Class: 'Wall', Category: 'OST_StackedWalls', Name: 'Составная стена', TypeId: 2001, LevelId: 1001, Box: [0, 3750, 0, 6000, 4250, 3000]}"));
+            ((JArray)model["Elements"]).Add(member);
+        }
+
         public static Document Doc(this UIApplication app) => app.ActiveUIDocument.Document;
         public static Element El(this UIApplication app, long id) => app.Doc().GetElement(new ElementId(id));
         public static string Abc(this UIApplication app, long id) => app.El(id).get_Parameter(ABC)?.AsString();
