@@ -187,6 +187,18 @@ namespace SOLMEREN.Tests
         }
 
         [Fact]
+        public void ImportByIdReportsAStackedWallsPieceWithoutItsMemberAndKeepsTheOthers()
+        {
+            var app = TestHost.Changed(m => { TestHost.StackedWall(m); TestHost.Element(m, 2000)["Category"] = "-2003500"; });
+            var file = Fresh("stacked-by-id.txt");
+            File.WriteAllText(file, "Экземпляр\n2000?ФЕР15-04-001*Штукатурка #1*@?ФЕР08-02-001*Кладка*#2002#@?ФЕР15-06-001*Окраска #2*@");
+            string report = null;
+            app.Run(new SetSOLMERENFromFile(), f => f.ChooseFile(file), f => report = f.Text(), f => { });
+            Assert.StartsWith("Не получилось установить свойство АВС", report);
+            Assert.Equal("?ФЕР08-02-001*Кладка*#2002#@", new SOLMERENForDataStorage().GetTextSOLMEREN(app.El(2000)));
+        }
+
+        [Fact]
         public void ImportByTypeChecksTheFirstCollectedParameterOfAStackedWall()
         {
             var app = TestHost.Changed(TestHost.StackedWall);
