@@ -9,7 +9,7 @@
  *   SOLMEREN_TRANSLATE_PARAM    ToNewFormat.cs       old 'RVT_' key -> new format
  *   SET_LINK_BY_PARENT_ID       PropSOLMEREN.cs      link elements under a section
  *   SOLMEREN_SHOW_SAVE_DIALOG   ExportAlias.cs       АВС save window
- *   SOLMEREN_BIM_HELP_OPEN_WEB  Help script.cs       open АВС's web page
+ *   SOLMEREN_BIM_HELP_OPEN_WEB  Help.cs              open АВС's web page
  *
  * The windows answer with what a setting gives (an environment variable naming
  * a UTF-8 file) and answer "cancelled" when none is set:

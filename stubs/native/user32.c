@@ -2,7 +2,7 @@
  * Stand-in for the two Windows user32.dll functions the add-in calls to put
  * progress text into Revit's status bar (PropSOLMEREN.SetStatusText,
  * 001_CalroVik/src/PropSOLMEREN.cs; unused copies in SetSOLMERENMain.cs and
- * NWC_Plugin_24/DeleteWBS.cs).  Mono loads it as libuser32.so from the
+ * DeleteWBS.cs).  Mono loads it as libuser32.so from the
  * plug-in's folder for [DllImport("user32.dll")].
  *
  *   FindWindowEx(hwndParent, hwndChildAfter, lpszClass, lpszWindow)
