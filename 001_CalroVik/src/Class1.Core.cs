@@ -592,7 +592,7 @@ namespace SOLMEREN
             Parameter el = elem.get_Parameter(SOLMEREN);
             return el;
         }
-        public static Parameter GetParameterWBS(Element elem)
+        public static Parameter GetParameterCost(Element elem)
         {
             Document doc = elem.Document;
             Guid WBS = new Guid("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");

@@ -471,7 +471,7 @@ namespace SOLMEREN
 
         }
 
-        public static ElementId GetHostTypeId(Element elem)
+        public static ElementId GetHostCategoryId(Element elem)
         {
             Rebar rebar = null;
             RebarInSystem rebarInSystem = null;

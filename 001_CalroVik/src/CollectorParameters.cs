@@ -12,7 +12,7 @@ namespace SOLMEREN {
     using Autodesk.Revit.UI.Selection;
 
     internal partial class CollectorParameters {
-        public StringBuilder sb1 { get; private set; }
+        public StringBuilder CollectedParameters { get; private set; }
 
         public static double FootToMetres(Parameter param) {
             return Class1.FootToMetresMM(param, true);

@@ -874,7 +874,7 @@ namespace SOLMEREN
                                 {
                                     if (group.typeId == rebarTypeId && shapeId == group.shapeId)
                                     {
-                                        if (group.isGrope != -1)
+                                        if (group.memberGroup != -1)
                                         {
                                             inGroups.Add(group);
                                         }
@@ -913,7 +913,7 @@ namespace SOLMEREN
                             {
                                 if (group.typeId == fabricTypeId)
                                 {
-                                    if (group.isGrope != -1)
+                                    if (group.memberGroup != -1)
                                     {
                                         inGroups.Add(group);
                                     }

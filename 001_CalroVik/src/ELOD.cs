@@ -175,7 +175,7 @@ namespace SOLMEREN
 										if (!isAll)
 										{
 											paramElement = pp.CollectParametersForSOLMEREN(commandData, element, false, "d", true);
-											ParamAttr.Value = pp.sb1.ToString();
+											ParamAttr.Value = pp.CollectedParameters.ToString();
 
 										}
 										else

@@ -4,11 +4,11 @@ using Autodesk.Revit.DB;
 namespace SOLMEREN
 {
     /// <summary>
-    /// Код вида работ: функции Class1; параметр - "Код вида работ" (у Class1.GetParameterWBS - параметр стоимости)
+    /// Код вида работ: функции Class1; параметр - "Код вида работ"
     /// </summary>
     class ForCsv : Class1
     {
-        public static new Parameter GetParameterWBS(Element elem)
+        public static Parameter GetParameterWBS(Element elem)
         {
             return elem.get_Parameter(new Guid("be5a2704-1510-40b2-a346-8e3ddb9dc2dc"));
         }

@@ -148,7 +148,7 @@ namespace SOLMEREN
 				var doc = elemPick.Document;
 
 				string defaultVal = string.Empty;
-				Parameter isExist = Class1.GetParameterWBS(elemPick);
+				Parameter isExist = Class1.GetParameterCost(elemPick);
 				if (isExist != null)
 				{
 					defaultVal = isExist.AsString();

@@ -6,7 +6,7 @@ namespace SOLMEREN
     public class ElementGroup
     {
         public ElementId id;
-        public int isGrope;
+        public int memberGroup;
         public ElementId typeId;
         public ElementId shapeId;
         public string name;
@@ -14,7 +14,7 @@ namespace SOLMEREN
         {
             name = el.name;
             id = el.id;
-            isGrope = el.memberGroup;
+            memberGroup = el.memberGroup;
             typeId = el.typeId;
             shapeId = el.shape;
         }
@@ -22,7 +22,7 @@ namespace SOLMEREN
         {
             name = el.name;
             id = el.id;
-            isGrope = el.memberGroup;
+            memberGroup = el.memberGroup;
             typeId = el.typeId;
             shapeId = el.shape;
         }
@@ -30,7 +30,7 @@ namespace SOLMEREN
         {
             name = el.name;
             id = el.id;
-            isGrope = el.memberGroup;
+            memberGroup = el.memberGroup;
             typeId = el.typeId;
             shapeId = el.shape;
         }
