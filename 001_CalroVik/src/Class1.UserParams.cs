@@ -59,7 +59,7 @@ namespace SOLMEREN
                         int countloop = ed_ar.Size;
 
                         List<Curve>[] curve = new List<Curve>[countloop];
-                        XYZ[] loops = new XYZ[countloop];
+                        XYZ[] loopPoints = new XYZ[countloop];
                         for (int loop = 0; loop < countloop; loop++)
                         {
                             EdgeArray edar = ed_ar[loop];
@@ -71,7 +71,7 @@ namespace SOLMEREN
                                 crs.Add(c);
                             }
                             curve[loop] = crs;
-                            loops[loop] = edar.get_Item(0).AsCurve().GetEndPoint(1);
+                            loopPoints[loop] = edar.get_Item(0).AsCurve().GetEndPoint(1);
                         }
                         for (int otherloop = 0; otherloop < countloop; otherloop++)
                         {
@@ -79,7 +79,7 @@ namespace SOLMEREN
                             {
                                 if (currentloop == otherloop)
                                     continue;
-                                if (CurveLoopSOLMEREN.IsPointInsidePanel(curve[currentloop], loops[otherloop], f0))
+                                if (CurveLoopSOLMEREN.IsPointInsidePanel(curve[currentloop], loopPoints[otherloop], f0))
                                 {
                                     List<Curve> itCrs = curve[otherloop];
                                     List<XYZ> itPoints = new List<XYZ>();
@@ -148,8 +148,7 @@ namespace SOLMEREN
                     string s = value.Trim();
                     if (s.Contains("{делить}"))
                     {
-                        var z = s.Replace("{делить}", "").Replace("{сумма}", "");
-                        return z.Trim();
+                        return s.Replace("{делить}", "").Replace("{сумма}", "").Trim();
                     }
                 }
             return parameter;
@@ -389,7 +388,7 @@ namespace SOLMEREN
         }
         public static StringBuilder GetUserParameterRebarsFromFile(Document doc, GroupRebar groupRebar, string sb_exist, Action act)
         {
-            string a = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
+            string decimalSeparator = CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator;
             Element elem = doc.GetElement(groupRebar.firstId);
             StringBuilder sb = new StringBuilder();
             try
@@ -457,8 +456,6 @@ namespace SOLMEREN
                             string valueStr = string.Empty;
                             string prevValue = string.Empty;
                             double valueNP = 0;
-                            int countNP = groupRebar.listId.Count();
-                            int countElement = 0;
                             ElementId firstElementID = groupRebar.listId.First();
                             elem = doc.GetElement(firstElementID);
                             for (int i=0; i < groupRebar.listId.Count(); i++)
@@ -484,8 +481,7 @@ namespace SOLMEREN
                                         valueStr = parameter.AsValueString() != null ? parameter.AsValueString() : parameter.AsString();
                                         if (reverse_np)
                                         {
-                                            valueNP += Convert.ToDouble(Only_Digital(valueStr, a));
-                                            countElement++;
+                                            valueNP += Convert.ToDouble(Only_Digital(valueStr, decimalSeparator));
                                             continue;
                                         }
                                     }
@@ -625,19 +621,17 @@ namespace SOLMEREN
             return materialsValue;
         }
 
-        public static void ReplaceCoeffInEstimatePropertyDouble(string[] I, string coeff, out string valueCoeff)
+        public static void ReplaceCoeffInEstimatePropertyDouble(string[] lines, string coeff, out string valueCoeff)
         {
             string parameter = "";
-            string str = "";
             valueCoeff = "";
-            bool word = false;
+            bool conditionMet = false;
             string rule = "t";
             int i = 0;
             while (true)
             {
                 string value = "";
                 char j = coeff[i];
-                str = str + j;
                 if (j == '|' || j == '&' || j == '~')
                 {
                     if (parameter != string.Empty)
@@ -648,9 +642,9 @@ namespace SOLMEREN
                             parameter = parameter.Replace("\n", "");
                         }
                         string parameterName = SubSimbol(parameter);
-                        for (int br = 0; br < I.Count(); br++)
+                        for (int br = 0; br < lines.Count(); br++)
                         {
-                            string it = I[br];
+                            string it = lines[br];
                             if (!string.IsNullOrEmpty(it) && !string.IsNullOrWhiteSpace(it))
                             {
                                 if (it.Contains(parameterName + "="))
@@ -663,22 +657,22 @@ namespace SOLMEREN
                         }
                         if (rule == "t")
                         {
-                            word = ParserCoeff(parameter, value);
+                            conditionMet = ParserCoeff(parameter, value);
                         }
                         if (rule == "|")
                         {
-                            word = word || ParserCoeff(parameter, value);
+                            conditionMet = conditionMet || ParserCoeff(parameter, value);
                         }
                         if (rule == "&")
                         {
-                            word = word && ParserCoeff(parameter, value);
+                            conditionMet = conditionMet && ParserCoeff(parameter, value);
                         }
                         rule = j.ToString();
                         parameter = string.Empty;
                     }    
                     if (j == '~')
                     {
-                        if (word == true)
+                        if (conditionMet == true)
                         {
                             int start = coeff.IndexOf('~', i - 1);
                             int end = coeff.Length;
@@ -748,16 +742,16 @@ namespace SOLMEREN
         public static bool ParserCoeff(string conditionString, string checkedValueS)
         {
             int indexSignal;
-            string checkedANumericValue;
-            double numCheckedValue, numConditionValueS;
+            string conditionValue;
+            double numConditionValue, numCheckedValue;
             if (string.IsNullOrEmpty(checkedValueS))
                 return false;
             if ((indexSignal = conditionString.IndexOf(">=")) > -1)
             {
-                checkedANumericValue = conditionString.Substring(indexSignal + 2, conditionString.Length - indexSignal - 2);
-                numCheckedValue = Convert.ToDouble(checkedANumericValue);
-                numConditionValueS = Convert.ToDouble(checkedValueS);
-                if (numConditionValueS > numCheckedValue || numConditionValueS == numCheckedValue)
+                conditionValue = conditionString.Substring(indexSignal + 2, conditionString.Length - indexSignal - 2);
+                numConditionValue = Convert.ToDouble(conditionValue);
+                numCheckedValue = Convert.ToDouble(checkedValueS);
+                if (numCheckedValue > numConditionValue || numCheckedValue == numConditionValue)
                 {
                     return true;
                 }
@@ -768,10 +762,10 @@ namespace SOLMEREN
             }
             if ((indexSignal = conditionString.IndexOf("<=")) > -1)
             {
-                checkedANumericValue = conditionString.Substring(indexSignal + 2, conditionString.Length - indexSignal - 2);
-                numCheckedValue = Convert.ToDouble(checkedANumericValue);
-                numConditionValueS = Convert.ToDouble(checkedValueS);
-                if (numConditionValueS < numCheckedValue || numConditionValueS == numCheckedValue)
+                conditionValue = conditionString.Substring(indexSignal + 2, conditionString.Length - indexSignal - 2);
+                numConditionValue = Convert.ToDouble(conditionValue);
+                numCheckedValue = Convert.ToDouble(checkedValueS);
+                if (numCheckedValue < numConditionValue || numCheckedValue == numConditionValue)
                 {
                     return true;
                 }
@@ -782,10 +776,10 @@ namespace SOLMEREN
             }
             if ((indexSignal = conditionString.IndexOf("!=")) > -1)
             {
-                checkedANumericValue = conditionString.Substring(indexSignal + 2, conditionString.Length - indexSignal - 2);
-                numCheckedValue = Convert.ToDouble(checkedANumericValue);
-                numConditionValueS = Convert.ToDouble(checkedValueS);
-                if (numConditionValueS != numCheckedValue)
+                conditionValue = conditionString.Substring(indexSignal + 2, conditionString.Length - indexSignal - 2);
+                numConditionValue = Convert.ToDouble(conditionValue);
+                numCheckedValue = Convert.ToDouble(checkedValueS);
+                if (numCheckedValue != numConditionValue)
                 {
                     return true;
                 }
@@ -796,8 +790,8 @@ namespace SOLMEREN
             }
             if ((indexSignal = conditionString.IndexOf("=")) > -1)
             {
-                checkedANumericValue = conditionString.Substring(indexSignal + 1, conditionString.Length - indexSignal - 1);
-                if (checkedValueS == checkedANumericValue)
+                conditionValue = conditionString.Substring(indexSignal + 1, conditionString.Length - indexSignal - 1);
+                if (checkedValueS == conditionValue)
                 {
                     return true;
                 }
@@ -808,10 +802,10 @@ namespace SOLMEREN
             }
             if ((indexSignal = conditionString.IndexOf(">")) > -1)
             {
-                checkedANumericValue = conditionString.Substring(indexSignal + 1, conditionString.Length - indexSignal - 1);
-                numCheckedValue = Convert.ToDouble(checkedANumericValue);
-                numConditionValueS = Convert.ToDouble(checkedValueS);
-                if (numConditionValueS > numCheckedValue)
+                conditionValue = conditionString.Substring(indexSignal + 1, conditionString.Length - indexSignal - 1);
+                numConditionValue = Convert.ToDouble(conditionValue);
+                numCheckedValue = Convert.ToDouble(checkedValueS);
+                if (numCheckedValue > numConditionValue)
                 {
                     return true;
                 }
@@ -822,10 +816,10 @@ namespace SOLMEREN
             }
             if ((indexSignal = conditionString.IndexOf("<")) > -1)
             {
-                checkedANumericValue = conditionString.Substring(indexSignal + 1, conditionString.Length - indexSignal - 1);
-                numCheckedValue = Convert.ToDouble(checkedANumericValue);
-                numConditionValueS = Convert.ToDouble(checkedValueS);
-                if (numConditionValueS < numCheckedValue)
+                conditionValue = conditionString.Substring(indexSignal + 1, conditionString.Length - indexSignal - 1);
+                numConditionValue = Convert.ToDouble(conditionValue);
+                numCheckedValue = Convert.ToDouble(checkedValueS);
+                if (numCheckedValue < numConditionValue)
                 {
                     return true;
                 }

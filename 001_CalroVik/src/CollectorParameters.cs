@@ -90,7 +90,7 @@ namespace SOLMEREN {
         }
 
         public static double WallInRoom(Document doc, Room room, out double sq_All) {
-            String tEXT = string.Empty;
+            String text = string.Empty;
             sq_All = 0;
             double sq_Opening = 0d;
             SpatialElementBoundaryOptions op = new SpatialElementBoundaryOptions();
@@ -124,13 +124,13 @@ namespace SOLMEREN {
                         HostObject host = (HostObject)doc.GetElement(item);
                         double sqOpening = CalculateWallOpeningArea(host, room);
                         double areaSubface = s[item];
-                        tEXT += "Помещение " + room.get_Parameter(BuiltInParameter.ROOM_NAME).AsString() + " : Wall " + host.get_Parameter(BuiltInParameter.ALL_MODEL_MARK).AsString()
+                        text += "Помещение " + room.get_Parameter(BuiltInParameter.ROOM_NAME).AsString() + " : Wall " + host.get_Parameter(BuiltInParameter.ALL_MODEL_MARK).AsString()
                                 + " : opening " + sqFootToSquareM(sqOpening).ToString() + "Area_subface=" + sqFootToSquareM(areaSubface).ToString() + " m2\r\n";
                         sq_All += sqFootToSquareM(areaSubface);
                         sq_Opening += sqFootToSquareM(sqOpening);
                     }
 
-                    tEXT += "\r\n";
+                    text += "\r\n";
                 } catch (Exception e) {
                     return -1;
                 }
@@ -168,25 +168,25 @@ namespace SOLMEREN {
         }
 
         public static bool IsInRoom(Room room, FamilyInstance f) {
-            ElementId ounId = room.Id;
+            ElementId roomId = room.Id;
             if (f.Room != null)
-                if (f.Room.Id == ounId)
+                if (f.Room.Id == roomId)
                     return true;
             if (f.ToRoom != null)
-                if (f.ToRoom.Id == ounId)
+                if (f.ToRoom.Id == roomId)
                     return true;
             if (f.FromRoom != null)
-                if (f.FromRoom.Id == ounId)
+                if (f.FromRoom.Id == roomId)
                     return true;
             return false;
         }
 
-        internal static double OpeningAreaForWall(Wall wall, out double wallAreaGross, out int i) {
+        internal static double OpeningAreaForWall(Wall wall, out double wallAreaGross, out int count) {
             Document doc = wall.Document;
             double wallArea = wall.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
             SubTransaction tr = new SubTransaction(doc);
             tr.Start();
-            i = wall.FindInserts(true, true, true, true).Count();
+            count = wall.FindInserts(true, true, true, true).Count();
             foreach (ElementId insert_id in wall.FindInserts(true, true, true, true)) {
                 Element DelInsert = doc.GetElement(insert_id);
                 if (DelInsert is FamilyInstance) {
@@ -200,12 +200,12 @@ namespace SOLMEREN {
             return wallAreaGross - wallArea;
         }
 
-        static double OpeningAreaForWall(FaceWall wall, out double wallAreaGross, out int i) {
+        static double OpeningAreaForWall(FaceWall wall, out double wallAreaGross, out int count) {
             Document doc = wall.Document;
             double wallArea = wall.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
             Transaction tr = new Transaction(doc);
             tr.Start("Temp");
-            i = wall.FindInserts(true, true, true, true).Count();
+            count = wall.FindInserts(true, true, true, true).Count();
             foreach (ElementId insert_id in wall.FindInserts(true, true, true, true)) {
                 Element DelInsert = doc.GetElement(insert_id);
                 if (DelInsert is FamilyInstance) {
@@ -249,26 +249,25 @@ namespace SOLMEREN {
             Parameter p = floor.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED);
             if (p != null) {
                 if (p.AsDouble() != 0.0) {
-                    var sq_n = p.AsDouble();
                     // Собираем проемы внутри перекрытия
                     FilteredElementCollector coll = new FilteredElementCollector(doc);
                     ICollection<Element> interiorOpenings = coll.WhereElementIsNotElementType().OfClass(typeof(Opening)).ToElements();
                     SubTransaction tr = new SubTransaction(doc);
                     tr.Start();
-                    List<ElementId> no = new List<ElementId>();
+                    List<ElementId> openingIds = new List<ElementId>();
                     try {
                         if (interiorOpenings.Count != 0) {
                             foreach (Element insert in interiorOpenings) {
                                 Opening op = insert as Opening;
                                 if (op != null && op.Host != null)
                                     if (op.Host.Id == floor.Id) {
-                                        no.Add(op.Id);
+                                        openingIds.Add(op.Id);
                                     }
                             }
                         }
 
-                        if (no.Count != 0) {
-                            doc.Delete(no);
+                        if (openingIds.Count != 0) {
+                            doc.Delete(openingIds);
                             doc.Regenerate();
                         }
                     } catch (Exception e) {

@@ -94,7 +94,7 @@ namespace SOLMEREN
                         return Result.Succeeded;
                     }
 
-                if ((long)builtInCategory == -2009016L || (long)builtInCategory == -2009000L)
+                if (builtInCategory == BuiltInCategory.OST_FabricReinforcement || builtInCategory == BuiltInCategory.OST_Rebar)
                 {
                     var hostRebar = SOLMEREN.Class1.GetHostRebar(element);
                     if (hostRebar != null)
@@ -130,7 +130,7 @@ namespace SOLMEREN
                 var idList = new List<ElementId>();
                 idList.Add(element.Id);
                 if (CategoriesSOLMEREN.IsCategoryContainFabric(builtInCategory) ||
-                    (long)builtInCategory == -2009016L || (long)builtInCategory == -2009000L)
+                    builtInCategory == BuiltInCategory.OST_FabricReinforcement || builtInCategory == BuiltInCategory.OST_Rebar)
                 {
                     var list = Class1.GetRebarList(element).ToList();
                     idList.AddRange(list);

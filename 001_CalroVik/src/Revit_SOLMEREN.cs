@@ -34,18 +34,15 @@ namespace SOLMEREN
 
         public Result OnStartup(UIControlledApplication application)
         {
-            int revitVersion = application.ControlledApplication.VersionBuild;
-            bool isMelsavik = false;
-            string dllFolderPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6);
+            bool isEstimateRibbon = false;
   
-            isMelsavik = true;
+            isEstimateRibbon = true;
 
             string PluginVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             version = application.ControlledApplication.VersionName;
             VersionRevit.SetVersion(version);
 
             _cachedUiCtrApp = application;
-            int revitVersion1 = application.ControlledApplication.VersionBuild;
 
             if (Convert.ToInt32(Class1.Only_Digital(version)) > 2020) PropSOLMEREN.is21 = true;
             else PropSOLMEREN.is21 = false;
@@ -56,11 +53,10 @@ namespace SOLMEREN
                 _cachedUiCtrApp.Idling += OnIdling;
                 var ribbon = VCRevitRibbonUtil.Ribbon.GetApplicationRibbon(application);
                 var tab = ribbon.Tab("Сметная система АВС");
-                ContextualHelp contextHelp = new ContextualHelp(ContextualHelpType.Url, "http://www.autodesk.com");
 
 
 
-                if (isMelsavik)
+                if (isEstimateRibbon)
                 {
                     var tech = tab.Panel("Технология");
 
@@ -224,8 +220,8 @@ namespace SOLMEREN
                     });
 
 
-                    var spacerWBS = tab.Panel("Объемы");
-                    spacerWBS.CreatePullDownButton(id: "54", text: "Коды видов работ",
+                    var volumes = tab.Panel("Объемы");
+                    volumes.CreatePullDownButton(id: "54", text: "Коды видов работ",
                         action: (pdb) =>
                         {
                             pdb
@@ -237,7 +233,7 @@ namespace SOLMEREN
 
                             pdb.CreateButton<DeleteWBS>("57", "Удалить виды работ", b => b.SetLargeImage(Properties.Resources.IdElem));
                         });
-                    spacerWBS.CreatePullDownButton(id: "58", text: "Ведомость объемов",
+                    volumes.CreatePullDownButton(id: "58", text: "Ведомость объемов",
                         action: (pdb) =>
                         {
                             pdb

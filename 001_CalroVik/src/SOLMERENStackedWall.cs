@@ -9,8 +9,7 @@ namespace SOLMEREN
     {
         public static void SetSOLMERENStackedWall(Wall stackedWall, ExternalCommandData commandData)
         {
-            var SOLMERENStackedWallForm = new SOLMERENStackedWallForm(stackedWall, commandData);
-            SOLMERENStackedWallForm.ShowDialog();
+            new SOLMERENStackedWallForm(stackedWall, commandData).ShowDialog();
         }
     }
 
@@ -48,7 +47,6 @@ namespace SOLMEREN
 
             wall.SetEntity(entity);
 
-            var s = wall.GetEntity(schema).Get<string>(schema.GetField("SOLMEREN"));
             trans.Commit();
         }
 
