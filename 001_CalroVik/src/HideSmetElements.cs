@@ -125,10 +125,8 @@ internal class SmetHideDataStorage
              Autodesk.Revit.DB.ElementSet elements)
         {
             
-            UIApplication uiapp = commandData.Application;
             UIDocument uidoc = commandData.Application.ActiveUIDocument;
 
-            Autodesk.Revit.ApplicationServices.Application app = commandData.Application.Application;
             Document doc = uidoc.Document;
 
             string filePath = null;
@@ -146,7 +144,6 @@ internal class SmetHideDataStorage
 
 
             Autodesk.Revit.DB.View view = doc.ActiveView;
-            var LastElementsHide = new SmetHideDataStorage(doc);
 
 
             StringBuilder sbSOLMEREN = new StringBuilder();
@@ -159,7 +156,6 @@ internal class SmetHideDataStorage
             t.Start();
             try
             {
-                string text = string.Empty;
                 //CREATING XML DOCUMENT
 
 
@@ -199,17 +195,15 @@ internal class SmetHideDataStorage
 
                 AdnSettingsDataStorageHelper dataStorage = new AdnSettingsDataStorageHelper(doc);
 
-                string str2 = string.Empty;
-
-                str2 = dataStorage.Read();
-                if (!string.IsNullOrEmpty(str2))
+                string xml = dataStorage.Read();
+                if (!string.IsNullOrEmpty(xml))
                 {
                     XmlDocument docXml2 = new XmlDocument();
-                    docXml2.LoadXml(str2);
+                    docXml2.LoadXml(xml);
 
                     IEnumerable<XmlNode> nodes = docXml2.DocumentElement.ChildNodes.Cast<XmlNode>().Where((x) => x.Name.Equals("EstimateInformation"));
 
-                    HiddenElements aaf = new HiddenElements();
+                    HiddenElements hiddenElements = new HiddenElements();
                     if (nodes.Count() != 0)
                     {
                         foreach (XmlNode node in nodes.First().Cast<XmlNode>().Where((x) => x.Name.Equals("Item")))
@@ -232,8 +226,8 @@ internal class SmetHideDataStorage
                                         id = id.Substring(0, ind);
                                     }
 
-                                    ElementId intId = new ElementId(Convert.ToInt32(id));
-                                    Element el = doc.GetElement(intId);
+                                    ElementId elId = new ElementId(Convert.ToInt32(id));
+                                    Element el = doc.GetElement(elId);
                                     BuiltInCategory _builtInCategory = SetSOLMERENMain.GetBuiltInCategory(el.Category);
 
 
@@ -252,8 +246,8 @@ internal class SmetHideDataStorage
                                         if (SetSOLMERENMain.IsAssembly(doc, el))
                                         {
                                             AssemblyInstance ase = el as AssemblyInstance;
-                                            ICollection<ElementId> ds = ase.GetMemberIds();
-                                            foreach (ElementId id2 in ds)
+                                            ICollection<ElementId> memberIds = ase.GetMemberIds();
+                                            foreach (ElementId id2 in memberIds)
                                             {
                                                 toHideId.Add(id2);
                                             }
@@ -261,10 +255,10 @@ internal class SmetHideDataStorage
                                         }
 
 
-                                        bool result = aaf.SetIsHide(el, true);
+                                        bool result = hiddenElements.SetIsHide(el, true);
                                         if (!el.IsHidden(view) && result)
                                         {
-                                            toHideId.Add(intId);
+                                            toHideId.Add(elId);
                                         }
                                 }
                                 }
@@ -298,8 +292,7 @@ internal class SmetHideDataStorage
                 view.HideElements(toHideId);
                 var toHide = new DataLastElementsHide(doc);
 
-                string toHideString = string.Join(", ", toHideId);
-                toHide.WriteListHide(toHideString);
+                toHide.WriteListHide(string.Join(", ", toHideId));
                 if (!string.IsNullOrEmpty(sbSOLMEREN.ToString()))
                 {
 

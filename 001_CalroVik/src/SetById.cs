@@ -40,7 +40,7 @@ namespace SOLMEREN
             // Получения главного окна Revit для отображения в прогрессбаре статуса работы плагина
             IntPtr mWindow = Process.GetCurrentProcess().MainWindowHandle;
 
-            List<ElementId> listParaLike = new List<ElementId>();
+            List<ElementId> listLikeSet = new List<ElementId>();
             if (setOfId.Count() == 0)
             {
                 TaskDialog taskDialog = new TaskDialog("Диалог")
@@ -111,7 +111,7 @@ namespace SOLMEREN
 
                         if(valueSOLMEREN == "@@@")
                         {
-                            listParaLike.Add(elId);
+                            listLikeSet.Add(elId);
                             continue;
                         }
 
@@ -135,17 +135,17 @@ namespace SOLMEREN
                     }
 
                     Element el = curDoc.GetElement(elId);
-                    string StrokaIsInScheduleForStackedWallForImportByIdContext = string.Empty;
+                    string stackedWallError = string.Empty;
 
                     // Определяем категорию
                     if ((long)SOLMEREN.SetSOLMERENMain.GetBuiltInCategory(el.Category) == StackedWallCategoryId)
                     {
-                        bool IsInScheduleForStackedWalls = DuplicateSOLMEREN.ChekParameterForStackedWallForImportById(cData, el as Wall, valueSOLMEREN, out StrokaIsInScheduleForStackedWallForImportByIdContext);
-                        if (IsInScheduleForStackedWalls)
+                        bool isStored = DuplicateSOLMEREN.ChekParameterForStackedWallForImportById(cData, el as Wall, valueSOLMEREN, out stackedWallError);
+                        if (isStored)
                         {
                             resultList.Add(elId);
                         }
-                        sbError.Append(StrokaIsInScheduleForStackedWallForImportByIdContext);
+                        sbError.Append(stackedWallError);
                         continue;
 
 
@@ -180,8 +180,8 @@ namespace SOLMEREN
                 }
             }
             LikeSetSOLMEREN lsSOLMEREN = new LikeSetSOLMEREN();
-            lsSOLMEREN.SetForImport(cData, listParaLike);
-            resultList.AddRange(listParaLike);
+            lsSOLMEREN.SetForImport(cData, listLikeSet);
+            resultList.AddRange(listLikeSet);
             return resultList;
         }
 

@@ -38,9 +38,7 @@ namespace SOLMEREN
         { 
             try
             {
-                UIApplication uiapp = commandData.Application;
                 UIDocument uidoc = commandData.Application.ActiveUIDocument;
-                Autodesk.Revit.ApplicationServices.Application app = commandData.Application.Application;
                 Document doc = uidoc.Document;
 
                 
@@ -56,15 +54,14 @@ namespace SOLMEREN
                 if (string.IsNullOrEmpty(filePath) || string.IsNullOrWhiteSpace(filePath))
                 {
                     return Autodesk.Revit.UI.Result.Cancelled;
-                }       List<ElementId> listWithNotAddingSOLMEREN = new List<ElementId>();
+                }       List<ElementId> listWithAddedSOLMEREN = new List<ElementId>();
                 List<ElementId> listSucsessed = new List<ElementId>();
-                ICollection<ElementId> ss = commandData.Application.ActiveUIDocument.Selection.GetElementIds();
-                List<ElementId> alreadyHide = new List<ElementId>();
+                ICollection<ElementId> selectedIds = commandData.Application.ActiveUIDocument.Selection.GetElementIds();
                 IntPtr h = Process.GetCurrentProcess().MainWindowHandle;
                 int count = 0;
                 using Transaction t = new Transaction(doc, "Импорт свойств");
                 t.Start();
-                int a = 0;
+                int countAdded = 0;
 
                 using StreamReader reader = new StreamReader(filePath, Encoding.Default);
                 string firstStr = reader.ReadLine();
@@ -73,7 +70,7 @@ namespace SOLMEREN
                     List<ElementId> set = SetById.setSOLMERENByID(reader, commandData, out sb_fail);
                     if (set != null)
                     {
-                        listWithNotAddingSOLMEREN.AddRange(set);
+                        listWithAddedSOLMEREN.AddRange(set);
                     }
                 }           else
                 {
@@ -86,7 +83,7 @@ namespace SOLMEREN
                     TaskDialogResult tResult = taskDialog.Show();
 
                     IEnumerable<ElementId> idWhereCanBeSOLMEREN = null;
-                    bool needNotVisible = false;
+                    bool onlyVisible = false;
                     if (tResult == TaskDialogResult.No)
                     {
                         ExportAlias exportAlias = new ExportAlias();
@@ -94,7 +91,7 @@ namespace SOLMEREN
                     }
                     else if (tResult == TaskDialogResult.Yes)
                     {
-                        needNotVisible = true;
+                        onlyVisible = true;
                         idWhereCanBeSOLMEREN = Class1.GetAllElementsIDActiveView(doc);
                     }
                     using (StreamReader sr = new StreamReader(filePath, Encoding.Default))
@@ -176,17 +173,17 @@ namespace SOLMEREN
 
 
 
-                                        if (ss.Count == 0)
+                                        if (selectedIds.Count == 0)
                                         {
                                             testListAllWithSameID = Class1.GetRebarListTypeShapeCategoryHost(doc, idElement, idPreCategoryParent, idShape);
                                         }
                                         else
                                         {
-                                            testListAllWithSameID = Class1.GetRebarListTypeShapeCategoryHost(doc, idElement, idPreCategoryParent, idShape, ss);
+                                            testListAllWithSameID = Class1.GetRebarListTypeShapeCategoryHost(doc, idElement, idPreCategoryParent, idShape, selectedIds);
                                         }
 
 
-                                        if (!(needNotVisible == true || testListAllWithSameID.Count != 0))
+                                        if (!(onlyVisible == true || testListAllWithSameID.Count != 0))
                                     {
                                         BuiltInCategory builtInCategory = (BuiltInCategory)idPreCategoryParent;
 
@@ -216,9 +213,9 @@ namespace SOLMEREN
                                     {
                                         if (Class1.Has_Only_Digital(id))
                                         {
-                                            if (ss.Count != 0)
+                                            if (selectedIds.Count != 0)
                                             {
-                                                testListAllWithSameID = WriteTypesFile.SelectElementAsType(doc, ss, new ElementId(Convert.ToInt32(id)));
+                                                testListAllWithSameID = WriteTypesFile.SelectElementAsType(doc, selectedIds, new ElementId(Convert.ToInt32(id)));
                                             }
                                             else
                                             {
@@ -242,7 +239,7 @@ namespace SOLMEREN
 
 
 
-                                        if (!(needNotVisible == true))
+                                        if (!(onlyVisible == true))
                                         {
                                             sb_fail.Append("\n Элементов с Id типа= " + id + " не найдено");
                                         }
@@ -272,10 +269,10 @@ namespace SOLMEREN
                                     string stringError = string.Empty;
                                  
                                       
-                                        if ((BuiltInCategory)SetSOLMERENMain.GetBuiltInCategory(doc.GetElement(firstIdFromAllList).Category) == BuiltInCategory.OST_StackedWalls)
+                                        if (SetSOLMERENMain.GetBuiltInCategory(doc.GetElement(firstIdFromAllList).Category) == BuiltInCategory.OST_StackedWalls)
                                         {
                                             List<ElementId> fromStackWall = DuplicateSOLMEREN.ChekParameterForStackedWallForImportByType(commandData, solmerenChecked, listCommonIds, out stringError);
-                                            listWithNotAddingSOLMEREN.AddRange(fromStackWall);
+                                            listWithAddedSOLMEREN.AddRange(fromStackWall);
                                             listSucsessed = fromStackWall;
 
 
@@ -296,7 +293,7 @@ namespace SOLMEREN
 
                                             if (listSucsessed != null)
                                             {
-                                                listWithNotAddingSOLMEREN.AddRange(listSucsessed);
+                                                listWithAddedSOLMEREN.AddRange(listSucsessed);
                                             }
                                         }
 
@@ -317,7 +314,7 @@ namespace SOLMEREN
                                 {
                                     
 
-                                    if (!(needNotVisible == true))
+                                    if (!(onlyVisible == true))
                             {
                                 sb_fail.Append("\n" + id + "  " + solmeren);
                             }
@@ -329,7 +326,7 @@ namespace SOLMEREN
 
                 t.Commit();
                 
-                a = listWithNotAddingSOLMEREN.Count;
+                countAdded = listWithAddedSOLMEREN.Count;
 
                 if (!string.IsNullOrEmpty(sb_fail.ToString()))
                 {
@@ -350,9 +347,9 @@ namespace SOLMEREN
                 }
 
 
-                System.Windows.Forms.MessageBox.Show("Установлено значение АВС для  " + a.ToString() + " элементов");
-                uidoc.Selection.SetElementIds(listWithNotAddingSOLMEREN);
-                listWithNotAddingSOLMEREN.Clear();
+                System.Windows.Forms.MessageBox.Show("Установлено значение АВС для  " + countAdded.ToString() + " элементов");
+                uidoc.Selection.SetElementIds(listWithAddedSOLMEREN);
+                listWithAddedSOLMEREN.Clear();
                 
             }
             catch (Autodesk.Revit.Exceptions.OperationCanceledException)
@@ -407,7 +404,7 @@ namespace SOLMEREN
             Autodesk.Revit.DB.Definition myDefinition = null;
 
             
-            SetSOLMERENMain sABС = new SetSOLMERENMain();
+            SetSOLMERENMain setSOLMERENMain = new SetSOLMERENMain();
             StringBuilder sb = new StringBuilder();
             listSucsessed = new List<ElementId>();
 
@@ -440,7 +437,7 @@ namespace SOLMEREN
             if (element.get_Parameter(newGuid) == null)
             {
 
-                myDefinition = sABС.InsertPropertySOLMEREN(element, cData, out instanceBinding);
+                myDefinition = setSOLMERENMain.InsertPropertySOLMEREN(element, cData, out instanceBinding);
 
                 if (myDefinition == null)
                 {
@@ -451,7 +448,7 @@ namespace SOLMEREN
 
 
                 }
-                sABС.InsertParametrSOLMERENTransaction(myDefinition, instanceBinding, doc);
+                setSOLMERENMain.InsertParametrSOLMERENTransaction(myDefinition, instanceBinding, doc);
             }
 
             using (Transaction t = new Transaction(doc, "Импорт значения АВС"))
@@ -517,20 +514,20 @@ namespace SOLMEREN
                         }
                         Parameter parameter = Class1.GetParameterSOLMEREN(elem);
 
-                        Guid PARAMETER_SOLMEREN_GUID_OLD = new Guid("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
-                        Parameter parameterOldSOLMEREN = elem.get_Parameter(PARAMETER_SOLMEREN_GUID_OLD);
+                        Guid guidCost = new Guid("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
+                        Parameter parameterCost = elem.get_Parameter(guidCost);
 
 
 
                         SOLMERENForDataStorage solmeRenForDataStorage = new SOLMERENForDataStorage();
-                        bool b1 = solmeRenForDataStorage.StoreSOLMEREN(elem, solmerenText);
-                        bool b2 = parameter.Set(solmerenWoBeginEndAndConsistHostParam);
-                        if (b1 && b2)
+                        bool isStored = solmeRenForDataStorage.StoreSOLMEREN(elem, solmerenText);
+                        bool isSet = parameter.Set(solmerenWoBeginEndAndConsistHostParam);
+                        if (isStored && isSet)
                         {
                             listSucsessed.Add(elem.Id);
-                            if (parameterOldSOLMEREN != null)
+                            if (parameterCost != null)
                             {
-                                parameterOldSOLMEREN.Set(0);
+                                parameterCost.Set(0);
                             }
                         }
                     }
@@ -572,8 +569,7 @@ namespace SOLMEREN
 
         public static SortedDictionary<int, string> ReadSOLMERENFromFile(string nameFile, out StringBuilder sb)
         {
-            SortedDictionary<int, string> a = new SortedDictionary<int, string>();
-            List<string> strings = new List<string>();
+            SortedDictionary<int, string> result = new SortedDictionary<int, string>();
             sb = new StringBuilder();
 
             using (StreamReader reader = new StreamReader(nameFile, Encoding.Default))
@@ -594,8 +590,7 @@ namespace SOLMEREN
 
                         try
                         {
-                            string str = s;
-                            int index = str.IndexOf('?');
+                            int index = s.IndexOf('?');
                             if (index == -1)
                             {
                                 
@@ -603,12 +598,12 @@ namespace SOLMEREN
                             }
                             char[] id = new char[index];
                             char[] solmeren = new char[s.Count() - index];
-                            str.CopyTo(0, id, 0, index);
-                            str.CopyTo(index, solmeren, 0, (s.Count() - index));
+                            s.CopyTo(0, id, 0, index);
+                            s.CopyTo(index, solmeren, 0, (s.Count() - index));
 
                             if (!string.IsNullOrEmpty(new string(id)))
                             {
-                                a.Add(Convert.ToInt32(new string(id)), new string( solmeren));
+                                result.Add(Convert.ToInt32(new string(id)), new string( solmeren));
                                 
                             }
 
@@ -627,7 +622,7 @@ namespace SOLMEREN
                
 
             }
-            return a;
+            return result;
         }
 
 

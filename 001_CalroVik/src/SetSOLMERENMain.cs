@@ -83,8 +83,6 @@ namespace SOLMEREN
 
                 ICollection<ElementId> selection = uiApp.ActiveUIDocument.Selection.GetElementIds();
 
-                List<ElementId> elIds = new List<ElementId> { };
-                List<Element> elList = new List<Element> { };
   
                 switch (selection.Count)
                 {
@@ -145,7 +143,6 @@ namespace SOLMEREN
             CategorySet categories = uiapp.Application.Create.NewCategorySet();
 
             iterator.Reset();
-            List<String> paramNames = new List<string>();
 
             while (iterator.MoveNext())
             {
@@ -179,7 +176,6 @@ namespace SOLMEREN
                         {
                             catElemPick = BuiltInCategory.OST_Walls;
                         }
-                        CategorySet catSet = uiapp.Application.Create.NewCategorySet();
 
                         category = uiapp.ActiveUIDocument.Document.Settings.Categories.get_Item(catElemPick);
 
@@ -245,7 +241,6 @@ namespace SOLMEREN
                 
                 string SOLMERENStrVal = string.Empty;
 
-                Guid guidPSeudoS = Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
 
                 Parameter p = Class1.GetParameterSOLMEREN(elemPick);
                 if (p != null)
@@ -402,7 +397,6 @@ namespace SOLMEREN
                 }
                 else if (!isMultiLayers)
                 {
-                    string stringNameParametr = string.Empty;
                     string stringElement = "";
                     try
                     {
@@ -618,11 +612,9 @@ namespace SOLMEREN
                 Parameter parameterSOLMEREN = Class1.GetParameterSOLMEREN(elemPick);
 
                 SOLMERENForDataStorage cfds = new SOLMERENForDataStorage();
-                BindingMap map = doc.ParameterBindings;
                 // Параметр, свойство без привязки к категории SOLMEREN
                 Definition definition = null;
            
-                StringBuilder categoryNames = new StringBuilder();
 
                 DefinitionBindingMapIterator iterator = doc.ParameterBindings.ForwardIterator();
 
@@ -641,7 +633,7 @@ namespace SOLMEREN
               
              
                 Guid guid = Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
-                Guid guidPSeU = Guid.Parse("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
+                Guid guidCost = Guid.Parse("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
                 using (Transaction transaction = new Transaction(doc, "Установка значения АВС"))
                 {
                     transaction.Start();
@@ -666,15 +658,15 @@ namespace SOLMEREN
                         subtrans.Commit();
                     }
 
-                    Parameter pABCtst = elemPick.get_Parameter(guidPSeU);
+                    Parameter parameterCost = elemPick.get_Parameter(guidCost);
                     cfds.StoreSOLMEREN(elemPick, valStorage);
                     if (val != "-1")
                     {
                         if (elemPick.get_Parameter(guid).Set(val))
                         {
-                            if (pABCtst != null)
+                            if (parameterCost != null)
                             {
-                                pABCtst.Set(0);
+                                parameterCost.Set(0);
                             }
                         }
                     }
@@ -791,11 +783,10 @@ namespace SOLMEREN
                 Document doc = elemPick.Document;
                 
                 SOLMERENForDataStorage cfds = new SOLMERENForDataStorage();
-                BindingMap map = doc.ParameterBindings;
                 // Параметр, свойство без привязки к категории
                 Definition definition = null;
          
-                Guid guidPSeU = Guid.Parse("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
+                Guid guidCost = Guid.Parse("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
 
                 DefinitionBindingMapIterator iterator = doc.ParameterBindings.ForwardIterator();
                 iterator.Reset();
@@ -835,14 +826,14 @@ namespace SOLMEREN
 
                 Guid guid = Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
                 Parameter p = elemPick.get_Parameter(guid);
-                bool aaa = cfds.StoreSOLMERENWithoutTrans(elemPick, valStorage);
-                bool bbb = p.Set(val);
-                Parameter pABCtst = elemPick.get_Parameter(guidPSeU);
-                if (pABCtst != null)
+                bool isStored = cfds.StoreSOLMERENWithoutTrans(elemPick, valStorage);
+                bool isSet = p.Set(val);
+                Parameter parameterCost = elemPick.get_Parameter(guidCost);
+                if (parameterCost != null)
                 {
-                    pABCtst.Set(0);
+                    parameterCost.Set(0);
                 }
-                return aaa && bbb;
+                return isStored && isSet;
             }
             catch (System.Exception ex)
             {
@@ -864,18 +855,18 @@ namespace SOLMEREN
                 SOLMERENForDataStorage cfds = new SOLMERENForDataStorage();
 
                 Guid guid = Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
-                Guid guidPSeU = Guid.Parse("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
+                Guid guidCost = Guid.Parse("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
 
                 Element elem = doc.GetElement(elemPick.id);
                 Parameter p = elem.get_Parameter(guid);
-                bool cc = cfds.StoreSOLMERENWithoutTrans(elem, valStorage);
-                bool aa = p.Set(val);
-                Parameter pABCtst = elem.get_Parameter(guidPSeU);
-                if (pABCtst != null)
+                bool isStored = cfds.StoreSOLMERENWithoutTrans(elem, valStorage);
+                bool isSet = p.Set(val);
+                Parameter parameterCost = elem.get_Parameter(guidCost);
+                if (parameterCost != null)
                 {
-                    pABCtst.Set(0);
+                    parameterCost.Set(0);
                 }
-                return cc && aa;
+                return isStored && isSet;
             }
             catch (System.Exception ex)
             {
@@ -894,21 +885,21 @@ namespace SOLMEREN
         {
             try
             {
-                Guid guidPSeU = Guid.Parse("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
+                Guid guidCost = Guid.Parse("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
 
                 Document doc = elemPick.Document;
 
                 Parameter parameterSOLMEREN = Class1.GetParameterSOLMEREN(elemPick);
 
                 SOLMERENForDataStorage cfds = new SOLMERENForDataStorage();
-                bool aa = cfds.StoreSOLMERENWithoutTrans(elemPick, valStorage); // Устанавливает Data storage без вызова транзакции
-                bool bb = parameterSOLMEREN.Set(val);
-                Parameter pABCtst = elemPick.get_Parameter(guidPSeU);
-                if (pABCtst != null)
+                bool isStored = cfds.StoreSOLMERENWithoutTrans(elemPick, valStorage); // Устанавливает Data storage без вызова транзакции
+                bool isSet = parameterSOLMEREN.Set(val);
+                Parameter parameterCost = elemPick.get_Parameter(guidCost);
+                if (parameterCost != null)
                 {
-                    pABCtst.Set(0);
+                    parameterCost.Set(0);
                 }
-                return aa && bb;
+                return isStored && isSet;
             }
             catch (System.Exception ex)
             {
@@ -945,23 +936,23 @@ namespace SOLMEREN
            
             Wall wall = elem as Wall;
 
-            SOLMERENStackedWall AFSW = new SOLMERENStackedWall();
-            var ASBM = new SetSOLMERENMain();
+            SOLMERENStackedWall stackedWall = new SOLMERENStackedWall();
+            var setSOLMERENMain = new SetSOLMERENMain();
             string s = string.Empty;
             string valStorage = string.Empty;
             // По всему слою или по отдельности?
-            var dd = new TaskDialog("Диалог");
-            dd.TitleAutoPrefix = false;
-            dd.Title = kSharedParams;
-            dd.AllowCancellation = true;
-            dd.MainContent = @"Назначить параметр АВС для составной стены по всем составляющим?";
-            dd.CommonButtons = TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No | TaskDialogCommonButtons.Cancel;
-            var tDialogResult = dd.Show();
+            var dialog = new TaskDialog("Диалог");
+            dialog.TitleAutoPrefix = false;
+            dialog.Title = kSharedParams;
+            dialog.AllowCancellation = true;
+            dialog.MainContent = @"Назначить параметр АВС для составной стены по всем составляющим?";
+            dialog.CommonButtons = TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No | TaskDialogCommonButtons.Cancel;
+            var tDialogResult = dialog.Show();
             if (tDialogResult == TaskDialogResult.No)
             {
                 bool isSetRebar;
-                s = ASBM.GetSOLMERENStringForInsert(elem, cData, out valStorage, out isSetRebar);
-                AFSW.StoreDataInWall(wall, s);
+                s = setSOLMERENMain.GetSOLMERENStringForInsert(elem, cData, out valStorage, out isSetRebar);
+                stackedWall.StoreDataInWall(wall, s);
             }
             else if (tDialogResult == TaskDialogResult.Yes)
             {
@@ -972,7 +963,6 @@ namespace SOLMEREN
         public static bool SOLMERENWallStacked(ExternalCommandData cData, Element elem)
         {
             
-            var ASBM = new SetSOLMERENMain();
             string solmerenString = string.Empty;
             string solmerenStringForDS =string.Empty;
             string messSOLMEREN = string.Empty;
@@ -1000,7 +990,6 @@ namespace SOLMEREN
                         transaction.Start();
                         cfds.StoreSOLMEREN(elem, solmerenStringForDS);
                     AdnSettingsDataStorageHelper settings = new AdnSettingsDataStorageHelper(elem.Document);
-                    string strForTitle = string.Empty;
                     if (!string.IsNullOrEmpty(messSOLMEREN))
                     {
                         settings.Write(messSOLMEREN);
@@ -1049,8 +1038,8 @@ namespace SOLMEREN
             Type tFloor = typeof(Floor);
             Type tWall = typeof(Wall);
             Type tFaceWall = typeof(FaceWall);
-            Type tRoofBase = typeof(FootPrintRoof);
-            Type tRoof = typeof(RoofBase);
+            Type tFootPrintRoof = typeof(FootPrintRoof);
+            Type tRoofBase = typeof(RoofBase);
             bool isMultiLayers = false;
 
             // Получаем компоненты структуры пола
@@ -1137,7 +1126,7 @@ namespace SOLMEREN
                 }
             }
             // Получаем компоненты структуры крыши
-            else if (elem.GetType() == tRoofBase || elem.GetType() == tRoof)
+            else if (elem.GetType() == tFootPrintRoof || elem.GetType() == tRoofBase)
             {
                 try
                 {
@@ -1177,13 +1166,13 @@ namespace SOLMEREN
         /// <returns></returns>
         public static bool IsAssembly(Autodesk.Revit.DB.Document doc, Element elem)
         {
-            bool isMultiLayers = false;
+            bool isAssembly = false;
             Type tAssembly = typeof(AssemblyInstance);
             if (elem.GetType() == tAssembly)
             {
-                isMultiLayers = true;
+                isAssembly = true;
             }
-            return isMultiLayers;
+            return isAssembly;
         }
         /// <summary>
         /// Метод, возвращающий BuiltinCategory элемента
@@ -1334,7 +1323,6 @@ namespace SOLMEREN
                     else if (layer.Contains('!'))
                     {
 
-                        int indexPost = layer.IndexOf('!');
                         res += "\nКраска=" + strNameParam;
                     }
                     else
@@ -1355,10 +1343,7 @@ namespace SOLMEREN
         /// <returns>Строка для установки DS</returns>
         public static string GetStringElementWithRebar(Element host, string data, out Dictionary<ElementId, string> dictRebarSOLMEREN)
         {
-            List<ElementId> listRebar;
-            string resultString = string.Empty;
             string[] solmerenStringsNew = data.Split(new char[] { '?' });
-            string solmerenStringForDS = string.Empty; // строка для арматур;
             Dictionary<ElementId, string> resDict = new Dictionary<ElementId, string>();
             foreach (var item in solmerenStringsNew)
             {
@@ -1366,8 +1351,8 @@ namespace SOLMEREN
                 {
                     if (item.Contains("arm_"))
                     {
-                        int indOfWedge = data.IndexOf("?" + item);
-                        data = data.Remove(indOfWedge, item.Length + 1);
+                        int itemIndex = data.IndexOf("?" + item);
+                        data = data.Remove(itemIndex, item.Length + 1);
 
                         int rebarFrom = item.IndexOf("arm_");
                         int rebarTo = item.LastIndexOf('#');
@@ -1384,8 +1369,6 @@ namespace SOLMEREN
                         {
                             resDict.Add(idRebar, "?" + item);
                         }
-                        string solmerenStringForRebar = string.Empty;
-                        resDict.TryGetValue(idRebar, out solmerenStringForRebar);
                     }
                 }
             }
@@ -1397,7 +1380,6 @@ namespace SOLMEREN
             try
             {
                 Document doc = cData.Application.ActiveUIDocument.Document;
-                string valStorage = string.Empty;
                 using Transaction transaction = new Transaction(doc, "Установить значение всем арматурам");
                 transaction.Start();
                 foreach (var item in dict)
@@ -1441,17 +1423,16 @@ namespace SOLMEREN
                 return false;
             }
         }
-        public bool SetSOLMERENRebarINElement(ExternalCommandData cData, Dictionary<ElementId, string> dict, List<GroupRebar> listRebar, List<ElementId> fabreecScheet)
+        public bool SetSOLMERENRebarINElement(ExternalCommandData cData, Dictionary<ElementId, string> dict, List<GroupRebar> listRebar, List<ElementId> fabricSheets)
         {
             try
             {
                 Document doc = cData.Application.ActiveUIDocument.Document;
-                string valStorage = string.Empty;
                 using Transaction transaction = new Transaction(doc, "Установить значение всем арматурам");
                 transaction.Start();
-                if (fabreecScheet != null)
+                if (fabricSheets != null)
                 {
-                    foreach (var item in fabreecScheet)// Сетки
+                    foreach (var item in fabricSheets)// Сетки
                     {
                         var elRebar = doc.GetElement(item);
       
@@ -1518,7 +1499,6 @@ namespace SOLMEREN
                                     valSOLMERENForDS = GetStringForSetElement(valForChange);
                                 }
 
-                                BindingMap map = doc.ParameterBindings;
                                 Definition definition = null;
                                 DefinitionBindingMapIterator iterator = doc.ParameterBindings.ForwardIterator();
 
@@ -1604,8 +1584,6 @@ namespace SOLMEREN
             try
             {
                 Document doc = cData.Application.ActiveUIDocument.Document;
-                RebarStorage rs = new RebarStorage();
-                string valStorage = string.Empty;
                 using Transaction transaction = new Transaction(doc, "Установить значение всем арматурам");
                 transaction.Start();
              
@@ -1662,14 +1640,14 @@ namespace SOLMEREN
 
         private static void SetParamRabar(ExternalCommandData cData, Element elemPick, string value)
         {
-            Guid guidPSeudoS = Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
+            Guid guidSOLMEREN = Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
             InstanceBinding binding = new InstanceBinding();
             SetSOLMERENMain setSOLMERENMain = new SetSOLMERENMain();
             bool hasParam = Class1.HasParameter(elemPick);
             string solmerenStringForSet = string.Empty;
             string valSOLMERENForDS = string.Empty;
             string valForChange = string.Empty;
-            Parameter pSOLMERENEl = elemPick.get_Parameter(guidPSeudoS);
+            Parameter pSOLMERENEl = elemPick.get_Parameter(guidSOLMEREN);
             if (pSOLMERENEl != null)
             {
                 solmerenStringForSet = pSOLMERENEl.AsString();
