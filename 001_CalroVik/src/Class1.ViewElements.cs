@@ -59,30 +59,24 @@ namespace SOLMEREN
         }
         public static IEnumerable<ElementId> GetAllElementsIdViewWithCost(Document doc)
         {
-            Guid newGuid = Guid.Parse("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
-            View curView = doc.ActiveView;
-            Options uiOptions = new Options();
-            List<ElementId> result = new List<ElementId>();
+            Guid guidCost = Guid.Parse("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
 
 
-            result = new FilteredElementCollector(doc)
+            List<ElementId> result = new FilteredElementCollector(doc)
                 .WhereElementIsNotElementType()
                 .WhereElementIsViewIndependent()
                 .ToElementIds()
                 .Where(e => doc.GetElement(e).Category != null &&
-                            CategoriesSOLMEREN.IsCategorySOLMEREN(SetSOLMERENMain.GetBuiltInCategory(doc.GetElement(e).Category)) && ExistCOSTForCleaning(doc.GetElement(e), newGuid))
+                            CategoriesSOLMEREN.IsCategorySOLMEREN(SetSOLMERENMain.GetBuiltInCategory(doc.GetElement(e).Category)) && ExistCOSTForCleaning(doc.GetElement(e), guidCost))
                 .ToList();
             return result;
         }
         public static IEnumerable<ElementId> GetAllElementsIdViewWithWBS(Document doc)
         {
-            View curView = doc.ActiveView;
-            Options uiOptions = new Options();
-            List<ElementId> result = new List<ElementId>();
 
 
 
-            result = new FilteredElementCollector(doc)
+            List<ElementId> result = new FilteredElementCollector(doc)
                 .WhereElementIsNotElementType()
                 .WhereElementIsViewIndependent()
                 .ToElementIds()
@@ -124,7 +118,6 @@ namespace SOLMEREN
         {
             Document doc = cData.Application.ActiveUIDocument.Document;
             string result = string.Empty;
-            ElementId TypeId = new ElementId(-1);
             IList<CompoundStructureLayer> layersCompounds = null;
 
             BuiltInCategory bicElem = SetSOLMERENMain.GetBuiltInCategory(elm.Category);
@@ -140,7 +133,7 @@ namespace SOLMEREN
                     string value_layer = string.Empty;
                     var value = string.Empty;
                     IList<ElementId> profileIds = (elm as Wall).GetStackedWallMemberIds();
-                    string m2;
+                    string paramValue;
                     int index1 = sub_str.IndexOf("*#") + 1;
                     int index2 = sub_str.LastIndexOf('#');
                     if (index1 != 0 && index2 != -1)
@@ -149,7 +142,7 @@ namespace SOLMEREN
                     if (n.Length > 3)
                     {
                         elm = doc.GetElement(new ElementId(Convert.ToInt32(n)));
-                        m2 = ParametersFromRevit.Get_Value_Parameter_From_Revit_Sborka_Elem(cData, elm, sub_str, inf_SF, out Err);
+                        paramValue = ParametersFromRevit.Get_Value_Parameter_From_Revit_Sborka_Elem(cData, elm, sub_str, inf_SF, out Err);
 
                     }
                     else
@@ -160,10 +153,10 @@ namespace SOLMEREN
                         var edit_str = n.Remove(0, 2);
                         var new_sub_str = sub_str.Replace("#" + n + "#", "#" + edit_str + "#");
                         elm = doc.GetElement(elemid);
-                        m2 = ParametersFromRevit.Get_Value_Parameter_From_Revit_StackedWall(cData, elm, new_sub_str, "1", out Err, out id_manufacturer);
+                        paramValue = ParametersFromRevit.Get_Value_Parameter_From_Revit_StackedWall(cData, elm, new_sub_str, "1", out Err, out id_manufacturer);
                     }
 
-                    var newResult = value + "?" + m2;
+                    var newResult = value + "?" + paramValue;
                     if (id_manufacturer.IntegerValue != -1)
                         _ = doc.GetElement(id_manufacturer).Name;
                     Err = result;
@@ -310,12 +303,12 @@ namespace SOLMEREN
         }
         public static ParameterSet Get_All_Param_Elem(Document doc, Element elem, out string info)
         {
-            ParameterSet ali_list = new ParameterSet();
+            ParameterSet paramSet = new ParameterSet();
             foreach (Parameter p in elem.Parameters)
             {
                 try
                 {
-                    ali_list.Insert(p);
+                    paramSet.Insert(p);
                 }
                 catch (Exception ex)
                 {
@@ -327,7 +320,7 @@ namespace SOLMEREN
                 {
                     try
                     {
-                        ali_list.Insert(pp);
+                        paramSet.Insert(pp);
                     }
                     catch (Exception ex)
                     {
@@ -336,7 +329,7 @@ namespace SOLMEREN
             }
 
             info = string.Empty;
-            return ali_list;
+            return paramSet;
         }
         public static double DeltaZ(Element elem)
         {
@@ -345,7 +338,7 @@ namespace SOLMEREN
             {
                 options.ComputeReferences = true;
             }
-            double ss = 0;
+            double deltaZ = 0;
             Options op = new Options();
             GeometryElement geo = elem.get_Geometry(op);
             List<double> list_z = new List<double>();
@@ -378,7 +371,7 @@ namespace SOLMEREN
 
                             list_z.AddRange(list_z3);
                             if (list_z3.Count != 0)
-                                ss = Math.Abs(list_z.Max() - list_z.Min()) * 304.8;//feet to mm
+                                deltaZ = Math.Abs(list_z.Max() - list_z.Min()) * 304.8;//feet to mm
                             if (list_x.Count != 0)
                                 delta_x = Math.Abs(list_x.Max() - list_x.Min());
                             if (list_y.Count != 0)
@@ -393,7 +386,7 @@ namespace SOLMEREN
                         }
                 }
             }
-            if (ss == 0)
+            if (deltaZ == 0)
             {
                 foreach (GeometryObject item in geo)
                 {
@@ -428,7 +421,7 @@ namespace SOLMEREN
 
                                         list_z.AddRange(list_z3);
                                         if (list_z3.Count != 0)
-                                            ss = Math.Abs(list_z.Max() - list_z.Min()) * 304.8;//feet to mm
+                                            deltaZ = Math.Abs(list_z.Max() - list_z.Min()) * 304.8;//feet to mm
                                         if (list_x.Count != 0)
                                             delta_x = Math.Abs(list_x.Max() - list_x.Min());
                                         if (list_y.Count != 0)
@@ -446,7 +439,7 @@ namespace SOLMEREN
                     }
                 }
             }
-            return ss;
+            return deltaZ;
         }
         public static double DeltaX(Element elem)
         {
@@ -455,8 +448,8 @@ namespace SOLMEREN
             {
                 options.ComputeReferences = true;
             }
-            double ss = 0;
-            double sss = 0;
+            double deltaZ = 0;
+            double deltaX = 0;
             Options op = new Options();
             GeometryElement geo = elem.get_Geometry(op);
             List<double> list_z = new List<double>();
@@ -487,9 +480,9 @@ namespace SOLMEREN
                             double delta_y = 0;
 
                             if (list_z3.Count != 0)
-                                ss = Math.Abs(list_z3.Max() - list_z3.Min()) * 304.8;//feet to mm
+                                deltaZ = Math.Abs(list_z3.Max() - list_z3.Min()) * 304.8;//feet to mm
                             if (list_x.Count != 0)
-                                sss = Math.Abs(list_x.Max() - list_x.Min()) * 304.8;//feet to mm
+                                deltaX = Math.Abs(list_x.Max() - list_x.Min()) * 304.8;//feet to mm
                             if (list_y.Count != 0)
                                 delta_y = Math.Abs(list_y.Max() - list_y.Min());
                             else if (list_z3.Count == 0)
@@ -502,7 +495,7 @@ namespace SOLMEREN
                         }
                 }
             }
-            if (ss == 0)
+            if (deltaZ == 0)
             {
                 foreach (GeometryObject item in geo)
                 {
@@ -535,9 +528,9 @@ namespace SOLMEREN
                                         double delta_y = 0;
 
                                         if (list_z3.Count != 0)
-                                            ss = Math.Abs(list_z3.Max() - list_z3.Min()) * 304.8;//feet to mm
+                                            deltaZ = Math.Abs(list_z3.Max() - list_z3.Min()) * 304.8;//feet to mm
                                         if (list_x.Count != 0)
-                                            sss = Math.Abs(list_x.Max() - list_x.Min()) * 304.8;//feet to mm
+                                            deltaX = Math.Abs(list_x.Max() - list_x.Min()) * 304.8;//feet to mm
                                         if (list_y.Count != 0)
                                             delta_y = Math.Abs(list_y.Max() - list_y.Min());
                                         else if (list_z3.Count == 0)
@@ -553,7 +546,7 @@ namespace SOLMEREN
                     }
                 }
             }
-            return sss;
+            return deltaX;
         }
     }
 }

@@ -9,7 +9,7 @@ namespace SOLMEREN
 {
     internal class GetSmetXML
     {
-        public static bool SetIdElement(Document doc, string id, List<ElementGroup> ELTP)
+        public static bool SetIdElement(Document doc, string id, List<ElementGroup> elementGroups)
         {
             AdnSettingsDataStorageHelper adnSettingsDataStorageHelper = new AdnSettingsDataStorageHelper(doc);
             string xml = adnSettingsDataStorageHelper.Read();
@@ -25,7 +25,7 @@ namespace SOLMEREN
                         {
                             if (item4.SelectSingleNode("@Value").Value.StartsWith(id + "+-1"))
                             {
-                                foreach (ElementGroup item5 in ELTP)
+                                foreach (ElementGroup item5 in elementGroups)
                                 {
                                     string value = item5.id.ToString();
                                     XmlNode newChild = xmlDocument.CreateElement("Item");
@@ -62,7 +62,7 @@ namespace SOLMEREN
             return false;
         }
 
-        public static bool SetIdElement(Document doc, string id, List<string> ELTP)
+        public static bool SetIdElement(Document doc, string id, List<string> linkValues)
         {
             AdnSettingsDataStorageHelper adnSettingsDataStorageHelper = new AdnSettingsDataStorageHelper(doc);
             string xml = adnSettingsDataStorageHelper.Read();
@@ -77,7 +77,7 @@ namespace SOLMEREN
                         foreach (XmlNode item4 in item3.SelectNodes("Item"))
                         {
                             string value = item4.SelectSingleNode("@Value").Value;
-                            foreach (string item5 in ELTP)
+                            foreach (string item5 in linkValues)
                             {
                                 if (value == id)
                                 {
@@ -119,7 +119,7 @@ namespace SOLMEREN
             return false;
         }
 
-        public static bool SetIdContains(Document doc, string id, List<Element> ELTP)
+        public static bool SetIdContains(Document doc, string id, List<Element> elements)
         {
             AdnSettingsDataStorageHelper adnSettingsDataStorageHelper = new AdnSettingsDataStorageHelper(doc);
             string xml = adnSettingsDataStorageHelper.Read();
@@ -132,7 +132,7 @@ namespace SOLMEREN
             XmlNodeList xmlNodeList = xmlDocument.DocumentElement.SelectNodes("*");
             List<ElementId> list = new List<ElementId>();
             XmlDocument xmlDocument2 = new XmlDocument();
-            foreach (Element item in ELTP)
+            foreach (Element item in elements)
             {
                 if (RemoveElement(xmlDocument, item.Id.ToString(), out xmlDocument2))
                 {
@@ -193,7 +193,7 @@ namespace SOLMEREN
             }
             return false;
         }
-        public static bool SetIdContainsWithArm(Document doc, string id, List<Element> ELTP, List<ElementGroup> ELTPArm)
+        public static bool SetIdContainsWithArm(Document doc, string id, List<Element> elements, List<ElementGroup> rebarGroups)
         {
             AdnSettingsDataStorageHelper adnSettingsDataStorageHelper = new AdnSettingsDataStorageHelper(doc);
             string xml = adnSettingsDataStorageHelper.Read();
@@ -214,7 +214,7 @@ namespace SOLMEREN
                         XmlNodeList xmlNodeList2 = item6.SelectNodes("Item");
                         Application.DoEvents();
                         PropSOLMEREN.SetStatusText(windowHandle, "Удаление из сметной структуры прошлых отнесений основных элементов. ");
-                        foreach (Element item7 in ELTP)
+                        foreach (Element item7 in elements)
                         {
                             string text = item7.Id.ToString();
                             foreach (XmlNode item8 in xmlNodeList2)
@@ -228,7 +228,7 @@ namespace SOLMEREN
                         }
                         Application.DoEvents();
                         PropSOLMEREN.SetStatusText(windowHandle, "Удаление из сметной структуры прошлых отнесений арматур. ");
-                        foreach (ElementGroup item9 in ELTPArm)
+                        foreach (ElementGroup item9 in rebarGroups)
                         {
                             string text2 = item9.id.ToString();
                             foreach (XmlNode item10 in xmlNodeList2)
@@ -249,7 +249,7 @@ namespace SOLMEREN
                                 {
                                     Application.DoEvents();
                                     PropSOLMEREN.SetStatusText(windowHandle, "Отнесение к сметной структуре основных элементов.");
-                                    foreach (Element item12 in ELTP)
+                                    foreach (Element item12 in elements)
                                     {
                                         XmlNode newChild = xmlDocument.CreateElement("Item");
                                         XmlAttribute xmlAttribute = xmlDocument.CreateAttribute("Value");
@@ -268,7 +268,7 @@ namespace SOLMEREN
                                 {
                                     continue;
                                 }
-                                foreach (ElementGroup item14 in ELTPArm)
+                                foreach (ElementGroup item14 in rebarGroups)
                                 {
                                     XmlNode newChild2 = xmlDocument.CreateElement("Item");
                                     XmlAttribute xmlAttribute2 = xmlDocument.CreateAttribute("Value");
@@ -406,8 +406,7 @@ namespace SOLMEREN
         }
         public static bool RemoveElement(XmlDocument docXIn, string id, out XmlDocument docXOutput)
         {
-            XmlDocument xmlDocument = docXIn;
-            foreach (XmlNode item in xmlDocument.DocumentElement.SelectNodes("*"))
+            foreach (XmlNode item in docXIn.DocumentElement.SelectNodes("*"))
             {
                 foreach (XmlNode item2 in item.SelectNodes("Item"))
                 {
@@ -441,7 +440,7 @@ namespace SOLMEREN
                     }
                 }
             }
-            docXOutput = xmlDocument;
+            docXOutput = docXIn;
             return true;
         }
         public static bool ElementToSmetByLayer(Element elem)
@@ -452,16 +451,14 @@ namespace SOLMEREN
             {
                 '?'
             });
-            string text2 = ((object)elem.Id).ToString();
+            string text2 = elem.Id.ToString();
             AdnSettingsDataStorageHelper adnSettingsDataStorageHelper = new AdnSettingsDataStorageHelper(document);
-            string xml = string.Empty;
-            xml = adnSettingsDataStorageHelper.Read();
+            string xml = adnSettingsDataStorageHelper.Read();
             if (string.IsNullOrEmpty(xml) || !xml.Contains("\"" + text2 + "\""))
             {
                 return true;
             }
-            string[] array2 = array;
-            foreach (string text3 in array2)
+            foreach (string text3 in array)
             {
                 string text4 = string.Empty;
                 string text5 = string.Empty;
@@ -482,11 +479,11 @@ namespace SOLMEREN
                 }
                 if (text5 == text2)
                 {
-                    list.Add(((object)elem.Id).ToString() + "+-1+?" + text4);
+                    list.Add(elem.Id.ToString() + "+-1+?" + text4);
                 }
                 else
                 {
-                    list.Add(((object)elem.Id).ToString() + "+" + text5 + "+?" + text4);
+                    list.Add(elem.Id.ToString() + "+" + text5 + "+?" + text4);
                 }
             }
             return SetIdElement(document, text2, list);

@@ -84,7 +84,7 @@ namespace SOLMEREN
                     {
                         Element el = doc.GetElement(elId);
                         FabricSheet fabricSheet = el as FabricSheet;
-                        totalLenth += fabricSheet.get_Parameter((BuiltInParameter)(-1017706)).AsDouble() + fabricSheet.get_Parameter((BuiltInParameter)(-1017707)).AsDouble();
+                        totalLenth += fabricSheet.get_Parameter(BuiltInParameter.FABRIC_SHEET_LENGTH_A).AsDouble() + fabricSheet.get_Parameter(BuiltInParameter.FABRIC_SHEET_LENGTH_B).AsDouble();
                         totalMass += GetMassa(elId);
                         totalArea += GetArea(elId);
                         Parameter par = Class1.Select_Parameter(el, "количество");
@@ -122,8 +122,8 @@ namespace SOLMEREN
             {
                 return Math.Round(pArea.AsDouble() * 0.3048 * 0.3048, 6);
             }
-            double num1 = elem.get_Parameter((BuiltInParameter)(-1017712)).AsDouble();
-            double num2 = ((FabricSheetType)elemType).get_Parameter((BuiltInParameter)(-1017624)).AsDouble();
+            double num1 = elem.get_Parameter(BuiltInParameter.FABRIC_SHEET_MASS).AsDouble();
+            double num2 = ((FabricSheetType)elemType).get_Parameter(BuiltInParameter.FABRIC_SHEET_TYPE_MASS).AsDouble();
             if (num2 != 0)
             {
                 arealist = num1 / num2;
@@ -154,9 +154,9 @@ namespace SOLMEREN
                     return mass;
                 }
                 
-                if (elem.get_Parameter((BuiltInParameter)(-1017712)) != null)
+                if (elem.get_Parameter(BuiltInParameter.FABRIC_SHEET_MASS) != null)
                 {
-                    mass = Math.Round(elem.get_Parameter((BuiltInParameter)(-1017712)).AsDouble(), 6);
+                    mass = Math.Round(elem.get_Parameter(BuiltInParameter.FABRIC_SHEET_MASS).AsDouble(), 6);
                 }
                 return mass;
             }

@@ -102,27 +102,22 @@ namespace SOLMEREN
             doc.GetElement(elId).GetTypeId().ToString() + (doc.GetElement(elId) as Rebar).GetShapeId().ToString())
                 .Select(g => new CollectGroupName(g.Key, g));
 
-            IEnumerable<IGrouping<string, ElementId>> сountGroup = rebarInSystem.GroupBy(elId =>
-            doc.GetElement(elId).GetTypeId().ToString() + (doc.GetElement(elId) as RebarInSystem).RebarShapeId.ToString())
-                .Select(g => g);
 
-            List<ElementId> countList = fabricSheet.Where(elId => (doc.GetElement(elId) as FabricSheet).HostId == hostElement.Id).ToList();
             List<RebarNode> rebarNodes = new List<RebarNode>();
             // **************  форм. слой первых групп ********************************
             for (int n = 0; n < groupRebarByType.Count(); n++)
             {
-                var pArea = groupRebarByType.ElementAt(n);
-                RebarNode rebarNode = new RebarNode(pArea.name, string.Empty, 0, pArea.listGroup.Count());
-                rebarNode.listId = pArea.listGroup.ToList();
+                var typeGroup = groupRebarByType.ElementAt(n);
+                RebarNode rebarNode = new RebarNode(typeGroup.name, string.Empty, 0, typeGroup.listGroup.Count());
+                rebarNode.listId = typeGroup.listGroup.ToList();
                 rebarNodes.Add(rebarNode);
                 // *****************cписки последующих групп*************************************
 
                 List<CollectGroupName> collectGroupNames;
                 List<CollectGroupName> collectFirstGroupNames = new List<CollectGroupName>();  // собирает первые группы
 
-                List<CollectGroupName> collectGroupNamesfirst = GroupByParameter(pArea, 0).ToList();  // разбивает группу(тип-форма) по первому правилу и определяет группы премой
+                List<CollectGroupName> collectGroupNamesfirst = GroupByParameter(typeGroup, 0).ToList();  // разбивает группу(тип-форма) по первому правилу и определяет группы премой
 
-                StringBuilder stringBuilder = new StringBuilder();
                 for (int j = 1; j < count; j++)    // идет по правилу сортировки
                 {
                     foreach (var collectName in collectGroupNamesfirst.ToArray())
@@ -131,7 +126,7 @@ namespace SOLMEREN
                         {
                             if (j == 1)
                             {
-                                RebarNode rebarNode1 = new RebarNode(collectName.name, pArea.name, 1, collectName.count);
+                                RebarNode rebarNode1 = new RebarNode(collectName.name, typeGroup.name, 1, collectName.count);
                                 rebarNode1.listId = collectName.listGroup.ToList();
                                 rebarNodes.Add(rebarNode1);
                             }
@@ -162,7 +157,6 @@ namespace SOLMEREN
 
         public IEnumerable<CollectGroupName> GroupByParameter(CollectGroupName list, int i)
         {
-            string str = string.Empty;
             return list.listGroup.GroupBy(elId =>
             Class1.GetValueParameterForCompare(doc.GetElement(elId), parameterName[i])
                ).Select(g => new CollectGroupName(list.name + "-" + g.Key, g));

@@ -53,7 +53,7 @@ namespace SOLMEREN
                     }
                     else if (fabricSheet != null)
                     {
-                        totalLenth += fabricSheet.get_Parameter((BuiltInParameter)(-1017706)).AsDouble() + fabricSheet.get_Parameter((BuiltInParameter)(-1017707)).AsDouble();
+                        totalLenth += fabricSheet.get_Parameter(BuiltInParameter.FABRIC_SHEET_LENGTH_A).AsDouble() + fabricSheet.get_Parameter(BuiltInParameter.FABRIC_SHEET_LENGTH_B).AsDouble();
                         totalmass += GetMassa(elId);
                     }
                 }

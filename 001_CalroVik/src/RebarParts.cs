@@ -23,9 +23,8 @@ namespace SOLMEREN
     {
        public RebarParts(Element hostElement)
         {
-            parameterName = string.Empty;
             parameterName = GetParameterForSplitFromFile(hostElement.Document);
-            List<ElementId> list1 = new List<ElementId>();
+            List<ElementId> fabricSheetIds = new List<ElementId>();
             doc = hostElement.Document;
             this.hostElement = hostElement;
             List<GroupRebar> ListGroup = GetListRebarWithSheets();
@@ -33,12 +32,12 @@ namespace SOLMEREN
             {
                 countRebar = ListGroup.Count;
             }
-            if(list1 != null)
+            if(fabricSheetIds != null)
             {
-                listRebarArea = list1;
+                listRebarArea = fabricSheetIds;
             }
 
-            int countList = countRebar + list1.Count();
+            int countList = countRebar + fabricSheetIds.Count();
             countRebar = countList;
             var listRebarJson = new Parts_[countList];
             int count = 0;
@@ -70,10 +69,10 @@ namespace SOLMEREN
         /// <summary>
         /// Формирует список rebar для хоста
         /// </summary>
-        /// <param name="list1">Список сеток FabricSheet</param>
-        public List<RebarJSON> GetListRebar(out List<ElementId> list1)
+        /// <param name="fabricSheetIds">Список сеток FabricSheet</param>
+        public List<RebarJSON> GetListRebar(out List<ElementId> fabricSheetIds)
         {
-            list1 = new List<ElementId>();
+            fabricSheetIds = new List<ElementId>();
             try
             {
                 List<RebarJSON> retVal = new List<RebarJSON>();
@@ -95,7 +94,7 @@ namespace SOLMEREN
                    .Where(elId => doc.GetElement(elId) as RebarInSystem != null && ((RebarInSystem)doc.GetElement(elId)).GetHostId() == hostElement.Id)
                    .GroupBy(elId => doc.GetElement(elId).GetTypeId().ToString() + ((RebarInSystem)doc.GetElement(elId)).RebarShapeId.ToString()).Select(g => new GroupRebar(doc, g.Key, g));
 
-                list1= st3
+                fabricSheetIds= st3
                    .Where(elId => ((FabricSheet)doc.GetElement(elId)).HostId == hostElement.Id).ToList();
                 ListGroup = ListGroup3.Union(ListGroup4);
                 if (ListGroup != null)
@@ -112,10 +111,10 @@ namespace SOLMEREN
         /// <summary>
         /// Формирует список GroupRebar для хоста
         /// </summary>
-        /// <param name="list1">Список сеток FabricSheet</param>
-        public List<GroupRebar> GetListRebarElement(out List<ElementId> list1)
+        /// <param name="fabricSheetIds">Список сеток FabricSheet</param>
+        public List<GroupRebar> GetListRebarElement(out List<ElementId> fabricSheetIds)
         {
-            list1 = new List<ElementId>();
+            fabricSheetIds = new List<ElementId>();
             try
             {
                 ElementClassFilter family = new ElementClassFilter(typeof(Rebar));
@@ -143,7 +142,7 @@ namespace SOLMEREN
                   .GroupBy(elId => doc.GetElement(elId).GetTypeId().ToString() + ((RebarInSystem)doc.GetElement(elId)).RebarShapeId.ToString())
                   .Select(g => new GroupRebar(doc, g.Key, g));
 
-                list1 = filFabricScheet
+                fabricSheetIds = filFabricScheet
                     .Where(elId => ((FabricSheet)doc.GetElement(elId)).HostId == hostElement.Id).ToList();
                 
                 return rebarGroup.Union(rebarGroupSystem).ToList();
@@ -164,12 +163,12 @@ namespace SOLMEREN
                 ElementClassFilter family3 = new ElementClassFilter(typeof(FabricSheet));
 
                 FilteredElementCollector filterRebar = new FilteredElementCollector(doc);
-                FilteredElementCollector filterFabricScheetRebar = new FilteredElementCollector(doc);
+                FilteredElementCollector filterRebarSystem = new FilteredElementCollector(doc);
                 FilteredElementCollector filterFabricScheet = new FilteredElementCollector(doc);
                 IEnumerable<ElementId> filRebar = filterRebar.WherePasses(family).WhereElementIsNotElementType().ToElementIds()
                     .Where(elId => doc.GetElement(elId) as Rebar != null && ((Rebar)doc.GetElement(elId)).GetHostId() == hostElement.Id);
 
-                IEnumerable<ElementId> filRebarSystem = filterFabricScheetRebar.WherePasses(family2).WhereElementIsNotElementType().ToElementIds()
+                IEnumerable<ElementId> filRebarSystem = filterRebarSystem.WherePasses(family2).WhereElementIsNotElementType().ToElementIds()
                     .Where(elId => doc.GetElement(elId) as RebarInSystem != null && ((RebarInSystem)doc.GetElement(elId)).GetHostId() == hostElement.Id);
 
                 IEnumerable<ElementId> filFabricScheet = filterFabricScheet.WherePasses(family3).WhereElementIsNotElementType().ToElementIds()
@@ -376,7 +375,7 @@ namespace SOLMEREN
             string idMaterial = string.Empty;
             if (elem.GetMaterialIds(false).Count > 0)
             {
-                idMaterial = ((Element)doc.GetElement(elem.GetMaterialIds(false).First())).Id.ToString();
+                idMaterial = doc.GetElement(elem.GetMaterialIds(false).First()).Id.ToString();
                 retVal.Material = new MaterialEl()
                 {
                     Name = doc.GetElement(elem.GetMaterialIds(false).First()).Name,
@@ -530,31 +529,31 @@ namespace SOLMEREN
                 if (builtInCategory == BuiltInCategory.OST_Rebar)
                 {
                     Rebar rebar = null;
-                    RebarInSystem rebarForSArt=null;
+                    RebarInSystem rebarInSystem=null;
                         
                     if (el.GetType() == typeof(RebarInSystem))
                     {
-                        rebarForSArt = (RebarInSystem)el;
+                        rebarInSystem = (RebarInSystem)el;
                     }
                     if (el.GetType() == typeof(Rebar))
                     {
                         rebar = (Rebar)el;
                     }
                     
-                    Parameter p = (Parameter)Class1.Select_Parameter(el, "площадь поверхности");
+                    Parameter p = Class1.Select_Parameter(el, "площадь поверхности");
                     stringBuilder.Append("\nПлощадь поверхности=");
                     if (Class1.uslovie(p))
                     {
                         stringBuilder.Append(Math.Round(p.AsDouble() * 0.3048 * 0.3048, 6));
                     }
                     stringBuilder.Append("\nВысота конструкции=");
-                    Parameter p2 = (Parameter)Class1.Select_Parameter(el, "высота конструкции");
+                    Parameter p2 = Class1.Select_Parameter(el, "высота конструкции");
                     if (Class1.uslovie(p2))
                     {
                         stringBuilder.Append(p2.AsDouble() * 304.8);
                     }
-                    Parameter p3 = (Parameter)Class1.Select_Parameter(el, "диаметр");
-                    Parameter p4 = (Parameter)Class1.Select_Parameter(el, "масса 1 м");
+                    Parameter p3 = Class1.Select_Parameter(el, "диаметр");
+                    Parameter p4 = Class1.Select_Parameter(el, "масса 1 м");
                     stringBuilder.Append("\nМасса 1 м=");
                     if (Class1.uslovie(p4))
                     {
@@ -593,9 +592,9 @@ namespace SOLMEREN
                         }
                         else
                         {
-                           if(rebarForSArt!=null)
+                           if(rebarInSystem!=null)
                             {
-                                stringBuilder.Append(Math.Round(rebarForSArt.GetBendData().BarNominalDiameter * 304.8, 6).ToString());
+                                stringBuilder.Append(Math.Round(rebarInSystem.GetBendData().BarNominalDiameter * 304.8, 6).ToString());
                             }
                         }
                     }
@@ -603,7 +602,7 @@ namespace SOLMEREN
                 }
                 else if (builtInCategory == BuiltInCategory.OST_FabricReinforcement)
                 {
-                    Parameter p8 = (Parameter)Class1.Select_Parameter(el, "диаметр");
+                    Parameter p8 = Class1.Select_Parameter(el, "диаметр");
                     stringBuilder.Append("\nДиаметр=");
                     if (Class1.uslovie(p8))
                     {
@@ -666,7 +665,7 @@ namespace SOLMEREN
                 {
                     stringBuilder.Append("1");
                 }
-                Parameter p2 = (Parameter)Class1.Select_Parameter(elem, "диаметр");
+                Parameter p2 = Class1.Select_Parameter(elem, "диаметр");
                 stringBuilder.Append("\nДиаметр=");
                 if (Class1.uslovie(p2))
                 {
@@ -700,7 +699,7 @@ namespace SOLMEREN
 
                 }
                 stringBuilder.Append("\nМасса арматуры=");
-                Parameter p3 = (Parameter)Class1.Select_Parameter(elem, "масса арматуры");
+                Parameter p3 = Class1.Select_Parameter(elem, "масса арматуры");
                 if (Class1.uslovie(p3))
                 {
                     stringBuilder.Append(Class1.GetValueMassa(p3));
@@ -710,7 +709,7 @@ namespace SOLMEREN
                     stringBuilder.Append(Math.Round(elem.get_Parameter(BuiltInParameter.REBAR_ELEM_TOTAL_LENGTH).AsDouble(), 6));
                 }
                 stringBuilder.Append("\nПлощадь=");
-                Parameter p4 = (Parameter)Class1.Select_Parameter(elem, "площадь");
+                Parameter p4 = Class1.Select_Parameter(elem, "площадь");
                 if (Class1.uslovie(p4))
                 {
                     stringBuilder.Append(p4.AsDouble() * 0.3048 * 0.3048);
@@ -731,7 +730,7 @@ namespace SOLMEREN
         {
             Element elm = doc.GetElement(elId);
             double value = 0.0;
-            Parameter p = (Parameter)Class1.Select_Parameter(elm, "масса арматуры");
+            Parameter p = Class1.Select_Parameter(elm, "масса арматуры");
             if (Class1.uslovie(p))
             {
                 value = Convert.ToDouble(Class1.Only_Digital(Class1.GetValueMassa(p)).Replace(',', CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalSeparator[0]));

@@ -78,13 +78,13 @@ namespace SOLMEREN
 
             Entity schemaEntity = new Entity(GetWBS());
 
-            Field _SOLMEREN = schema.GetField("WBS");
+            Field field = schema.GetField("WBS");
 
-            schemaEntity.Set<string>(_SOLMEREN, dataToStore);
+            schemaEntity.Set<string>(field, dataToStore);
             elem.SetEntity(schemaEntity);
 
             Entity readEntity = elem.GetEntity(schema);
-            string readifcTypeParam = readEntity.Get<string>(schema.GetField("WBS"));
+            readEntity.Get<string>(schema.GetField("WBS"));
             if (transaction.Commit() == TransactionStatus.Committed)
             {
                 return true;
@@ -104,14 +104,14 @@ namespace SOLMEREN
 
             Entity schemaEntity = new Entity(GetWBS());
 
-            Field _SOLMEREN = schema.GetField("WBS");
+            Field field = schema.GetField("WBS");
 
-            schemaEntity.Set<string>(_SOLMEREN, dataToStore);
+            schemaEntity.Set<string>(field, dataToStore);
             elem.SetEntity(schemaEntity);
 
             Entity readEntity = elem.GetEntity(schema);
-            string readifcTypeParam = readEntity.Get<string>(schema.GetField("WBS"));
-            if (readifcTypeParam != null)
+            string readValue = readEntity.Get<string>(schema.GetField("WBS"));
+            if (readValue != null)
             {
                 return true;
             }
@@ -135,13 +135,13 @@ namespace SOLMEREN
 
                 Entity schemaEntity = new Entity(GetWBS());
 
-                Field _SOLMEREN = schema.GetField("WBS");
+                Field field = schema.GetField("WBS");
 
-                schemaEntity.Set<string>(_SOLMEREN, dataToStore);
+                schemaEntity.Set<string>(field, dataToStore);
                 elem.SetEntity(schemaEntity);
 
                 Entity readEntity = elem.GetEntity(schema);
-                string readifcTypeParam = readEntity.Get<string>(schema.GetField("WBS"));
+                readEntity.Get<string>(schema.GetField("WBS"));
             }
             if (transaction.Commit() == TransactionStatus.Committed)
             {
@@ -166,13 +166,13 @@ namespace SOLMEREN
 
                 Entity schemaEntity = new Entity(GetWBS());
 
-                Field _SOLMEREN = schema.GetField("WBS");
+                Field field = schema.GetField("WBS");
 
-                schemaEntity.Set<string>(_SOLMEREN, dataToStore);
+                schemaEntity.Set<string>(field, dataToStore);
                 elem.SetEntity(schemaEntity);
 
                 Entity readEntity = elem.GetEntity(schema);
-                string readifcTypeParam = readEntity.Get<string>(schema.GetField("WBS"));
+                readEntity.Get<string>(schema.GetField("WBS"));
             }
             if (transaction.Commit() == TransactionStatus.Committed)
             {
@@ -248,13 +248,13 @@ namespace SOLMEREN
 
                 Entity schemaEntity = new Entity(GetSOLMEREN());
 
-                Field _SOLMEREN = schema.GetField("ElementsHidden");
+                Field field = schema.GetField("ElementsHidden");
 
-                schemaEntity.Set<bool>(_SOLMEREN, dataToStore);
+                schemaEntity.Set<bool>(field, dataToStore);
                 elem.SetEntity(schemaEntity);
 
                 Entity readEntity = elem.GetEntity(schema);
-                bool readifcTypeParam = readEntity.Get<bool>(schema.GetField("ElementsHidden"));
+                readEntity.Get<bool>(schema.GetField("ElementsHidden"));
 
                 return true;
             }
@@ -279,16 +279,16 @@ namespace SOLMEREN
 
                 Entity schemaEntity = new Entity(GetSOLMEREN());
 
-                Field _SOLMEREN = schema.GetField("ElementsHidden");
+                Field field = schema.GetField("ElementsHidden");
 
-                schemaEntity.Set<bool>(_SOLMEREN, dataToStore);
+                schemaEntity.Set<bool>(field, dataToStore);
                 foreach (var elemId in elems)
                 {
                     var elem = doc.GetElement(elemId);
                     elem.SetEntity(schemaEntity);
 
                     Entity readEntity = elem.GetEntity(schema);
-                    bool readifcTypeParam = readEntity.Get<bool>(schema.GetField("ElementsHidden"));
+                    readEntity.Get<bool>(schema.GetField("ElementsHidden"));
 
                 }
 
@@ -364,13 +364,13 @@ namespace SOLMEREN
 
                 Entity schemaEntity = new Entity(GetSOLMEREN());
 
-                Field _SOLMEREN = schema.GetField("parameters");
+                Field field = schema.GetField("parameters");
 
-                schemaEntity.Set<string>(_SOLMEREN, dataToStore);
+                schemaEntity.Set<string>(field, dataToStore);
                 elem.SetEntity(schemaEntity);
 
                 Entity readEntity = elem.GetEntity(schema);
-                string readifcTypeParam = readEntity.Get<string>(schema.GetField("parameters"));
+                readEntity.Get<string>(schema.GetField("parameters"));
 
                 return true;
             }
