@@ -48,8 +48,8 @@ namespace SOLMEREN
         TreeNode nodeSelected;
         int AllElemCount;
         int EC;
-        bool Flag_Hide;
-        bool Flag_Form_Close;
+        bool Flag_IncludeHidden;
+        bool Flag_Confirmed;
         Autodesk.Revit.DB.Element elem;
 
         public Autodesk.Revit.UI.Result Execute(Autodesk.Revit.UI.ExternalCommandData commandData, ref string message, Autodesk.Revit.DB.ElementSet elements)
@@ -61,7 +61,7 @@ namespace SOLMEREN
                 Autodesk.Revit.DB.Document doc = uidoc.Document;
                 Autodesk.Revit.UI.Selection.Selection selFilter = uiapp.ActiveUIDocument.Selection;
                 Autodesk.Revit.DB.Reference ele = null;
-                Guid id = new Guid("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
+                Guid guidSOLMEREN = new Guid("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
                 Autodesk.Revit.DB.ElementId currentView = doc.ActiveView.Id;
                 Autodesk.Revit.DB.FilteredElementCollector FECollector2 = null;
                 Autodesk.Revit.DB.FilteredElementCollector FECollector1 = null;
@@ -78,7 +78,6 @@ namespace SOLMEREN
                 TreeNode treenodeS = new TreeNode();
                 TreeNode curentNode = new TreeNode();
                 bool flag = false;
-                int counter = 1;
                 listCheckBox[0] = this.checkBox1;
                 listCheckBox[1] = this.checkBox2;
                 listCheckBox[2] = this.checkBox3;
@@ -187,7 +186,6 @@ namespace SOLMEREN
                     else
                     {
                         curentNode = tree.Nodes.Add(lstFp[i1].GroupParameterS);
-                        counter++;
                         if (gR == "Зависимости" || gR == "Размеры")
                         {
                             if (lstFp[i1].p.StorageType == Autodesk.Revit.DB.StorageType.Double || lstFp[i1].p.StorageType == Autodesk.Revit.DB.StorageType.Integer)
@@ -373,17 +371,17 @@ namespace SOLMEREN
                 panel3.ResumeLayout(false);
                 form1.ResumeLayout(false);
                 form1.PerformLayout();
-                bool flagBtn = false;
+                bool flagC4Visible = false;
                 checkBox4.Visible = false;
-                bool flagRebarHostChecked = false;
+                bool flagC5Visible = false;
                 checkBox5.Visible = false;
                 checkBox6.Visible = false;
                 bool flagC6Visible = false;
                 checkBox7.Visible = false;
                 bool flagC7Visible = false;
-                bool flagRebarChecked = true;
+                bool flagC2Visible = true;
                 checkBox2.Visible = true;
-                bool flagRealChecked2 = true;
+                bool flagC3Visible = true;
                 checkBox3.Visible = true;
                 button1.Click += Button1_Click;
 
@@ -392,7 +390,7 @@ namespace SOLMEREN
 
                 if (elem.GetType() == typeof(Autodesk.Revit.DB.Architecture.Room))
                 {
-                    flagRealChecked2 = false;
+                    flagC3Visible = false;
                     checkBox3.Visible = false;
                 }
 
@@ -403,7 +401,7 @@ namespace SOLMEREN
                     checkBox5.Width = 320;
                     checkBox5.Location = new System.Drawing.Point(checkBox1.Location.X, checkBox1.Location.Y + 4 * (checkBox1.Height + 3) + 3);
                     checkBox5.Anchor = (AnchorStyles.Bottom | AnchorStyles.Left);
-                    flagRebarHostChecked = true;
+                    flagC5Visible = true;
                     checkBox5.Visible = true;
                     tree.Enabled = true;
                     tree.CheckBoxes = true;
@@ -467,7 +465,7 @@ namespace SOLMEREN
                         checkBox4.Location = new System.Drawing.Point(checkBox1.Location.X, checkBox1.Location.Y + 3 * (checkBox1.Height + 3) + 3);
                         checkBox4.Anchor = (AnchorStyles.Bottom | AnchorStyles.Left);
                         checkBox4.Visible = true;
-                        flagBtn = true;
+                        flagC4Visible = true;
 
                         Autodesk.Revit.DB.ElementClassFilter classFilter = new Autodesk.Revit.DB.ElementClassFilter(typeof(Autodesk.Revit.DB.Structure.Rebar));
                         Autodesk.Revit.DB.ElementClassFilter classFilter2 = new Autodesk.Revit.DB.ElementClassFilter(typeof(Autodesk.Revit.DB.Structure.RebarInSystem));
@@ -525,10 +523,10 @@ namespace SOLMEREN
                 
                 if (Class1.MayBeMulty(elem) || BIC == stackedWallCategory)
                 {
-                    flagRebarChecked = false;
+                    flagC2Visible = false;
                     checkBox2.Visible = false;
                     checkBox3.Visible = false;
-                    flagRealChecked2 = false;
+                    flagC3Visible = false;
                 }
                 checkBox2.CheckedChanged += new System.EventHandler(this.CheckBox2_CheckedChanged);
                 checkBox3.CheckedChanged += new System.EventHandler(this.CheckBox3_CheckedChanged);
@@ -539,14 +537,14 @@ namespace SOLMEREN
                 IntPtr MainWindowHandle = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
                 PropSOLMEREN.SetStatusText(MainWindowHandle, "Выбор элементов для дублирования. Дождитесь окончания процесса.");
 
-                IEnumerable<Autodesk.Revit.DB.Element> ElementsDuble = null;
+                IEnumerable<Autodesk.Revit.DB.Element> candidates = null;
                 List<Autodesk.Revit.DB.Element> listForCheck = new List<Autodesk.Revit.DB.Element>();
 
                 if (BIC == Autodesk.Revit.DB.BuiltInCategory.OST_Parts)
                 {
                     // Части: отбор по исходному элементу и материалу
                     IList<Autodesk.Revit.DB.Element> listParts = null;
-                    if (!Flag_Hide)
+                    if (!Flag_IncludeHidden)
                     {
                         listParts = new Autodesk.Revit.DB.FilteredElementCollector(doc, currentView).OfCategory(BIC).ToElements();
                     }
@@ -585,7 +583,7 @@ namespace SOLMEREN
                     IList<Autodesk.Revit.DB.ElementId> memberIds = wallSourse.GetStackedWallMemberIds();
                     List<Autodesk.Revit.DB.ElementId> memberTypeIds = new List<Autodesk.Revit.DB.ElementId>();
                     IList<Autodesk.Revit.DB.Element> walls = new List<Autodesk.Revit.DB.Element>();
-                    if (!Flag_Hide)
+                    if (!Flag_IncludeHidden)
                     {
                         walls = new Autodesk.Revit.DB.FilteredElementCollector(doc, currentView).OfCategory(BIC)
                             .Where(e => e.GetTypeId() == wallSourse.GetTypeId()).ToList();
@@ -630,16 +628,16 @@ namespace SOLMEREN
                     Autodesk.Revit.DB.ElementCategoryFilter ecatf;
                     ecatf = new Autodesk.Revit.DB.ElementCategoryFilter(elem.Category.Id);
 
-                    if (Flag_Hide)
+                    if (Flag_IncludeHidden)
                     {
-                        ElementsDuble = new Autodesk.Revit.DB.FilteredElementCollector(doc).WherePasses(ecatf).WhereElementIsNotElementType().Where(e => e.Id != elem.Id);
+                        candidates = new Autodesk.Revit.DB.FilteredElementCollector(doc).WherePasses(ecatf).WhereElementIsNotElementType().Where(e => e.Id != elem.Id);
                     }
                     else
                     {
-                        ElementsDuble = new Autodesk.Revit.DB.FilteredElementCollector(doc, currentView).WherePasses(ecatf).WhereElementIsNotElementType().Where(e => e.Id != elem.Id);
+                        candidates = new Autodesk.Revit.DB.FilteredElementCollector(doc, currentView).WherePasses(ecatf).WhereElementIsNotElementType().Where(e => e.Id != elem.Id);
                     }
 
-                    AllElemCount = ElementsDuble.Count() + 1;
+                    AllElemCount = candidates.Count() + 1;
 
                     if (BIC == Autodesk.Revit.DB.BuiltInCategory.OST_Doors)
                     {
@@ -653,21 +651,20 @@ namespace SOLMEREN
 
                             if (hostVerifiable != null)
                             {
-                                Autodesk.Revit.DB.ElementId ihostVerifiable = hostVerifiable.Id;
-                                hostTypeId = doc.GetElement(ihostVerifiable).GetTypeId();
+                                hostTypeId = doc.GetElement(hostVerifiable.Id).GetTypeId();
                             }
                         }
                         // flagC6Visible - Дублировать по семейству элемента-родителя
                         if (flagC6Visible == true && checkBox6.CheckState == System.Windows.Forms.CheckState.Checked)
                         {
-                            ElementsDuble = ElementsDuble.Cast<Autodesk.Revit.DB.Element>().Where(ee => (ee as Autodesk.Revit.DB.FamilyInstance).Host.GetTypeId() == hostTypeId && !((ee as Autodesk.Revit.DB.FamilyInstance).Host.GetTypeId().IntegerValue == -1));
+                            candidates = candidates.Where(ee => (ee as Autodesk.Revit.DB.FamilyInstance).Host.GetTypeId() == hostTypeId && !((ee as Autodesk.Revit.DB.FamilyInstance).Host.GetTypeId().IntegerValue == -1));
                         }
                     }
 
-                    if (flagRealChecked2 == true && checkBox3.Checked)
+                    if (flagC3Visible == true && checkBox3.Checked)
                     {
                         string nameFam = Class1.Show_Name_Family_Full(elem);
-                        foreach (Autodesk.Revit.DB.Element item in ElementsDuble)
+                        foreach (Autodesk.Revit.DB.Element item in candidates)
                         {
                             // Учет имени семейства и типа на запись свойства
                             if (object.Equals(Class1.Show_Name_Family_Full(item), nameFam))
@@ -677,14 +674,14 @@ namespace SOLMEREN
                         }
                         AllElemCount = listForCheck.Count() + 1;
                     }
-                    else if (flagRebarChecked == true && checkBox2.Checked)
+                    else if (flagC2Visible == true && checkBox2.Checked)
                     {
-                        listForCheck = ElementsDuble.ToList();
+                        listForCheck = candidates.ToList();
                     }
-                    else if ((flagRebarChecked == false && flagRealChecked2 == false) || (flagRebarChecked == true && !checkBox2.Checked
-                        && !(flagRealChecked2 == true && checkBox3.Checked))) // Ни один из чекбоксов не выбран
+                    else if ((flagC2Visible == false && flagC3Visible == false) || (flagC2Visible == true && !checkBox2.Checked
+                        && !(flagC3Visible == true && checkBox3.Checked))) // Ни один из чекбоксов не выбран
                     {
-                        foreach (Autodesk.Revit.DB.Element item in ElementsDuble)
+                        foreach (Autodesk.Revit.DB.Element item in candidates)
                         {
                             try
                             {
@@ -712,7 +709,7 @@ namespace SOLMEREN
                     }
                 }
 
-                if (Flag_Form_Close == false)
+                if (Flag_Confirmed == false)
                 {
                     return Autodesk.Revit.UI.Result.Succeeded;
                 }
@@ -722,16 +719,16 @@ namespace SOLMEREN
                 List<ElementGroup> _listgroup = new List<ElementGroup>();
                 if (elem.GetType() == typeof(Autodesk.Revit.DB.Structure.Rebar) || elem.GetType() == typeof(Autodesk.Revit.DB.Structure.RebarInSystem) || elem.GetType() == typeof(Autodesk.Revit.DB.Structure.FabricSheet))
                 {
-                    ElementsDuble = Class1.rebarListElement(elem, (flagRebarHostChecked == true && checkBox5.CheckState == System.Windows.Forms.CheckState.Checked), listForCheck);
-                    if (ElementsDuble.Count() == 1 && ElementsDuble.First().Id == elem.Id)
+                    candidates = Class1.rebarListElement(elem, (flagC5Visible == true && checkBox5.CheckState == System.Windows.Forms.CheckState.Checked), listForCheck);
+                    if (candidates.Count() == 1 && candidates.First().Id == elem.Id)
                     {
                         Autodesk.Revit.UI.TaskDialog.Show("SOLMEREN", "Нет элементов, удовлетворяющих выбранным условиям.");
                         return Autodesk.Revit.UI.Result.Succeeded;
                     }
-                    listForCheck = ElementsDuble.ToList();
+                    listForCheck = candidates.ToList();
                 }
                 EC = listForCheck.Count();
-                bool flagRebar = flagBtn && checkBox4.CheckState == System.Windows.Forms.CheckState.Checked;
+                bool flagRebar = flagC4Visible && checkBox4.CheckState == System.Windows.Forms.CheckState.Checked;
 
                 iPr = 0;
                 iPrView = 0;
@@ -749,13 +746,13 @@ namespace SOLMEREN
                             _listgroup.AddRange(Class1.GetAllRebarAndRebarSystemForCopy(item.Id, lstRost, lstSys, lstFbr));
                         }
                     }
-                    double ifP = EC / 10;
+                    double step = EC / 10;
                     if (iPr == iPrView)
                     {
                         System.Windows.Forms.Application.DoEvents();
                         PropSOLMEREN.SetStatusText(MainWindowHandle, "Подготовлено к дублированию "
                            + Math.Round(iPrView / EC * 100).ToString() + " % элементов");
-                        iPrView += Math.Round(ifP);
+                        iPrView += Math.Round(step);
                     }
                     iPr++;
                 }
@@ -770,15 +767,15 @@ namespace SOLMEREN
                 }
 
                 StringBuilder sb = new StringBuilder();
-                string valstr4 = string.Empty;
+                string elemName = string.Empty;
                 // Принимаем для отображения значение "Имя" помещения
                 if (elem.GetType() == typeof(Autodesk.Revit.DB.Architecture.Room))
                 {
-                    valstr4 = elem.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.ROOM_NAME).AsString();
+                    elemName = elem.get_Parameter(Autodesk.Revit.DB.BuiltInParameter.ROOM_NAME).AsString();
                 }
                 else
                 {
-                    valstr4 = elem.Name;
+                    elemName = elem.Name;
                 }
 
                 Autodesk.Revit.UI.TaskDialog tsd = new Autodesk.Revit.UI.TaskDialog("Диалог");
@@ -820,7 +817,7 @@ namespace SOLMEREN
                 if (duplSolmeren != null && EC != 0)
                 {
                     tsd.MainContent = string.Concat("Установить значение АВС для  ", EC.ToString(),
-                        " элементов \" ", Class1.Show_Name_Family_Full(elem), " ", valstr4,
+                        " элементов \" ", Class1.Show_Name_Family_Full(elem), " ", elemName,
                         "\"  из ", AllElemCount.ToString() + ".");
                 }
                 else if (_listgroup.Count != 0)
@@ -884,7 +881,7 @@ namespace SOLMEREN
                                         }
                                     }
                                 }
-                                Autodesk.Revit.DB.InternalDefinition definition = elem.get_Parameter(id).Definition as Autodesk.Revit.DB.InternalDefinition;
+                                Autodesk.Revit.DB.InternalDefinition definition = elem.get_Parameter(guidSOLMEREN).Definition as Autodesk.Revit.DB.InternalDefinition;
                                 DuplicateSOLMEREN duplRebar = new DuplicateSOLMEREN(rebarElement, true);
                                 duplRebar.DuplicateWithoutCheckArm(commandData, singleGroups, out copiedIds);
                                 ListElementIdInsertTag.AddRange(copiedIds);
@@ -924,7 +921,7 @@ namespace SOLMEREN
                                 }
                             }
                             List<Autodesk.Revit.DB.ElementId> copiedIds = new List<Autodesk.Revit.DB.ElementId>();
-                            Autodesk.Revit.DB.InternalDefinition definition = elem.get_Parameter(id).Definition as Autodesk.Revit.DB.InternalDefinition;
+                            Autodesk.Revit.DB.InternalDefinition definition = elem.get_Parameter(guidSOLMEREN).Definition as Autodesk.Revit.DB.InternalDefinition;
                             DuplicateSOLMEREN duplFabric = new DuplicateSOLMEREN(fabricElement, true);
                             duplFabric.DuplicateWithoutCheckArm(commandData, singleGroups, out copiedIds);
                             ListElementIdInsertTag.AddRange(copiedIds);
@@ -938,7 +935,7 @@ namespace SOLMEREN
 
                     if (duplSolmeren != null)
                     {
-                        if (flagRebarChecked == true && checkBox2.CheckState == System.Windows.Forms.CheckState.Checked || flagRealChecked2 == true && checkBox3.CheckState == System.Windows.Forms.CheckState.Checked || flagC7Visible == true && checkBox7.Checked)
+                        if (flagC2Visible == true && checkBox2.CheckState == System.Windows.Forms.CheckState.Checked || flagC3Visible == true && checkBox3.CheckState == System.Windows.Forms.CheckState.Checked || flagC7Visible == true && checkBox7.Checked)
                         {
                             if (duplSolmeren.val == "@@@")
                             {
@@ -953,8 +950,7 @@ namespace SOLMEREN
                         }
                         else if (SetSOLMERENMain.GetBuiltInCategory(elem.Category) == stackedWallCategory)
                         {
-                            string errorWall = string.Empty;
-                            errorWall = DuplicateForStackedWall((Autodesk.Revit.DB.Wall)elem, commandData, elementsDuble, out GroupIdsMain);
+                            string errorWall = DuplicateForStackedWall((Autodesk.Revit.DB.Wall)elem, commandData, elementsDuble, out GroupIdsMain);
                             if (!string.IsNullOrEmpty(errorWall))
                             {
                                 sb.Append("\n" + errorWall);
@@ -989,16 +985,16 @@ namespace SOLMEREN
                             MessageBox.Show("Элементы, подходящие для дублирования не найдены", "SOLMEREN");
                             return Autodesk.Revit.UI.Result.Cancelled;
                         }
-                        int element = GroupIdsMain.Count;
+                        int setCount = GroupIdsMain.Count;
                         if (ListElementIdInsertTag.Count == 0 && ListIdtag.Count == 0)
                         {
-                            MessageBox.Show("Установлено значение АВС для  " + element.ToString()
+                            MessageBox.Show("Установлено значение АВС для  " + setCount.ToString()
                              + " элементов \" " + Class1.Show_Name_Family_Full(elem)
                              + " " + elem.Name + "\"  из " + AllElemCount.ToString() + ".");
                         }
                         else
                         {
-                            MessageBox.Show("Установлено значение АВС для  " + element.ToString()
+                            MessageBox.Show("Установлено значение АВС для  " + setCount.ToString()
                              + " элементов \" " + Class1.Show_Name_Family_Full(elem)
                              + " " + elem.Name + "\"  из " + AllElemCount.ToString() + "."
                              + "Дублирование произведено с учетом армирования элементов.");
@@ -1348,10 +1344,10 @@ namespace SOLMEREN
         {
             if (checkBox1.Checked)
             {
-                Flag_Hide = true;
+                Flag_IncludeHidden = true;
             }
 
-            Flag_Form_Close = true;
+            Flag_Confirmed = true;
             foreach (TreeNode tn in tree.Nodes)
             {
                 Obxod_dereva(tn);
@@ -1439,8 +1435,7 @@ namespace SOLMEREN
                         int indexkonStr = newStr.IndexOf('#', indexnachStr + 2);
                         if (indexnachStr != -1 && indexkonStr != -1)
                         {                            
-                            string idStr = string.Empty;
-                            idStr = newStr.Substring(indexnachStr + 2, indexkonStr - indexnachStr - 2);
+                            string idStr = newStr.Substring(indexnachStr + 2, indexkonStr - indexnachStr - 2);
                             string digital = Class1.Only_Digital(idStr);
                             Autodesk.Revit.DB.ElementId idType = int.TryParse(digital, out int idNumber) ? doc.GetElement(new Autodesk.Revit.DB.ElementId(idNumber))?.GetTypeId() : null;
                             if (idType != null && digital.Length > 3 && !(idStr.Contains('.')) && !(idStr.Contains('!')))

@@ -53,7 +53,7 @@ namespace SOLMEREN
                 ICollection<ElementId> selIdss = uiApp.ActiveUIDocument.Selection.GetElementIds();
                 IList<ElementId> newElement = new List<ElementId>();
                 IEnumerable<ElementId> selectList;
-                List<BruttoWall> WallsIsExParam = new List<BruttoWall>();
+                List<BruttoWall> bruttoWalls = new List<BruttoWall>();
                 if (selIdss.Count != 0)
                 {
                     foreach (ElementId idd in selIdss)
@@ -124,7 +124,7 @@ namespace SOLMEREN
                 taskDialog.CommonButtons = TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No;
 
                 TaskDialogResult result = taskDialog.Show();
-                Boolean verifiedСhecked = taskDialog.WasVerificationChecked();
+                Boolean verifiedChecked = taskDialog.WasVerificationChecked();
 
                 if (result == TaskDialogResult.No)
                 {
@@ -144,13 +144,11 @@ namespace SOLMEREN
                     return Result.Succeeded;
                 }
 
-                Stopwatch stw = new Stopwatch();
-                stw = Stopwatch.StartNew();
+                Stopwatch stw = Stopwatch.StartNew();
                 double count = 0;
                 double count2 = 0;
                 var mainWindowHandle = System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle;
                 PropSOLMEREN.SetStatusText(mainWindowHandle, "Будет обработано:" + str + " элемент" + Class1.GetStringEnd(str) + ". Дождитесь окончания процесса.");
-                HiddenElements hide = new HiddenElements();
 
                 parameters = Class1.GetListUresParams(doc);
 
@@ -182,7 +180,7 @@ namespace SOLMEREN
                                 BruttoWall bw = new BruttoWall();
                                 bw.estimate = ABCrevit;
                                 bw.el = el;
-                                WallsIsExParam.Add(bw);
+                                bruttoWalls.Add(bw);
 
                                 continue;
                             }
@@ -253,7 +251,7 @@ namespace SOLMEREN
                             continue;
                         string name = el.Name;
                         string id = el.Id.ToString();
-                        string bimUid = el.UniqueId.ToString();
+                        string bimUid = el.UniqueId;
                         string ifc_guid = string.Empty;
                         Parameter paramGuid = el.get_Parameter(BuiltInParameter.IFC_GUID);
                         if (paramGuid == null) paramGuid = el.LookupParameter("IfcGuid");
@@ -261,8 +259,7 @@ namespace SOLMEREN
                             ifc_guid = paramGuid.AsString();
                         string layerName = string.Empty;
                         string addressValue = string.Empty;
-                        char c3 = '?';
-                        string[] ks = ABCrevit.Split(c3);
+                        string[] ks = ABCrevit.Split('?');
 
                         for (int i = 1; i < ks.Count(); i++)
                         {
@@ -335,12 +332,12 @@ namespace SOLMEREN
                         }
                         
 
-                        double dd = c / 10;
+                        double step = c / 10;
                         if (count == count2)
                         {
                             System.Windows.Forms.Application.DoEvents();
                             PropSOLMEREN.SetStatusText(mainWindowHandle, "Обработано " + Math.Round(count2 / newElement.Count() * 100).ToString() + " %.");
-                            count2 += Math.Round(dd);
+                            count2 += Math.Round(step);
                         }
                         count++;
 
@@ -355,7 +352,7 @@ namespace SOLMEREN
 
 
                 List<Item> itemsBruttoWalls = new List<Item>();
-                GetBruttoWall(WallsIsExParam, out itemsBruttoWalls);
+                GetBruttoWall(bruttoWalls, out itemsBruttoWalls);
                 Items.AddRange(itemsBruttoWalls);
 
                 Data data = new Data();
@@ -370,13 +367,12 @@ namespace SOLMEREN
                 SourceInformation sourceInformation = new SourceInformation();
                 sourceInformation.data = data;
 
-                string str22 = doc.PathName;
-                int n = str22.LastIndexOf("\\");
-                string str1 = str22.Substring(n + 1);
+                string pathName = doc.PathName;
+                int n = pathName.LastIndexOf("\\");
+                string fileName = pathName.Substring(n + 1);
                 SOLMEREN_Recomposer solmeren_Recomposer = new SOLMEREN_Recomposer();
-                solmeren_Recomposer.ProjectName = str1;
-                string version = VersionRevit.GetVersion();
-                solmeren_Recomposer.version = version;
+                solmeren_Recomposer.ProjectName = fileName;
+                solmeren_Recomposer.version = VersionRevit.GetVersion();
 
 
                 SOLMEREN_Recomposer_Document solmeren_Recomposer_document = new SOLMEREN_Recomposer_Document();
@@ -395,7 +391,7 @@ namespace SOLMEREN
                         System.Windows.Forms.MessageBox.Show("Не удалось выгрузить ни один объект", "SOLMEREN");
 
                     }
-                    else if (verifiedСhecked && Elm_ID.Count != 0)
+                    else if (verifiedChecked && Elm_ID.Count != 0)
                     {
                         Elm_ID.AddRange(elemensIDSetted);
                         Transaction trans = new Transaction(doc, "Скрыть");
@@ -612,7 +608,7 @@ namespace SOLMEREN
                     if (hide.SetIsHide(doc.GetElement(idHidE), true))
                         HideElements.Add(idHidE);
                 }
-                else if (elo.Category.Id.IntegerValue == -2000095)
+                else if (elo.Category.Id.IntegerValue == (int)BuiltInCategory.OST_IOSModelGroups)
                 {
                     Group gr = (Group)elo;
                     ICollection<ElementId> ids = gr.GetMemberIds();
@@ -637,17 +633,15 @@ namespace SOLMEREN
             {
                 acView.HideElements(HideElements);
                 DataLastElementsHide dataHide = new DataLastElementsHide(doc);
-                string wr = string.Join(", ", HideElements);
-                dataHide.WriteListHide(wr);
+                dataHide.WriteListHide(string.Join(", ", HideElements));
             }
             return HideElements;
         }
 
         public bool ExistSOLMERENForRecompositor(Element el)
         {
-            string param = string.Empty;
             SOLMERENForDataStorage solmerenFD = new SOLMERENForDataStorage();
-            param = solmerenFD.GetTextSOLMEREN(el);
+            string param = solmerenFD.GetTextSOLMEREN(el);
             
             if (string.IsNullOrEmpty(param) || string.IsNullOrWhiteSpace(param))
             {
@@ -769,8 +763,7 @@ namespace SOLMEREN
             xmlDocument.AppendChild(SOLMEREN_Recomposer_Documents);
 
             AdnSettingsDataStorageHelper adnSettingsDataStorageHelper = new AdnSettingsDataStorageHelper(doc);
-            string dataEstimate = string.Empty;
-            dataEstimate = adnSettingsDataStorageHelper.Read();
+            string dataEstimate = adnSettingsDataStorageHelper.Read();
             if (!string.IsNullOrEmpty(dataEstimate))
             {
                 XmlDocument xmlEstimate = new XmlDocument();
@@ -855,7 +848,7 @@ namespace SOLMEREN
         {
             StringBuilder nameSb = new StringBuilder();
             nameSb.Append(elm.Category.Name);
-            nameSb.Append(string.Empty + Class1.Show_Name_Family_Full(elm));
+            nameSb.Append(Class1.Show_Name_Family_Full(elm));
             nameSb.Append(" " + elm.Name);
             return nameSb.ToString();
         }
@@ -995,14 +988,14 @@ namespace SOLMEREN
                 }
 
                 //--------------Расчет брутто
-                double L = 0;
-                double areaFound = 0;
+                double width = 0;
+                double baseArea = 0;
                 if (Class1.Has_Only_Digital(LayerWidth))
                 {
-                    L = Convert.ToDouble(LayerWidth);
+                    width = Convert.ToDouble(LayerWidth);
                 }
-                if (len != 0 && L != 0)
-                    areaFound = Math.Round(L * len / 1000 / 1000, 6);
+                if (len != 0 && width != 0)
+                    baseArea = Math.Round(width * len / 1000 / 1000, 6);
 
 
                 GrossAreaIndex = inf.IndexOf("Площадь основания=");
@@ -1010,14 +1003,14 @@ namespace SOLMEREN
                 {
                     GrossAreaIndex1 = inf.IndexOf("\n", GrossAreaIndex);
                     str = inf.Substring(GrossAreaIndex + 18, GrossAreaIndex1 - GrossAreaIndex - 18);
-                    if (areaFound != 0)
-                        inf = inf.Replace("Площадь основания=" + str, "Площадь основания=" + areaFound.ToString());
+                    if (baseArea != 0)
+                        inf = inf.Replace("Площадь основания=" + str, "Площадь основания=" + baseArea.ToString());
                     else
                         inf = inf.Replace("Площадь основания=" + str, "Площадь основания=");
                 }
                 double volumeGrossActual = 0;
-                if (areaGross != 0 && L != 0)
-                    volumeGrossActual = Math.Round(areaGross * L / 1000, 6);
+                if (areaGross != 0 && width != 0)
+                    volumeGrossActual = Math.Round(areaGross * width / 1000, 6);
                 GrossAreaIndex = inf.IndexOf("Объем брутто=");
                 if (GrossAreaIndex != -1)
                 {
@@ -1029,8 +1022,8 @@ namespace SOLMEREN
                         inf = inf.Replace("Объем брутто=" + str, "Объем брутто=");
                 }
                 double volumeNetActual = 0;
-                if (L != 0)
-                    volumeNetActual = Math.Round(areaNet * L / 1000, 6);
+                if (width != 0)
+                    volumeNetActual = Math.Round(areaNet * width / 1000, 6);
                 GrossAreaIndex = inf.IndexOf("Объем=");
                 if (GrossAreaIndex != -1)
                 {
@@ -1063,21 +1056,20 @@ namespace SOLMEREN
             SetSOLMERENMain.IsMultiLayers(doc, el, out multiLayers);
             string ABCrevit = wall.estimate;
 
-            double S = Math.Round((wall.areaGross - wall.areaNet) * areaCoefficient, 6);
+            double openingsArea = Math.Round((wall.areaGross - wall.areaNet) * areaCoefficient, 6);
             paramUser = Class1.CollectParametersForSOLMEREN(commandData, el, false, "высота", Class1.Action.export);
             paramUser = "Площадь брутто=" + Math.Round(wall.areaGross * areaCoefficient, 6) + "\n" + paramUser;
             paramUser = "Объем брутто=" + Math.Round(wall.volumeGross * volumeCoefficient, 6) + "\n" + paramUser;
             paramUser = "Площадь конструкций опалубки=" + Math.Round(wall.areaGross * areaCoefficient * 2, 6) + "\n" + paramUser;
             paramUser = "Количество проемов=" + wall.countOpening.ToString() + "\n" + paramUser;
-            paramUser = "Площадь проемов=" + S.ToString() + "\n" + paramUser;
-            if(S>0.000001)
+            paramUser = "Площадь проемов=" + openingsArea.ToString() + "\n" + paramUser;
+            if(openingsArea>0.000001)
                 paramUser = "Наличие проемов=Да" + "\n" + paramUser;
             else
                 paramUser = "Наличие проемов=Нет" + "\n" + paramUser;
 
-            char c = '?';
 
-            string[] strArr = ABCrevit.Split(c);
+            string[] strArr = ABCrevit.Split('?');
 
             for (int i = 1; i < strArr.Count(); i++)
             {
@@ -1138,7 +1130,7 @@ namespace SOLMEREN
                 item.Aliases = code.Substring(0, code.IndexOf('*') + 1).Replace("UU", "#)").Replace("ППОПРАВКА", "#ПОПРАВКА").Trim();
                 string name = el.Name;
                 string id = el.Id.ToString();
-                string bimUid = el.UniqueId.ToString();
+                string bimUid = el.UniqueId;
                 string ifc_guid = string.Empty;
                 Parameter paramGuid = el.get_Parameter(BuiltInParameter.IFC_GUID);
                 if (paramGuid == null) paramGuid = el.LookupParameter("IfcGuid");
@@ -1169,11 +1161,11 @@ namespace SOLMEREN
             {
                 double areaNet = wall.el.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble();
                 double volumeNet = wall.el.get_Parameter(BuiltInParameter.HOST_VOLUME_COMPUTED).AsDouble();
-                IList<ElementId> midd = ((HostObject)wall.el).FindInserts(true, true, true, true);
-                IDelTemp.AddRange(midd.ToList());
+                IList<ElementId> insertIds = ((HostObject)wall.el).FindInserts(true, true, true, true);
+                IDelTemp.AddRange(insertIds);
                 wall.volumeNet = volumeNet;
                 wall.areaNet = areaNet;
-                wall.countOpening = midd.Count();
+                wall.countOpening = insertIds.Count();
                 objectsB.Add(wall);
             }
 
