@@ -223,7 +223,6 @@ namespace SOLMEREN
             Document doc1 = elem.Document;
             ElementId elemTypeId1 = elem.GetTypeId();
             Element type1 = doc1.GetElement(elemTypeId1);
-            Category catType = elem.Category;
             string Name = string.Empty;
             FamilySymbol type = type1 as FamilySymbol;
 
@@ -259,9 +258,9 @@ namespace SOLMEREN
             System.Text.StringBuilder sb = new System.Text.StringBuilder();
             int count = 0;
             FilteredElementCollector collector = new FilteredElementCollector(document);
-            IList<Element> curveElements = collector.OfClass(typeof(Level)).ToElements();
+            IList<Element> levelElements = collector.OfClass(typeof(Level)).ToElements();
             levels = new List<Level>();
-            foreach (Element elem in curveElements)
+            foreach (Element elem in levelElements)
             {
                 Level level = elem as Level;
                 if (level != null)
@@ -556,7 +555,6 @@ namespace SOLMEREN
         }
         public static bool HasParts(Document doc, ElementId id)
         {
-            var host = doc.GetElement(id);
             ElementFilter f = new ElementCategoryFilter(BuiltInCategory.OST_Parts);
             var arr = new FilteredElementCollector(doc).WherePasses(f).WhereElementIsNotElementType();
             foreach (var p in arr)
@@ -587,23 +585,19 @@ namespace SOLMEREN
         }
         public static Parameter GetParameterSOLMEREN(Element elem)
         {
-            Document doc = elem.Document;
             Guid SOLMEREN = new Guid("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
-            Parameter el = elem.get_Parameter(SOLMEREN);
-            return el;
+            return elem.get_Parameter(SOLMEREN);
         }
         public static Parameter GetParameterCost(Element elem)
         {
-            Document doc = elem.Document;
-            Guid WBS = new Guid("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
-            Parameter el = elem.get_Parameter(WBS);
-            return el;
+            Guid costGuid = new Guid("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
+            return elem.get_Parameter(costGuid);
         }
         public static string GetStringParameterSOLMEREN(Element element)
         {
             string value;
 
-            if ((BuiltInCategory)SetSOLMERENMain.GetBuiltInCategory(element.Category) == BuiltInCategory.OST_StackedWalls)
+            if (SetSOLMERENMain.GetBuiltInCategory(element.Category) == BuiltInCategory.OST_StackedWalls)
             {
                 SOLMERENStackedWall setSOLMEREN = new SOLMERENStackedWall();
                 Wall wall = element as Wall;
@@ -614,7 +608,7 @@ namespace SOLMEREN
                 }
             }
 
-            if ((BuiltInCategory)SetSOLMERENMain.GetBuiltInCategory(element.Category) == BuiltInCategory.OST_Walls)
+            if (SetSOLMERENMain.GetBuiltInCategory(element.Category) == BuiltInCategory.OST_Walls)
             {
                 SOLMERENStackedWall setSOLMEREN = new SOLMERENStackedWall();
                 Wall wall = element as Wall;
@@ -640,9 +634,9 @@ namespace SOLMEREN
         }
         public static string GetStringCost(Element element)
         {
-            Guid WBS = new Guid("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
+            Guid costGuid = new Guid("be5a7083-0811-40b2-a346-8e3ddb9aa2aa");
 
-            if ((BuiltInCategory)SetSOLMERENMain.GetBuiltInCategory(element.Category) == BuiltInCategory.OST_StackedWalls)
+            if (SetSOLMERENMain.GetBuiltInCategory(element.Category) == BuiltInCategory.OST_StackedWalls)
             {
                 SOLMERENStackedWall setSOLMEREN = new SOLMERENStackedWall();
                 Wall wall = element as Wall;
@@ -653,7 +647,7 @@ namespace SOLMEREN
                 }
             }
 
-            if ((BuiltInCategory)SetSOLMERENMain.GetBuiltInCategory(element.Category) == BuiltInCategory.OST_Walls)
+            if (SetSOLMERENMain.GetBuiltInCategory(element.Category) == BuiltInCategory.OST_Walls)
             {
                 SOLMERENStackedWall setSOLMEREN = new SOLMERENStackedWall();
                 Wall wall = element as Wall;
@@ -668,7 +662,7 @@ namespace SOLMEREN
                 }
             }
 
-            Parameter param = element.get_Parameter(WBS);
+            Parameter param = element.get_Parameter(costGuid);
             if (param != null && !string.IsNullOrEmpty(param.AsValueString()))
             {
                 return param.AsValueString();
@@ -765,7 +759,6 @@ namespace SOLMEREN
         }
         public static bool HasParameterWBS(Element elem)
         {
-            Guid MyParameterGuid = new Guid("be5a2704-1510-40b2-a346-8e3ddb9dc2dc");
             bool check = false;
             Document doc = elem.Document;
             ParameterSet parameters = elem.Parameters;

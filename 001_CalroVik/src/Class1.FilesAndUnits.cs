@@ -25,8 +25,8 @@ namespace SOLMEREN
             {
                 options1.ComputeReferences = true;
             }
-            double ly1 = 0;
-            double ly2 = 0;
+            double deltaZ = 0;
+            double deltaY = 0;
       
             Autodesk.Revit.DB.Options opt = new Autodesk.Revit.DB.Options();
             GeometryElement geomElem = elem.get_Geometry(opt);
@@ -36,34 +36,34 @@ namespace SOLMEREN
                 Solid solid = geomObj as Solid;
                 if (null != solid)
                 {
-                    List<double> list1x = new List<double>();
-                    List<double> list2y = new List<double>();
-                    List<double> list3z = new List<double>();
+                    List<double> listZ = new List<double>();
+                    List<double> listX = new List<double>();
+                    List<double> listY = new List<double>();
                     foreach (Edge geomEdge in solid.Edges)
                     {
                         foreach (XYZ xyz in geomEdge.Tessellate())
                         {
-                            list1x.Add(xyz.Z);
-                            list3z.Add(xyz.Y);
-                            list2y.Add(xyz.X);
+                            listZ.Add(xyz.Z);
+                            listY.Add(xyz.Y);
+                            listX.Add(xyz.X);
                         }
                     }
-                    if (0 != list1x.Count)
+                    if (0 != listZ.Count)
                     {
-                        ly1 = Math.Abs(list1x.Max() - list1x.Min())*304.8;
+                        deltaZ = Math.Abs(listZ.Max() - listZ.Min())*304.8;
                        
                     }
-                    if (0 != list3z.Count)
+                    if (0 != listY.Count)
                     {
-                        ly2 = Math.Abs(list3z.Max() - list3z.Min()) * 304.8; ;
+                        deltaY = Math.Abs(listY.Max() - listY.Min()) * 304.8; ;
                     }
-                    list1x.Clear();
-                    list2y.Clear();
-                    list3z.Clear();
+                    listZ.Clear();
+                    listX.Clear();
+                    listY.Clear();
                    
                 }
             }
-            if (ly1 == 0) 
+            if (deltaZ == 0) 
             {
                 foreach (GeometryObject geomObj in geomElem)
                 {
@@ -79,30 +79,30 @@ namespace SOLMEREN
                             if (null != instSolid)
                             {
 
-                                List<double> list1x = new List<double>();
-                                List<double> list2y = new List<double>();
-                                List<double> list3z = new List<double>();
+                                List<double> listZ = new List<double>();
+                                List<double> listX = new List<double>();
+                                List<double> listY = new List<double>();
                                 foreach (Edge geomEdge in instSolid.Edges)
                                 {
                                     foreach (XYZ xyz in geomEdge.Tessellate())
                                     {
-                                        list1x.Add(xyz.Z);
-                                        list3z.Add(xyz.Y);
-                                        list2y.Add(xyz.X);
+                                        listZ.Add(xyz.Z);
+                                        listY.Add(xyz.Y);
+                                        listX.Add(xyz.X);
                                     }
                                 }
-                                if (0 != list1x.Count)
+                                if (0 != listZ.Count)
                                 {
-                                    ly1 = Math.Abs(list1x.Max() - list1x.Min()) * 304.8;
+                                    deltaZ = Math.Abs(listZ.Max() - listZ.Min()) * 304.8;
 
                                 }
-                                if (0 != list3z.Count)
+                                if (0 != listY.Count)
                                 {
-                                    ly2 = Math.Abs(list3z.Max() - list3z.Min()) * 304.8; ;
+                                    deltaY = Math.Abs(listY.Max() - listY.Min()) * 304.8; ;
                                 }
-                                list1x.Clear();
-                                list2y.Clear();
-                                list3z.Clear();
+                                listZ.Clear();
+                                listX.Clear();
+                                listY.Clear();
                             }
                         }
                     }
@@ -110,7 +110,7 @@ namespace SOLMEREN
                 }
             }
 
-            return ly2;
+            return deltaY;
         }
         public static Double GetAreaOpening(Element elem)
         {
@@ -128,9 +128,9 @@ namespace SOLMEREN
                 Autodesk.Revit.DB.Solid solid = geomObj as Autodesk.Revit.DB.Solid;
                 if (null != solid)
                 {
-                    List<double> list1x = new List<double>();
-                    List<double> list2y = new List<double>();
-                    List<double> list3z = new List<double>();
+                    List<double> listZ = new List<double>();
+                    List<double> listX = new List<double>();
+                    List<double> listY = new List<double>();
                     foreach (Autodesk.Revit.DB.Edge geomEdge in solid.Edges)
                     {
                         if (geomEdge.AsCurve() != null)
@@ -141,9 +141,9 @@ namespace SOLMEREN
                             }
                             foreach (XYZ xyz in geomEdge.Tessellate())
                             {
-                                list1x.Add(xyz.Z);
-                                list3z.Add(xyz.Y);
-                                list2y.Add(xyz.X);
+                                listZ.Add(xyz.Z);
+                                listY.Add(xyz.Y);
+                                listX.Add(xyz.X);
                             }
                         }
                     }
@@ -218,14 +218,14 @@ namespace SOLMEREN
             double scale = 0.3048;
             double value = param.AsDouble();
             if (value == 0) return 0;
-            double result = 0.3048;
+            double footInMetres = 0.3048;
             ForgeTypeId type = param.Definition.GetDataType();
             if (type == SpecTypeId.Length)
                 return Math.Round((value * scale), 6);
             if (type == SpecTypeId.Area)
-                return Math.Round((value * Math.Pow(result, 2)), 6);
+                return Math.Round((value * Math.Pow(footInMetres, 2)), 6);
             if (type == SpecTypeId.Volume)
-                return Math.Round((value * Math.Pow(result, 3)), 6);
+                return Math.Round((value * Math.Pow(footInMetres, 3)), 6);
             return value;
         }
         /// <summary> Конвертирует падуски в метры в управляемые параметры - по плану </summary>

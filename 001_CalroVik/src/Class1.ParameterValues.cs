@@ -29,7 +29,6 @@ namespace SOLMEREN
                         int intVal = builtinParam.AsInteger();
                         return intVal.ToString();
                     case StorageType.ElementId:
-                        ElementId eid = new ElementId(BuiltInParameter.INVALID);
                         ElementId idVal = builtinParam.AsElementId();
                         return idVal.ToString();
                     case StorageType.String:
@@ -70,7 +69,6 @@ namespace SOLMEREN
                         int intVal = builtinParam.AsInteger();
                         return intVal.ToString();
                     case StorageType.ElementId:
-                        ElementId eid = new ElementId(BuiltInParameter.INVALID);
                         ElementId idVal = builtinParam.AsElementId();
                         return idVal.ToString();
                     case StorageType.String:
@@ -181,7 +179,6 @@ namespace SOLMEREN
         public static Parameter Select_ParameterUslov(Element elem, string NameParameter)
         {
             Document doc = elem.Document;
-            Parameter res = null;
             var parameters = elem.Parameters.Cast<Parameter>().Where(p => p.Definition.Name.ToLower().Equals(NameParameter));
             int count = parameters.Count();
 
@@ -190,8 +187,7 @@ namespace SOLMEREN
                 Parameter par = parameters.First();
                 if (uslovie(par))
                 {
-                    res = par;
-                    return res;
+                    return par;
                 }
             }
 
@@ -201,16 +197,14 @@ namespace SOLMEREN
                 {
                     if (doc.GetElement(param.Id) is ParameterElement && uslovie(param))
                     {
-                        res = param;
-                        return res;
+                        return param;
                     }
                 }
                 foreach (Parameter parameter in parameters.Where(p => p.HasValue))
                 {
                     if (uslovie(parameter))
                     {
-                        res = parameter;
-                        return res;
+                        return parameter;
                     }
                 }
             }
@@ -225,8 +219,7 @@ namespace SOLMEREN
                     Parameter par = typeParameters.First();
                     if (uslovie(par))
                     {
-                        res = par;
-                        return res;
+                        return par;
                     }
                 }
                 if (typeParameters.Count() > 1)
@@ -235,8 +228,7 @@ namespace SOLMEREN
                     {
                         if (uslovie(parameter))
                         {
-                            res = parameter;
-                            return res;
+                            return parameter;
                         }
                     }
                 }
@@ -325,7 +317,6 @@ namespace SOLMEREN
 
             if (part != null)
             {
-                PartMaker pm = part.PartMaker;
 
                 ICollection<LinkElementId> deps = part.GetSourceElementIds();
 
@@ -342,11 +333,11 @@ namespace SOLMEREN
         // элементы, которые могут быть составными
         public static bool MayBeMulty(Element elem)
         {
-            if ((BuiltInCategory)SetSOLMERENMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Walls ||
-                (BuiltInCategory)SetSOLMERENMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Ceilings ||
-                (BuiltInCategory)SetSOLMERENMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Floors ||
-                (BuiltInCategory)SetSOLMERENMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_StructuralFoundation ||
-                (BuiltInCategory)SetSOLMERENMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Roofs)
+            if (SetSOLMERENMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Walls ||
+                SetSOLMERENMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Ceilings ||
+                SetSOLMERENMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Floors ||
+                SetSOLMERENMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_StructuralFoundation ||
+                SetSOLMERENMain.GetBuiltInCategory(elem.Category) == BuiltInCategory.OST_Roofs)
             {
                 return true;
             }
@@ -368,7 +359,6 @@ namespace SOLMEREN
                 Autodesk.Revit.DB.Options opt;
                 opt = doc.Application.Create.NewGeometryOptions();
                 GeometryElement geo = column.get_Geometry(opt);
-                View curView = doc.ActiveView;
                 double sum_area = 0.0; areaTopografy = 0.0; perimetr = 0.0;
 
                 // ищем в Solid
@@ -452,14 +442,14 @@ namespace SOLMEREN
                     int index = element.IndexOf('=');
                     if (index == -1)
                         continue;
-                    string td2 = element.Substring(index + 1);
-                    string td1 = element.Substring(0, index);
-                    if (string.IsNullOrEmpty(td2) || string.IsNullOrWhiteSpace(td2))
+                    string value = element.Substring(index + 1);
+                    string key = element.Substring(0, index);
+                    if (string.IsNullOrEmpty(value) || string.IsNullOrWhiteSpace(value))
                         continue;
 
-                    if (!dictParam.ContainsKey(td1))
+                    if (!dictParam.ContainsKey(key))
                     {
-                        dictParam.Add(td1, td2);
+                        dictParam.Add(key, value);
                     }
                 }
                 return dictParam;

@@ -78,7 +78,7 @@ namespace SOLMEREN
         public static List<ElementId> GetRebarListTypeShapeElementHost(Element elem)
         {
             ElementId hostElementId = null;
-            ElementId hostShapeId = null;
+            ElementId shapeId = null;
             Rebar rebar = null;
             RebarInSystem rebarSystem = null;
 
@@ -86,14 +86,14 @@ namespace SOLMEREN
             {
                 rebarSystem = elem as RebarInSystem;
                 hostElementId = rebarSystem.GetHostId();
-                hostShapeId = rebarSystem.RebarShapeId;
+                shapeId = rebarSystem.RebarShapeId;
 
             }
             else if (elem.GetType() == typeof(Rebar))
             {
                 rebar = elem as Rebar;
                 hostElementId = rebar.GetHostId();
-                hostShapeId = rebar.GetShapeId();
+                shapeId = rebar.GetShapeId();
             }
             else
             {
@@ -120,18 +120,17 @@ namespace SOLMEREN
             var rebarHostsList = rebars.Where(elId => doc.GetElement(elId) as Rebar != null &&
             (doc.GetElement(elId) as Rebar).GetHostId() == hostElementId
             && doc.GetElement(elId).GetTypeId() == typeElem
-            && (doc.GetElement(elId) as Rebar).GetShapeId() == hostShapeId);
+            && (doc.GetElement(elId) as Rebar).GetShapeId() == shapeId);
 
             var rebarSysHostsList = rebarSys.Where(elId => doc.GetElement(elId) as RebarInSystem != null &&
             (doc.GetElement(elId) as RebarInSystem).GetHostId() == hostElementId
             && doc.GetElement(elId).GetTypeId() == typeElem
-            && (doc.GetElement(elId) as RebarInSystem).RebarShapeId == hostShapeId);
+            && (doc.GetElement(elId) as RebarInSystem).RebarShapeId == shapeId);
 
 
-            var allList = rebarHostsList.Union(rebarSysHostsList).ToList();
+            return rebarHostsList.Union(rebarSysHostsList).ToList();
 
 
-            return allList;
 
 
         }
@@ -172,11 +171,10 @@ namespace SOLMEREN
             var rebarHostsList = rebars.Where(elId => doc.GetElement(elId) as Rebar != null && doc.GetElement(elId).GetTypeId().IntegerValue == typeI && (doc.GetElement(elId) as Rebar).GetShapeId().IntegerValue == shapeI);
             var rebarSysHostsList = rebarSys.Where(elId => doc.GetElement(elId) as RebarInSystem != null && doc.GetElement(elId).GetTypeId().IntegerValue == typeI && (doc.GetElement(elId) as RebarInSystem).RebarShapeId.IntegerValue == shapeI);
 
-            var allList = rebarHostsList.Union(rebarSysHostsList).ToList();
+            return rebarHostsList.Union(rebarSysHostsList).ToList();
 
 
 
-            return allList;
         }
 
 
@@ -188,7 +186,7 @@ namespace SOLMEREN
         /// <param name="categoryId">Категория для отбора</param>
         /// <returns></returns>
         /// 
-        public static List<ElementId> GetRebarListTypeShapeCategoryHost(Document doc, int typeElem, int categoryId, int shapeId, IEnumerable<ElementId> ja)
+        public static List<ElementId> GetRebarListTypeShapeCategoryHost(Document doc, int typeElem, int categoryId, int shapeId, IEnumerable<ElementId> elementIds)
         {
 
 
@@ -200,7 +198,7 @@ namespace SOLMEREN
 
 
 
-            foreach (var elId in ja)
+            foreach (var elId in elementIds)
             {
 
 
@@ -467,7 +465,7 @@ namespace SOLMEREN
                         }
 
                     }
-                    else if (!Issymbols(str))
+                    else if (!HasIdMarker(str))
                     {
                         var repStr = string.Empty;
                         try
@@ -507,7 +505,7 @@ namespace SOLMEREN
         /// <param name="data">Строка для проверки</param>
         /// <returns>True - строка соответсвует формату, False - строка не соответствует формату</returns>
         /// 
-        private static bool Issymbols(string data)
+        private static bool HasIdMarker(string data)
         {
             try
             {
@@ -594,14 +592,13 @@ namespace SOLMEREN
         private static double GetAreaWindowDoorFromWall(FamilyInstance elem)
         {
             var doc = elem.Document;
-            var wallWorld = new FilteredElementCollector(doc).OfClass(typeof(Wall)).Where(x => FindWindowDoorInWall(x, elem));
-            var wallWorldFace = new FilteredElementCollector(doc).OfClass(typeof(FaceWall)).Where(x => FindWindowDoorInWall(x, elem));
-            StringBuilder text = new StringBuilder();
+            var hostWalls = new FilteredElementCollector(doc).OfClass(typeof(Wall)).Where(x => FindWindowDoorInWall(x, elem));
+            var hostFaceWalls = new FilteredElementCollector(doc).OfClass(typeof(FaceWall)).Where(x => FindWindowDoorInWall(x, elem));
 
             double areaBefore = 0;
             double areaAfter = 0;
 
-            var walls = wallWorld.Union(wallWorldFace).ToList();
+            var walls = hostWalls.Union(hostFaceWalls).ToList();
 
             foreach (var wall in walls)
             {

@@ -28,7 +28,6 @@ namespace SOLMEREN {
             try {
                 UIApplication uiapp = commandData.Application;
                 UIDocument uidoc = commandData.Application.ActiveUIDocument;
-                Autodesk.Revit.ApplicationServices.Application app = commandData.Application.Application;
                 Document doc = uidoc.Document;
                 Reference refer = null;
                 Selection selected = uiapp.ActiveUIDocument.Selection;
