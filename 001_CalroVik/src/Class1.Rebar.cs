@@ -202,9 +202,9 @@ namespace SOLMEREN
                 WhereElementIsNotElementType().Where(e => listId.Contains(e.Id));
 
 
-            List<Element> listRebarIds = new List<Element>();
-            List<Element> listRebarInSystemIds = new List<Element>();
-            List<Element> listFabricSheetIds = new List<Element>();
+            List<Element> listRebars = new List<Element>();
+            List<Element> listRebarsInSystem = new List<Element>();
+            List<Element> listFabricSheets = new List<Element>();
 
             if (onlyCategoryHost)
             {
@@ -219,7 +219,7 @@ namespace SOLMEREN
                     if (rebar.GetTypeId() == typeElem)
                     {
                         if (hostRebarCategory.Id == hostCategory.Id)
-                            listRebarIds.Add(el);
+                            listRebars.Add(el);
                     }
                 }
 
@@ -234,7 +234,7 @@ namespace SOLMEREN
                     if (rebarInSystem.GetTypeId() == typeElem)
                     {
                         if (hostRebarInSystemCategory.Id == hostCategory.Id)
-                            listRebarInSystemIds.Add(el);
+                            listRebarsInSystem.Add(el);
                     }
                 }
 
@@ -249,11 +249,11 @@ namespace SOLMEREN
                     if (fabricSheet.GetTypeId() == typeElem)
                     {
                         if (hostFabricSheetCategory.Id == hostCategory.Id)
-                            listFabricSheetIds.Add(el);
+                            listFabricSheets.Add(el);
                     }
                 }
 
-                List<Element> mergedList = listRebarIds.Union(listRebarInSystemIds).Union(listFabricSheetIds).ToList();
+                List<Element> mergedList = listRebars.Union(listRebarsInSystem).Union(listFabricSheets).ToList();
 
                 return mergedList;
 
@@ -505,7 +505,6 @@ namespace SOLMEREN
 
         public static ElementId GetHostId(Element elem)
         {
-            Document doc = elem.Document;
 
             if (elem.GetType() == typeof(RebarInSystem))
             {
@@ -525,7 +524,6 @@ namespace SOLMEREN
 
         public static ElementId GetShapeRebars(Element elem)
         {
-            Document doc = elem.Document;
 
             if (elem.GetType() == typeof(RebarInSystem))
             {
@@ -624,12 +622,12 @@ namespace SOLMEREN
                 WhereElementIsNotElementType().ToElementIds();
 
             IEnumerable<ElementId> listRebarIds =
-                rebarColl.Where(elId => (doc.GetElement(elId) as Rebar) is Rebar &&
+                rebarColl.Where(elId => doc.GetElement(elId) is Rebar &&
                 (doc.GetElement(elId) as Rebar).GetHostId() == hostElementId &&
                 doc.GetElement(elId).GetTypeId() == typeElem);
 
             IEnumerable<ElementId> listRebarInSystemIds =
-                rebarSystemColl.Where(elId => (doc.GetElement(elId) as RebarInSystem) is RebarInSystem &&
+                rebarSystemColl.Where(elId => doc.GetElement(elId) is RebarInSystem &&
                 (doc.GetElement(elId) as RebarInSystem).GetHostId() == hostElementId && doc.GetElement(elId).GetTypeId() == typeElem);
 
 

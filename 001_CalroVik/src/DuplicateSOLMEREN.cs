@@ -218,8 +218,8 @@ namespace SOLMEREN
                                 bool isParams0 = true;
                                 if (paint)
                                 {
-                                    List<ElementId> idsFan = new List<ElementId>();
-                                    Paint.IsPainted(EachElement, out idsFan);
+                                    List<ElementId> paintIds = new List<ElementId>();
+                                    Paint.IsPainted(EachElement, out paintIds);
                                     if (valEach.Contains('!'))
                                     {
                                         var index1 = valEach.IndexOf("!");
@@ -228,7 +228,7 @@ namespace SOLMEREN
                                         if (index1 != -1 && index2 != -1)
                                         {
                                             ElementId IdMaterialP = new ElementId(Convert.ToInt32(valEach.Substring(index1 + 1, index2 - index1 - 1)));
-                                            if (!idsFan.Contains(IdMaterialP))
+                                            if (!paintIds.Contains(IdMaterialP))
                                             {
                                                 var nameMat = doc.GetElement(IdMaterialP).Name;
                                                 err.Append(Environment.NewLine);
@@ -303,7 +303,7 @@ namespace SOLMEREN
                                                 solmerenStringBuilder.Append("?");
                                                 solmerenStringBuilder.Append(valEach);
 
-                                                if ((long)SetSOLMERENMain.GetBuiltInCategory(EachElement.Category) == -2009000 || (long)SetSOLMERENMain.GetBuiltInCategory(EachElement.Category) == -2009016)
+                                                if (SetSOLMERENMain.GetBuiltInCategory(EachElement.Category) == BuiltInCategory.OST_Rebar || SetSOLMERENMain.GetBuiltInCategory(EachElement.Category) == BuiltInCategory.OST_FabricReinforcement)
                                                 {
                                                     solmerenStringBuilder.Append("*#");
                                                     solmerenStringBuilder.Append("arm_");
@@ -340,7 +340,6 @@ namespace SOLMEREN
 
                         if (index_P != -1 && index1_P != -1)
                         {
-                            var elId_ = string.Empty;
                             var elIdStr_ = solmerenString.Substring(index_P + 2, index1_P - index_P - 2);
                             if (elIdStr_.Length > 2 && !elIdStr_.Contains('.') && !elIdStr_.Contains('!'))
                             {
@@ -360,17 +359,16 @@ namespace SOLMEREN
                         SetSOLMERENMain setSolmerenMain = new SetSOLMERENMain();
                         string solmerenToRequired = SetSOLMERENMain.GetStringForSetElement(solmerenString);
 
-                        bool b00 = Class1.HasParameter(EachElement);
+                        bool hasParameter = Class1.HasParameter(EachElement);
 
                         SetSOLMERENMain dSOLMERENClassC = new SetSOLMERENMain();
                         //Если параметра нет назначаем всем одновременно одинаковый по имени
-                        if (!b00)
+                        if (!hasParameter)
                         {
                             UIApplication uIA = cData.Application;
                             Definition definSOLMEREN00 = null;
                             InstanceBinding instanceBindingSOLMEREN00 = null;
 
-                            string errorStr = string.Empty;
                             definSOLMEREN00 = dSOLMERENClassC.InsertPropertySOLMEREN(EachElement, cData, out instanceBindingSOLMEREN00);
                             if (definSOLMEREN00 == null)
                             {
@@ -433,7 +431,6 @@ namespace SOLMEREN
 
             Document doc = cD.Application.ActiveUIDocument.Document;
 
-            Definition defSOLMEREN = this.defSOLMEREN;
             IntPtr mainWindowHandle = Process.GetCurrentProcess().MainWindowHandle;
 
             StringBuilder err = new StringBuilder();
@@ -597,7 +594,6 @@ namespace SOLMEREN
         public StringBuilder DuplicateWithoutCheck(ExternalCommandData cD, IEnumerable<Element> listElId, out List<ElementId> list, bool paint)
         {
 
-            Definition defSOLMEREN = this.defSOLMEREN;
 
             StringBuilder err = new StringBuilder();
             List<ElementId> list_ = new List<ElementId>();
@@ -778,7 +774,7 @@ namespace SOLMEREN
                                             solmerenStringBuilder.Append("?");
                                             solmerenStringBuilder.Append(val);
 
-                                            if ((long)SetSOLMERENMain.GetBuiltInCategory(EachElement.Category) == -2009000 || (long)SetSOLMERENMain.GetBuiltInCategory(EachElement.Category) == -2009016)
+                                            if (SetSOLMERENMain.GetBuiltInCategory(EachElement.Category) == BuiltInCategory.OST_Rebar || SetSOLMERENMain.GetBuiltInCategory(EachElement.Category) == BuiltInCategory.OST_FabricReinforcement)
                                             {
                                                 solmerenStringBuilder.Append("*#");
                                                 solmerenStringBuilder.Append("arm_");
@@ -821,7 +817,6 @@ namespace SOLMEREN
 
                             if (index_P != -1 && index1_P != -1)
                             {
-                                var elId_ = string.Empty;
                                 var elIdStr_ = abcstring.Substring(index_P + 2, index1_P - index_P - 2);
                                 if (elIdStr_.Length > 2 && !elIdStr_.Contains('.') && !elIdStr_.Contains('!'))
                                 {
@@ -844,10 +839,8 @@ namespace SOLMEREN
                             if (!Class1.HasParameter(EachElement))
                             {
                                 SetSOLMERENMain dSOLMERENClassC = new SetSOLMERENMain();
-                                UIApplication uIA = cData.Application;
                                 Definition definSOLMEREN00 = null;
                                 InstanceBinding instanceBindingSOLMEREN00 = null;
-                                string errorStr = string.Empty;
                                 definSOLMEREN00 = dSOLMERENClassC.InsertPropertySOLMEREN(EachElement, cData, out instanceBindingSOLMEREN00);
                                 if (definSOLMEREN00 == null)
                                 {
@@ -911,13 +904,12 @@ namespace SOLMEREN
         /// <param name="selectpPaint">селект</param>
         public static string GetCheckedSOLMERENPaint(Element elem, string val, out string Err, bool selectpPaint)
         {
-            StringBuilder erStr = new StringBuilder();
             Err = string.Empty;
 
             var stringEach = val.Split('?');
 
-            List<ElementId> idsFan = new List<ElementId>();
-            Paint.IsPainted(elem, out idsFan);
+            List<ElementId> paintIds = new List<ElementId>();
+            Paint.IsPainted(elem, out paintIds);
 
             foreach (string eachStr in stringEach)
             {
@@ -942,7 +934,6 @@ namespace SOLMEREN
                     else
                     {
 
-                        erStr.Append("  " + eachStr);
 
                         var index1 = eachStr.IndexOf("!");
                         var index2 = eachStr.IndexOf('#', index1 + 1);
@@ -956,7 +947,7 @@ namespace SOLMEREN
                                 IdMaterialP = new ElementId(Convert.ToInt32(strid_p));
                             }
 
-                            if (IdMaterialP.IntegerValue == -1 || !idsFan.Contains(IdMaterialP))
+                            if (IdMaterialP.IntegerValue == -1 || !paintIds.Contains(IdMaterialP))
                             {
                                 string nameMat = "Материал не определен";
                                 StringBuilder er2 = new StringBuilder();
@@ -1031,7 +1022,6 @@ namespace SOLMEREN
                 var parametersExample = new ParametersExample(eachParamSolmeren, i);
                 i++;
 
-                string solmerenElPar = string.Empty;
                 if (!eachParamSolmeren.Equals(string.Empty))
                 {
                     var firstind = eachParamSolmeren.IndexOf("*#");
@@ -1058,7 +1048,6 @@ namespace SOLMEREN
                     else
                     {
 
-                        char firstChar = elemDigit.First();
                         int layer = Convert.ToInt32(elemDigit.First().ToString());
                         var o = listId.ElementAt(layer - 1);
                         el = doc.GetElement(o);
@@ -1203,7 +1192,6 @@ namespace SOLMEREN
                         else
                         {
 
-                            char firstChar = elemDigit.First();
                             int layer = Convert.ToInt32(elemDigit.First().ToString());
                             var o = listId.ElementAt(layer - 1);
                             el = doc.GetElement(o);

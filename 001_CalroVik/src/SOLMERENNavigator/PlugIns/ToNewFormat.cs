@@ -28,7 +28,6 @@ namespace SOLMEREN
             bool isMulty = SetSOLMERENMain.IsMultiLayers(doc, elemPick, out listLayer);
             string vall = string.Empty;
             string dataStorage = string.Empty;
-            string dataStorageNew = string.Empty;
             Parameter p = Class1.GetParameterSOLMEREN(elemPick);
             if (p != null && !string.IsNullOrEmpty(p.AsString()))
             {
@@ -109,9 +108,8 @@ namespace SOLMEREN
                     {
                         if (!string.IsNullOrEmpty(arr[i]))
                         {
-                            string vv = arr[i];
                             string inf = CollectorParameter(cData, elemPick, false);
-                            string value = GetNewValueForm(cData, elemPick, vv, inf);
+                            string value = GetNewValueForm(cData, elemPick, arr[i], inf);
                             if (value != null)
                             {
                                 vall = vall + "\n" + value;
@@ -148,7 +146,6 @@ namespace SOLMEREN
             IList<CompoundStructureLayer> listLayer;
             bool isMulty = SetSOLMERENMain.IsMultiLayers(doc, elemPick, out listLayer);
 
-            bool assembly = SetSOLMERENMain.IsAssembly(doc, elemPick);
 
             string vall = string.Empty;
             string dataStorage = string.Empty;
@@ -251,7 +248,7 @@ namespace SOLMEREN
             Document doc = cData.Application.ActiveUIDocument.Document;
             IList<CompoundStructureLayer> listLayer;
             bool isMulty = SetSOLMERENMain.IsMultiLayers(doc, elemPick, out listLayer);
-            string ff = string.Empty;
+            string newKeys = string.Empty;
             string dataStorageNew = string.Empty;
             InstanceBinding instBind = null;
             SetSOLMERENMain setSOLMEREN = new SetSOLMERENMain();
@@ -300,9 +297,9 @@ namespace SOLMEREN
                                 }
 
                                 string inf = CollectorParameter(cData, elemPick, csLayer, layerID, width);
-                                string templance = GetNewValue(cData, elemPick, val, inf, strLayerId, out string storageNew);
+                                string newKey = GetNewValue(cData, elemPick, val, inf, strLayerId, out string storageNew);
                                 dataStorageNew += "\n" + storageNew;
-                                if (templance == null)
+                                if (newKey == null)
                                 {
                                     DialogResult result1 = MessageBox.Show("При работе с моделью возникла ошибка запроса в Базу знаний.Продолжить?", "SOLMEREN", System.Windows.Forms.MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
                                     if (result1 == DialogResult.Yes)
@@ -315,15 +312,15 @@ namespace SOLMEREN
                                     }
                                 }
 
-                                ff += "\n" + "Cлой " + strLayerId + "=" + templance;
+                                newKeys += "\n" + "Cлой " + strLayerId + "=" + newKey;
                             }
                             //ключ однослойная конструкция
                             else
                             {
                                 string inf = CollectorParameter(cData, elemPick, true);
-                                string templance = GetNewValue(cData, elemPick, val, inf, out string storageNew);
+                                string newKey = GetNewValue(cData, elemPick, val, inf, out string storageNew);
                                 dataStorageNew += "\n" + storageNew;
-                                if (templance == null)
+                                if (newKey == null)
                                 {
                                     DialogResult result1 = MessageBox.Show("При работе с моделью возникла ошибка запроса в Базу знаний.Продолжить?", "SOLMEREN", System.Windows.Forms.MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
                                     if (result1 == DialogResult.Yes)
@@ -336,11 +333,11 @@ namespace SOLMEREN
                                     }
                                 }
 
-                                ff = ff + "\n" + templance;
+                                newKeys = newKeys + "\n" + newKey;
                             }
                         }
                     }
-                    setSOLMEREN.setSOLMERENTransaction(elemPick, ff.Trim(), dataStorageNew.Trim());
+                    setSOLMEREN.setSOLMERENTransaction(elemPick, newKeys.Trim(), dataStorageNew.Trim());
                 }
             }
             //Составная конструкция или ключ не многослойный
@@ -358,7 +355,7 @@ namespace SOLMEREN
                             string value = GetNewValue(cData, elemPick, arr[i], inf, out dataStorageNew);
                             if (value != null)
                             {
-                                ff = ff + "\n" + value;
+                                newKeys = newKeys + "\n" + value;
 
                             }
                             else
@@ -376,13 +373,13 @@ namespace SOLMEREN
                             }
                         }
                     }
-                    if (ff != null)
+                    if (newKeys != null)
                     {
-                        setSOLMEREN.setSOLMERENTransaction(elemPick, ff.Trim(), dataStorageNew);
+                        setSOLMEREN.setSOLMERENTransaction(elemPick, newKeys.Trim(), dataStorageNew);
                     }
                 }
             }
-            return ff;
+            return newKeys;
 
         }
 
@@ -392,8 +389,7 @@ namespace SOLMEREN
             IList<CompoundStructureLayer> listLayer;
             bool isMulty = SetSOLMERENMain.IsMultiLayers(doc, elemPick, out listLayer);
 
-            string ff = string.Empty;
-            SetSOLMERENMain setSOLMEREN = new SetSOLMERENMain();
+            string newKeys = string.Empty;
             if (isMulty)
             {
                 string[] arr = vall.Split('?');
@@ -423,8 +419,8 @@ namespace SOLMEREN
                                 }
 
                                 string inf = CollectorParameter(cData, elemPick, csLayer, layerID, width);
-                                string templance = GetNewValueForString(cData, elemPick, val, inf, strLayerId);
-                                if (templance == null)
+                                string newKey = GetNewValueForString(cData, elemPick, val, inf, strLayerId);
+                                if (newKey == null)
                                 {
                                     DialogResult result1 = MessageBox.Show("При работе с моделью возникла ошибка запроса в Базу знаний.Продолжить?", "SOLMEREN", System.Windows.Forms.MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
                                     if (result1 == DialogResult.Yes)
@@ -436,14 +432,14 @@ namespace SOLMEREN
                                         return "-1";
                                     }
                                 }
-                                ff += templance;
+                                newKeys += newKey;
                             }
                             //ключ однослойная конструкция
                             else
                             {
                                 string inf = CollectorParameter(cData, elemPick, true);
-                                string templance = GetNewValueForString(cData, elemPick, val, inf);
-                                if (templance == null)
+                                string newKey = GetNewValueForString(cData, elemPick, val, inf);
+                                if (newKey == null)
                                 {
                                     DialogResult result1 = MessageBox.Show("При работе с моделью возникла ошибка запроса в Базу знаний.Продолжить?", "SOLMEREN", System.Windows.Forms.MessageBoxButtons.YesNo, MessageBoxIcon.Warning);
                                     if (result1 == DialogResult.Yes)
@@ -455,7 +451,7 @@ namespace SOLMEREN
                                         return "-1";
                                     }
                                 }
-                                ff += templance;
+                                newKeys += newKey;
                             }
                         }
                     }
@@ -476,7 +472,7 @@ namespace SOLMEREN
                             string value = GetNewValueForString(cData, elemPick, arr[i], inf);
                             if (value != null)
                             {
-                                ff += value;
+                                newKeys += value;
 
                             }
                             else
@@ -496,7 +492,7 @@ namespace SOLMEREN
                     }
                 }
             }
-            return ff;
+            return newKeys;
         }
 
 
@@ -580,15 +576,15 @@ namespace SOLMEREN
                     return null;
                 }
                 SOLMERENForDataStorage solmerenForDataStorage = new SOLMERENForDataStorage();
-                string templance = val;
+                string fullKey = val;
                 string resultStoryKey = solmerenForDataStorage.GetTextSOLMEREN(elemPick);
                 if (!string.IsNullOrEmpty(resultStoryKey))
                 {
-                    dataStorageNew = resultStoryKey + "\n" + templance;
+                    dataStorageNew = resultStoryKey + "\n" + fullKey;
                 }
                 else
                 {
-                    dataStorageNew = templance;
+                    dataStorageNew = fullKey;
                 }
 
                 if (val.ToLower().Contains("обоснование"))
@@ -669,11 +665,10 @@ namespace SOLMEREN
                     return null;
                 }
 
-                Guid id = Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
 
                 SOLMERENForDataStorage solmerenForDataStorage = new SOLMERENForDataStorage();
-                string templance = val;
-                string resultStoryKey = solmerenForDataStorage.GetTextSOLMEREN(elemPick) + "\n" + templance;
+                string fullKey = val;
+                string resultStoryKey = solmerenForDataStorage.GetTextSOLMEREN(elemPick) + "\n" + fullKey;
                 if (resultStoryKey.Last() != '*')
                 {
                     valStorage = resultStoryKey.Trim() + "*#" + numberLayer + "#@";
@@ -801,7 +796,6 @@ namespace SOLMEREN
                     return null;
                 }
 
-                Guid id = Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
                 return val.Trim() + "#" + numberLayer + "#@";
             }
             catch (Exception)
