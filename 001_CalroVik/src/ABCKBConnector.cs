@@ -39,24 +39,22 @@ namespace SOLMEREN
             int endName = materialText.IndexOf("'", startName);
             var nameMat = materialText.Substring(startName + 9, endName - startName - 9);
 
-            var matNameaNDUnitAndOps = measureUnit + " " + ops + " " + nameMat;
 
 
-            return matNameaNDUnitAndOps;
+            return measureUnit + " " + ops + " " + nameMat;
         }
 
         public static int SOLMERENForm(Document doc, string solmerenAllString, string listArm, out string val, out string outSmetStr)
         {
-            string path = doc.PathName;
 
 
             IntPtr OutputP;
             IntPtr outSmet;
             bool residenceOfSolmerenKB = false;
-            var savedPath = new AdnSettingsDataStorageHelper(doc);
-            var pathOfdb = savedPath.Read();
+            var structureStorage = new AdnSettingsDataStorageHelper(doc);
+            var structureXml = structureStorage.Read();
 
-            var rs = SOLMEREN_GET_BIM_PARAM(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6) + "\\", solmerenAllString, pathOfdb, 2, listArm, out OutputP, out outSmet, out residenceOfSolmerenKB);
+            var rs = SOLMEREN_GET_BIM_PARAM(Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase).Substring(6) + "\\", solmerenAllString, structureXml, 2, listArm, out OutputP, out outSmet, out residenceOfSolmerenKB);
 
             val = Marshal.PtrToStringAuto(OutputP);
             outSmetStr = Marshal.PtrToStringAuto(outSmet);

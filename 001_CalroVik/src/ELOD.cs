@@ -21,12 +21,10 @@ namespace SOLMEREN
 			var catItems = new StringBuilder();
 			var catNull = new StringBuilder();
 
-			var opts = new Autodesk.Revit.DB.Options();
 			var allElements = Class1.GetAllElementsActiveView(doc).ToList();
 
 			foreach (Category cat in categories)
 			{
-				var myCat = SetSOLMERENMain.GetBuiltInCategory(cat);
 
 				catItems.Append(System.Environment.NewLine);
 				catItems.Append(cat.Name);
@@ -44,8 +42,8 @@ namespace SOLMEREN
 					int familyCount = 0;
 					var familyTypeCategoryGroups =
 						from wt in CatElements
-						let wtFamilyAndPartMarkParameters = Class1.Show_Name_Family_Full(wt)
-						group wt by wtFamilyAndPartMarkParameters into g
+						let familyAndTypeName = Class1.Show_Name_Family_Full(wt)
+						group wt by familyAndTypeName into g
 						select new { familyName = g.Key, types = g.ToList() };
 					Node NodeCategory = new Node(cat.Name);
 					foreach (var typeGroup in familyTypeCategoryGroups)
@@ -66,20 +64,20 @@ namespace SOLMEREN
 						foreach (var tn in names)
 						{
 							{
-								Node node_ = new Node(tn.typeName);
-								NodeFamily.Children.Add(node_);
+								Node NodeType = new Node(tn.typeName);
+								NodeFamily.Children.Add(NodeType);
 								count = count + tn.types.Count();
 								NodeFamily.ChildrenLevel = 2;
-								var ll = 0;
+								var elementCount = 0;
 								foreach (var element in tn.types)
 								{
-									ll++;
-									Node node__ = new Node(element.Id.ToString());
-									node_.Children.Add(node__);
-									node_.ChildrenLevel = 1;
-									node__.ChildrenLevel = 0;
+									elementCount++;
+									Node NodeElement = new Node(element.Id.ToString());
+									NodeType.Children.Add(NodeElement);
+									NodeType.ChildrenLevel = 1;
+									NodeElement.ChildrenLevel = 0;
 								}
-								node_.Column1 = ll;
+								NodeType.Column1 = elementCount;
 							}
 						}
 						NodeFamily.Column1 = count;
@@ -92,17 +90,13 @@ namespace SOLMEREN
 		}
 		public int CreateXML(ExternalCommandData commandData, string pathXml, bool isAll)
 		{
-			var opts = new Autodesk.Revit.DB.Options();
-			UIApplication uiapp = commandData.Application;
 			UIDocument uidoc = commandData.Application.ActiveUIDocument;
-			Autodesk.Revit.ApplicationServices.Application app = uiapp.Application;
 			Document doc = uidoc.Document;
 
 			InitializeDataCategories(doc);
 
 
 			XmlTextWriter w = new XmlTextWriter(pathXml, null);
-			View activeView = doc.ActiveView;
 			w.WriteStartDocument();
 			w.WriteStartElement("AllElementsWithParameters");
 			w.WriteEndElement();
@@ -112,11 +106,8 @@ namespace SOLMEREN
 			XmlDocument doc1 = new XmlDocument();
 			doc1.Load(pathXml);
 
-			var sb = new StringBuilder();
 
-			var counte = data.Count;
 			int countItems = 0;
-			var idss = new List<ElementId>();
 			foreach (Node cat in data)
 			{
 				XmlAttribute nameAttr = doc1.CreateAttribute("Name");
@@ -194,7 +185,6 @@ namespace SOLMEREN
 										nodeItem.Attributes.Append(ParamAttr);
 										xmlType.AppendChild(nodeItem);
 									}
-									idss.Add(myId);
 									countItems++;
 								}
 								catch (System.Exception)
@@ -212,7 +202,6 @@ namespace SOLMEREN
 			}
    
 			doc1.Save(pathXml);
-			var count3 = idss.Count;
   
 			return countItems;  
 		}

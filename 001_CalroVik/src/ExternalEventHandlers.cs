@@ -171,13 +171,12 @@ public class ElementExternalEvent
 		{
 			var sMain = new SetSOLMERENMain();
 			List<ElementId> listIdRes = new List<ElementId>();
-			string stringRows, solmeren;
+			string stringRows;
 			Element elem;
 			BuiltInCategory builtInCategory;
 
 			foreach (ElementId item in listId)
 			{
-				solmeren = string.Empty;
 				elem = doc.GetElement(item);
 
 				builtInCategory = SetSOLMERENMain.GetBuiltInCategory(elem.Category);
@@ -219,7 +218,6 @@ public class ElementExternalEvent
 					sMain.InsertParametrSOLMERENTransaction(def, binding, elem.Document);
 
 				}
-				var s = Class1.GetParameterSOLMEREN(elem);
 				string title = string.Empty;
 				stringRows = sMain.GetSOLMERENStringForInsert(elem, c, out title, out bool b);
 

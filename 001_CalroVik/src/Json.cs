@@ -41,7 +41,7 @@ namespace SOLMEREN
                 Parts_[] part = new Parts_[maxRebar + painting];
 
 
-                string elementIsId = string.Empty;
+                string materialId = string.Empty;
                 string material_name = string.Empty;
                 ICollection<ElementId> materialIds = elem.GetMaterialIds(false);
                 if (materialIds.Count == 1)
@@ -49,16 +49,16 @@ namespace SOLMEREN
                     ElementId idm = materialIds.First();
                     if (idm != null && idm.Value != -1)
                     {
-                        elementIsId = idm.ToString();
+                        materialId = idm.ToString();
                         material_name = elem.Document.GetElement(idm).Name;
                     }
                 }
                 else if (materialIds.Count > 1)
                 {
-                    int totalSquare = (int)SetSOLMERENMain.GetBuiltInCategory(elem.Category);
+                    int categoryId = (int)SetSOLMERENMain.GetBuiltInCategory(elem.Category);
 
                     // Если это окна
-                    if (totalSquare == (int)BuiltInCategory.OST_Windows)
+                    if (categoryId == (int)BuiltInCategory.OST_Windows)
                     {
                         foreach (ElementId item in materialIds)
                         {
@@ -82,7 +82,7 @@ namespace SOLMEREN
                     }
 
                     // Если это соединительные детали трубопроводов
-                    if (totalSquare == (int)BuiltInCategory.OST_PipeFitting)
+                    if (categoryId == (int)BuiltInCategory.OST_PipeFitting)
                     {
                         ElementId rootMaterial = materialIds.Last();
                         material_name = elem.Document.GetElement(rootMaterial).Name;
@@ -110,7 +110,7 @@ namespace SOLMEREN
                         material_name = tmpAdskMaterial;
                     }
                 }
-                ej.Material = new MaterialEl() { Name = material_name, ID = elementIsId };
+                ej.Material = new MaterialEl() { Name = material_name, ID = materialId };
 
 
 
@@ -140,9 +140,7 @@ namespace SOLMEREN
                             int indEndElementId = tmpS.IndexOf('#', indStartElementId + 2);
                             if (indStartElementId != -1 && indEndElementId != -1)
                             {
-                                string strIdInRaw = elem_id.ToString();
                                 string preId = tmpS.Substring(indStartElementId + 2, indEndElementId - indStartElementId - 2);
-                                string posId = string.Empty;
                                 if (preId.Length > 2 && !preId.Contains("."))
                                 {
                                     if (tmpS.Contains("arm_"))
@@ -223,7 +221,7 @@ namespace SOLMEREN
                         p.ID = "!" + i.ToString();
                         p.Type = elem.Category.Name;
 
-                        p.Material = new MaterialEl() { Name = doc.GetElement(i).Name, ID = ("1").ToString() }; // Название материала, установленного в конструкции 
+                        p.Material = new MaterialEl() { Name = doc.GetElement(i).Name, ID = "1" }; // Название материала, установленного в конструкции 
                         p.Attributes = new Attribut[2];
                         p.Attributes[0] = new Attribut() { Name = "Площадь", Value = area.ToString(), Unit = "м2" };
                         p.Attributes[1] = new Attribut() { Name = "Площадь брутто", Value = area_brutto.ToString(), Unit = "м2" };
@@ -234,8 +232,7 @@ namespace SOLMEREN
 
                 ej.EstimateProperties = lastSolmeren.TrimStart();
                 ej.Parts = part;
-                string strJson = JsonConvert.SerializeObject(ej);
-                return strJson;
+                return JsonConvert.SerializeObject(ej);
             }
             catch (Exception)
             {
@@ -249,12 +246,12 @@ namespace SOLMEREN
             {
                 el = new ElementJson();
                 el.Name = Class1.Show_Name_Family_Full(elem) + "  ID=" + elem.Id;
-                string elementIsId = string.Empty;
+                string materialId = string.Empty;
                 if (elem.GetMaterialIds(false).Count > 0)
                 {
-                    elementIsId = elem.GetMaterialIds(false).First().ToString();
+                    materialId = elem.GetMaterialIds(false).First().ToString();
                 }
-                el.Material = new MaterialEl() { Name = elem.Name, ID = elementIsId };
+                el.Material = new MaterialEl() { Name = elem.Name, ID = materialId };
                 string solmerenString = string.Empty;
                 if (string.IsNullOrEmpty(lastSolmeren))
                     lastSolmeren = string.Empty;
@@ -307,8 +304,6 @@ namespace SOLMEREN
             {
                 Document doc = elem.Document;
 
-                string startSOLMEREN = string.Empty;
-                string structOfJSON = string.Empty;
 
                 Dictionary<string, string> baze_data_dictionary_param = Class1.GetDictionaryParameters(Class1.CollectParametersForSOLMEREN(cData, elem, true, "высота", Class1.Action.set));
 
@@ -362,7 +357,7 @@ namespace SOLMEREN
                 {
                     SOLMEREN = solmerenParam;
                 }
-                string reb = string.Empty;
+                string solmerenString = string.Empty;
                 string[] mass = SOLMEREN.Split('?');
                 foreach (string item in mass)
                 {
@@ -371,7 +366,7 @@ namespace SOLMEREN
                         if (item.Contains("!"))
                         {
                             // Это краска
-                            reb = reb + "?" + item;
+                            solmerenString = solmerenString + "?" + item;
                             continue;
                         }
                         string tmp = item;
@@ -379,7 +374,7 @@ namespace SOLMEREN
                         {
                             if (!string.IsNullOrEmpty(item) && !string.IsNullOrWhiteSpace(item))
                             {
-                                reb = reb + "?" + tmp + "*#" + elem_id.ToString() + "#@";
+                                solmerenString = solmerenString + "?" + tmp + "*#" + elem_id.ToString() + "#@";
                             }
                         }
                         else
@@ -390,7 +385,6 @@ namespace SOLMEREN
                             if (indStartElementId != -1 && indEndElementId != -1)
                             {
                                 string preId = tmp.Substring(indStartElementId + 2, indEndElementId - indStartElementId - 2);
-                                string posId = string.Empty;
                                 if (preId.Length > 2 && !preId.Contains("."))
                                 {
                                     if (tmp.Contains("arm_"))
@@ -407,13 +401,13 @@ namespace SOLMEREN
                             {
                                 tmp = tmp.Replace("*@", "*#" + elem_id.ToString() + "#@");
                             }
-                            reb = reb + "?" + tmp;
+                            solmerenString = solmerenString + "?" + tmp;
 
                         }
                     }
 
                 }
-                SOLMEREN = reb;
+                SOLMEREN = solmerenString;
 
 
 
@@ -422,7 +416,6 @@ namespace SOLMEREN
                 foreach (CompoundStructureLayer cs in CSL)
                 {
                     ElementId mid = cs.MaterialId;
-                    ElementId lid = new ElementId(cs.LayerId);
                     string matName = string.Empty;
                     if (mid.ToString() == "-1") // неопознанная ошибка
                     {
@@ -441,7 +434,6 @@ namespace SOLMEREN
                         SOLMEREN = SOLMEREN.Replace("#" + num + "#", "*#" + num + "#");
                     }
                     string strBDId = string.Empty;   // база Id
-                    string correctPost = string.Empty;
                     string depth = Math.Round(cs.Width * 304.8, 1) + " мм"; // Глубина конструкции в мм
                     Dictionary<string, string> data_dictionary_for_Company = Class1.GetDictionaryParameters(Class1.CollectParametersForSOLMEREN_multy(cData, elem, cs, depth, String.Empty, Class1.Action.set));
                     int CountParamForComp = data_dictionary_for_Company.Count();
@@ -452,12 +444,10 @@ namespace SOLMEREN
 
                     if (mid.IntegerValue == -1)
                     {
-                        matName = matName;
                         strBDId = "-1";
                     }
                     else
                     {
-                        matName = matName;
                         strBDId = mid.ToString();
                     }
                     p.Material = new MaterialEl() { Name = matName, ID = strBDId }; // Название материала, установленного в конструкции 
@@ -519,7 +509,7 @@ namespace SOLMEREN
                         p.ID = "!" + i;
                         p.Type = elem.Category.Name;
 
-                        p.Material = new MaterialEl() { Name = doc.GetElement(i).Name, ID = ("1").ToString() }; // Название материала, установленного в конструкции 
+                        p.Material = new MaterialEl() { Name = doc.GetElement(i).Name, ID = "1" }; // Название материала, установленного в конструкции 
                         p.Attributes = new Attribut[2];
                         p.Attributes[0] = new Attribut() { Name = "Площадь", Value = area.ToString(), Unit = "м2" };
                         p.Attributes[1] = new Attribut() { Name = "Площадь брутто", Value = area_brutto.ToString(), Unit = "м2" };
@@ -533,8 +523,7 @@ namespace SOLMEREN
                 ej.EstimateProperties = SOLMEREN.Trim();// строка параметров;
                 ej.Parts = part;
                 JavaScriptSerializer ser = new JavaScriptSerializer();
-                structOfJSON = ser.Serialize(ej);
-                return structOfJSON;
+                return ser.Serialize(ej);
             }
             catch (Exception)
             {
@@ -545,7 +534,6 @@ namespace SOLMEREN
         public string GetJsonMulty(Element elem, IList<CompoundStructureLayer> CSL, ExternalCommandData cData, out ElementJson el, int n, string solmerenParam)
         {
             Document doc = elem.Document;
-            string structOfJSON = string.Empty;
             Dictionary<string, string> baze_data_dictionary_param = Class1.GetDictionaryParameters(Class1.CollectParametersForSOLMEREN(cData, elem, true, "высота", Class1.Action.set));
             el = new ElementJson();
             int countParam = baze_data_dictionary_param.Count();
@@ -586,7 +574,6 @@ namespace SOLMEREN
 
 
                 ElementId mid = cs.MaterialId;
-                ElementId lid = new ElementId(cs.LayerId);
                 string matName = string.Empty;
                 string strBDId = string.Empty;   // база Id
                 string depth = (cs.Width * 304.8).ToString() + " мм"; // Глубина конструкции в мм
@@ -637,8 +624,7 @@ namespace SOLMEREN
             el.Parts = part;
             el.Type = elem.Category.Name + "  ID=" + elem.Id;
             JavaScriptSerializer ser = new JavaScriptSerializer();
-            structOfJSON = ser.Serialize(el);
-            return structOfJSON;
+            return ser.Serialize(el);
         }
 
         public string GetJsonStairs(Element elem, ExternalCommandData cData, string solmerenParam)
@@ -647,7 +633,6 @@ namespace SOLMEREN
             {
                 Document doc = elem.Document;
 
-                string structOfJSON = string.Empty;
                 Dictionary<string, string> baze_data_dictionary_param = Class1.GetDictionaryParameters(Class1.CollectParametersForSOLMEREN(cData, elem, true, "высота", Class1.Action.set)); // Параметры 
                 Stairs staircase = elem as Stairs;
                 ElementJson ej = new ElementJson();
@@ -671,18 +656,18 @@ namespace SOLMEREN
 
                 ElementId elem_id = elem.Id;
                 ej.ID = elem_id.ToString();// элемента; тип string
-                string elementIsId = string.Empty;
+                string materialId = string.Empty;
 
 
                 if (elem.GetMaterialIds(false).Count > 0)
                 {
-                    elementIsId = elem.GetMaterialIds(false).First().ToString();
+                    materialId = elem.GetMaterialIds(false).First().ToString();
                 }
                 else
                 {
-                    elementIsId = "-1";
+                    materialId = "-1";
                 }
-                ej.Material = new MaterialEl() { Name = elem.Name, ID = elementIsId }; // название Material 
+                ej.Material = new MaterialEl() { Name = elem.Name, ID = materialId }; // название Material 
 
                 ej.Name = Class1.Show_Name_Family_Full(elem) + "  ID=" + elem_id;
 
@@ -691,7 +676,7 @@ namespace SOLMEREN
                 {
                     SOLMEREN = solmerenParam;
                 }
-                string reb = string.Empty;
+                string solmerenString = string.Empty;
                 string[] mass = SOLMEREN.Split('?');
                 foreach (string item in mass)
                 {
@@ -702,7 +687,7 @@ namespace SOLMEREN
                         {
                             if (!string.IsNullOrEmpty(item) && !string.IsNullOrWhiteSpace(item))
                             {
-                                reb = reb + "?" + tmp + "*#" + elem_id.ToString() + "#@";
+                                solmerenString = solmerenString + "?" + tmp + "*#" + elem_id.ToString() + "#@";
                             }
                         }
                         else
@@ -713,7 +698,6 @@ namespace SOLMEREN
                             if (indStartElementId != -1 && indEndElementId != -1)
                             {
                                 string preId = tmp.Substring(indStartElementId + 2, indEndElementId - indStartElementId - 2);
-                                string posId = string.Empty;
                                 if (preId.Length > 2 && !preId.Contains("."))
                                 {
                                     if (tmp.Contains("arm_"))
@@ -730,13 +714,13 @@ namespace SOLMEREN
                             {
                                 tmp = tmp.Replace("*@", "*#" + elem_id.ToString() + "#@");
                             }
-                            reb = reb + "?" + tmp;
+                            solmerenString = solmerenString + "?" + tmp;
 
                         }
                     }
 
                 }
-                SOLMEREN = reb;
+                SOLMEREN = solmerenString;
 
                 Parts_[] resultPart = null;
                 ICollection<ElementId> landingsElementIds = staircase.GetStairsLandings();
@@ -828,7 +812,6 @@ namespace SOLMEREN
         {
             IList<ElementId> stackedWallMemberIds = (elem as Wall).GetStackedWallMemberIds();
             Document doc = elem.Document;
-            string structOfJSON = string.Empty;
             Dictionary<string, string> baze_data_dictionary_param = Class1.GetDictionaryParameters(Class1.CollectParametersForSOLMEREN(cData, elem, true, "высота", Class1.Action.set));
 
             ElementJson ej = new ElementJson();
@@ -869,7 +852,7 @@ namespace SOLMEREN
             int num = 0;
             foreach (ElementId stackedWallId in stackedWallMemberIds)
             {
-                Element temp = doc.GetElement(stackedWallId);
+                Element memberWall = doc.GetElement(stackedWallId);
 
                 if (!SOLMEREN.Contains("*#" + stackedWallId.ToString() + ""))
                 {
@@ -877,12 +860,12 @@ namespace SOLMEREN
                 }
 
                 IList<CompoundStructureLayer> CSL;
-                if (SetSOLMERENMain.IsMultiLayers(doc, temp, out CSL))
+                if (SetSOLMERENMain.IsMultiLayers(doc, memberWall, out CSL))
                 {
                     Parts_ p = new Parts_();
 
 
-                    string task = GetJsonMulty(temp, CSL, cData, out el, num + 1, SOLMEREN);
+                    GetJsonMulty(memberWall, CSL, cData, out el, num + 1, SOLMEREN);
                     p.Attributes = el.Attributes;
                     p.ID = el.ID;
                     p.Material = el.Material;
@@ -895,13 +878,13 @@ namespace SOLMEREN
                 }
                 else
                 {
-                    string ST = Class1.CollectParametersForSOLMEREN(cData, temp, false, string.Empty, Class1.Action.set);       // строка параметров сборки
+                    string ST = Class1.CollectParametersForSOLMEREN(cData, memberWall, false, string.Empty, Class1.Action.set);       // строка параметров сборки
                     if (ST == "-1")
                     {
                         return null;
                     }
                     Json js = new Json();
-                    string ss = js.GetJson(temp, Class1.GetDictionaryParameters(ST), out el2, Class1.GetStringParameterSOLMEREN(elem));
+                    js.GetJson(memberWall, Class1.GetDictionaryParameters(ST), out el2, Class1.GetStringParameterSOLMEREN(elem));
                     Parts_ p = new Parts_();
                     p.Attributes = el2.Attributes;
                     p.ID = el2.ID;
@@ -927,8 +910,7 @@ namespace SOLMEREN
             ej.Parts = part;
             ej.Type = elem.Category.Name + "  ID=" + elem.Id;
             JavaScriptSerializer ser = new JavaScriptSerializer();
-            structOfJSON = ser.Serialize(ej);
-            return structOfJSON;
+            return ser.Serialize(ej);
         }
 
 
@@ -964,22 +946,22 @@ namespace SOLMEREN
             {
                 string valID = baz_data_dict_param_landing.ElementAt(c).Value;
                 string key = baz_data_dict_param_landing.ElementAt(c).Key;
-                string valUnit = string.Empty;
+                string value = string.Empty;
                 if (key == "Объем")
                 {
-                    valUnit = (Convert.ToDouble(Class1.Only_Digital(valID)) * countLanding).ToString();
+                    value = (Convert.ToDouble(Class1.Only_Digital(valID)) * countLanding).ToString();
                 }
                 else
                 {
-                    valUnit = valID;
+                    value = valID;
                 }
 
                 if (!Class1.isParameterException(key.ToLower()))
                 {
-                    valUnit = valUnit.Replace(".", ",");
+                    value = value.Replace(".", ",");
                 }
 
-                partLanding.Attributes[c] = new Attribut() { Name = key, Value = valUnit, Unit = Class1.GetUnit(key) };
+                partLanding.Attributes[c] = new Attribut() { Name = key, Value = value, Unit = Class1.GetUnit(key) };
             }
 
 
@@ -1102,11 +1084,10 @@ namespace SOLMEREN
 
         private Parts_ GetPartsRunForStairs(ExternalCommandData cData, StairsRun runElement, Element elem, int countRun)
         {
-            ElementId stringsTypeId = null;
+            ElementId stairsTypeId = null;
             Parts_ partRun = new Parts_();
             Document doc = elem.Document;
             Element runType = doc.GetElement(runElement.GetTypeId());
-            string materialName = string.Empty;
             string initSOLMEREN = Class1.CollectParametersForSOLMEREN(cData, runElement, false, string.Empty, Class1.Action.set);
             partRun.Name = "Марш " + runElement.Name;
             partRun.ID = "2";
@@ -1160,7 +1141,7 @@ namespace SOLMEREN
                 partRun1.ID = "2.1";
                 partRun1.Type = "Монолитный материал";
 
-                Dictionary<string, string> invalParamRun1 = Class1.GetDictionaryParameters(Class1.GetParametersStairsRun(runElement, "2.1", out stringsTypeId));
+                Dictionary<string, string> invalParamRun1 = Class1.GetDictionaryParameters(Class1.GetParametersStairsRun(runElement, "2.1", out stairsTypeId));
                 int count21 = invalParamRun1.Count();
                 partRun1.Attributes = new Attribut[count21];
                 for (int n = 0; n < count21; n++)
@@ -1192,7 +1173,7 @@ namespace SOLMEREN
                     stepThicknessv = stepThickness.AsValueString();
                 }
 
-                Dictionary<string, string> invalParamRun2 = Class1.GetDictionaryParameters(Class1.GetParametersStairsRun(runElement, "2.2", out stringsTypeId));
+                Dictionary<string, string> invalParamRun2 = Class1.GetDictionaryParameters(Class1.GetParametersStairsRun(runElement, "2.2", out stairsTypeId));
                 int count22 = invalParamRun2.Count();
 
 
@@ -1222,7 +1203,7 @@ namespace SOLMEREN
                     riserThicknessv = riserThickness.AsValueString();
                 }
 
-                Dictionary<string, string> invalParamRun3 = Class1.GetDictionaryParameters(Class1.GetParametersStairsRun(runElement, "2.3", out stringsTypeId));
+                Dictionary<string, string> invalParamRun3 = Class1.GetDictionaryParameters(Class1.GetParametersStairsRun(runElement, "2.3", out stairsTypeId));
                 int count23 = invalParamRun3.Count();
                 Parts_ partRun3 = new Parts_();
                 partRun3.Attributes = new Attribut[count23];

@@ -71,10 +71,10 @@ namespace SOLMEREN
             entity.Set<string>(field, dataToStore);
             elem.SetEntity(entity);
 
-            var gete = elem.GetEntity(schema);
-            var ged = gete.Get<string>(schema.GetField("SOLMEREN"));
+            var retreivedEntity = elem.GetEntity(schema);
+            var returned = retreivedEntity.Get<string>(schema.GetField("SOLMEREN"));
 
-            if (ged != null)
+            if (returned != null)
             {
                 return true;
             }
