@@ -48,10 +48,9 @@ namespace SOLMEREN
             StringBuilder result = new StringBuilder();
             var allParams = Get_All_Param_Elem(curDoc, elem, out dataColumn);
 
-            if ((BuiltInCategory)bic == BuiltInCategory.OST_Parts)
+            if (bic == BuiltInCategory.OST_Parts)
             {
                 var el = (elem as Part);
-                var partma = el.PartMaker;
             
                 var idList = el.GetSourceElementIds();
                 if (idList.Count == 1)
@@ -61,7 +60,7 @@ namespace SOLMEREN
                 }
             }
 
-            if ((BuiltInCategory)bic == BuiltInCategory.OST_Roofs)
+            if (bic == BuiltInCategory.OST_Roofs)
             {
                 try
                 {
@@ -100,8 +99,7 @@ namespace SOLMEREN
                         XYZ p0 = bbx.Max;
                         XYZ p1 = bbx.Min;
 
-                        var otZones3 = Math.Round(Math.Abs((p0.X - p1.X) * (p0.Y - p1.Y)) * 0.3048 * 0.3048, 6);
-                        result.Append(otZones3);
+                        result.Append(Math.Round(Math.Abs((p0.X - p1.X) * (p0.Y - p1.Y)) * 0.3048 * 0.3048, 6));
                     }
                     result.Append("\nПлощадь=");
 
@@ -151,7 +149,7 @@ namespace SOLMEREN
                     errorsList += string.Empty;
                 }
             }
-            else if ((BuiltInCategory)bic == BuiltInCategory.OST_Walls)
+            else if (bic == BuiltInCategory.OST_Walls)
             {
                 try
                 {
@@ -167,14 +165,14 @@ namespace SOLMEREN
 
                     },
                        elem);
-                    Parameter Area_formwork = parameters[0];
+                    Parameter area_side = parameters[0];
                     Parameter brutto1 = parameters[1];
                     Parameter brutto2 = parameters[2];
                     Parameter numbers_of_window = parameters[3];
                     Parameter Area_formwork_system = parameters[4];
                     Parameter Area_formwork2 = parameters[5];
                     Parameter quantity_side = parameters[6];
-                    Parameter hCovo = parameters[7];
+                    Parameter pit_depth = parameters[7];
                     Parameter height_side = parameters[8];
                     Parameter amountReinforcement = parameters[9];
                     Parameter floor_height = parameters[10];
@@ -331,35 +329,35 @@ namespace SOLMEREN
                     }
 
                     result.Append("\nГлубина котлована=");
-                    if (hCovo != null)
+                    if (pit_depth != null)
                     {
-                        result.Append(Only_Digital(hCovo.AsValueString()));
+                        result.Append(Only_Digital(pit_depth.AsValueString()));
                     }
                     result.Append("\nТолщина=" + LayerWidth);
                     result.Append("\nПлощадь основания=");
-                    double square2 = 0, mass_armatura2 = 0;
-                    square2 = System.Convert.ToDouble(LayerWidth);
+                    double layerThickness = 0, hostArea = 0;
+                    layerThickness = System.Convert.ToDouble(LayerWidth);
                     if (area_base != null)
                     {
                         result.Append(Math.Round(area_base.AsDouble() * sqFootToM, 6));
                     }
                     else
                     {
-                        if (heightTemp != 0 && Has_Only_Digital(LayerWidth) && square2 != 0)
+                        if (heightTemp != 0 && Has_Only_Digital(LayerWidth) && layerThickness != 0)
                         {
                             if(act == Action.copy)
-                                result.Append(Math.Round(((square2 * heightTemp) / 1000000), 6));
+                                result.Append(Math.Round(((layerThickness * heightTemp) / 1000000), 6));
                             else
-                                result.Append((Math.Round(((square2 * heightTemp) / 1000000), 6))+"&*");
+                                result.Append((Math.Round(((layerThickness * heightTemp) / 1000000), 6))+"&*");
                         }
                     }
 
                     if (elem.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED) != null)
-                        mass_armatura2 = elem.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble() * Math.Pow(footToM, 2);
+                        hostArea = elem.get_Parameter(BuiltInParameter.HOST_AREA_COMPUTED).AsDouble() * Math.Pow(footToM, 2);
 
-                    if (square2 != 0)
+                    if (layerThickness != 0)
                     {
-                        volume = (mass_armatura2 * square2) / 1000;
+                        volume = (hostArea * layerThickness) / 1000;
 
                     }
 
@@ -388,14 +386,14 @@ namespace SOLMEREN
                             else
                                 result.Append(((Wall)elem).FindInserts(true, true, true, true).Count()+"&*");
                         }
-                        var plmax = Area_formwork != null ? Area_formwork.AsDouble() : 0;
+                        var plmax = area_side != null ? area_side.AsDouble() : 0;
                         s1 = Math.Round(plmax * sqFootToM, 6);
                         result.Append("\nПлощадь конструкций опалубки нетто=");
                         if (Area_formwork2 != null)
                         {
                             result.Append(Math.Round(Area_formwork2.AsDouble() * sqFootToM, 6));
                         }
-                        else if (Area_formwork != null)
+                        else if (area_side != null)
                         {
                             result.Append(2 * s1);
                         }
@@ -435,9 +433,9 @@ namespace SOLMEREN
 
 
 
-                        if (surface1 != 0 && square2 != 0)
+                        if (surface1 != 0 && layerThickness != 0)
                         {
-                            var v = ((sqFootToSquareM(surface1) * square2) / 1000);
+                            var v = ((sqFootToSquareM(surface1) * layerThickness) / 1000);
                             result.Append(Math.Round(v,6));
                         }
                         result.Append("\nКоличество проемов=");
@@ -460,9 +458,9 @@ namespace SOLMEREN
                         {
                             result.Append(Math.Round(Area_formwork2.AsDouble() * sqFootToM, 6));
                         }
-                        else if (Area_formwork != null)
+                        else if (area_side != null)
                         {
-                            result.Append(2 * Math.Round(mass_armatura2, 6));
+                            result.Append(2 * Math.Round(hostArea, 6));
                         }
 
                         result.Append("\nПлощадь конструкций опалубки=");
@@ -478,9 +476,9 @@ namespace SOLMEREN
                             result.Append(Math.Round(sqFootToSquareM(surface1) * 2, 6));
                         }
 
-                        if (mass_armatura2 != 0)
+                        if (hostArea != 0)
                         {
-                            s1 = Math.Round(mass_armatura2, 6);
+                            s1 = Math.Round(hostArea, 6);
                         }
                     }
 
@@ -510,7 +508,7 @@ namespace SOLMEREN
 
                     result.Append("\nПлощадь=");
 
-                    if (Area_formwork != null)
+                    if (area_side != null)
                     {
                         result.Append(s1);
                     }
@@ -539,7 +537,7 @@ namespace SOLMEREN
                     errorsList += string.Empty;
                 }
             }
-            else if ((BuiltInCategory)bic == BuiltInCategory.OST_Floors)
+            else if (bic == BuiltInCategory.OST_Floors)
             {
                 try
                 {
@@ -595,7 +593,7 @@ namespace SOLMEREN
                         result.Append(Math.Round(height.AsDouble() * footToM * 1000, 6));
                     }
                     Floor floor1 = elem as Floor;
-                    Parameter number_of_hole = Select_Parameter(elem, "количество");
+                    Parameter quantity_side = Select_Parameter(elem, "количество");
                     double square1 = 0;
                     Parameter square_side = Select_Parameter(elem, "площадь");
                     if (uslovie(square_side))
@@ -641,9 +639,9 @@ namespace SOLMEREN
                         result.Append(amountRein.AsDouble());
                     }
                     result.Append("\nКоличество=");
-                    if (uslovie(number_of_hole))
+                    if (uslovie(quantity_side))
                     {
-                        result.Append(Only_Digital(number_of_hole.AsValueString()));
+                        result.Append(Only_Digital(quantity_side.AsValueString()));
                     }
                     else
                     {
@@ -702,7 +700,7 @@ namespace SOLMEREN
                     errorsList += string.Empty;
                 }
             }
-            else if ((BuiltInCategory)bic == BuiltInCategory.OST_Ceilings)
+            else if (bic == BuiltInCategory.OST_Ceilings)
             {
                 try
                 {
@@ -816,7 +814,7 @@ namespace SOLMEREN
                     errorsList += string.Empty;
                 }
             }
-            else if ((BuiltInCategory)bic == BuiltInCategory.OST_StructuralFoundation)
+            else if (bic == BuiltInCategory.OST_StructuralFoundation)
             {
                 try
                 {
@@ -1075,8 +1073,7 @@ namespace SOLMEREN
                 result.Append("\nIfcGuid=" + s);
             }
 
-            StringBuilder resultss = GetUserParameterFromFile(elem, result.ToString(), act);
-            result.Append(resultss);
+            result.Append(GetUserParameterFromFile(elem, result.ToString(), act));
             errorsList = result.ToString();
             return result.ToString().Trim();
         }

@@ -12,7 +12,7 @@ namespace SOLMEREN
     public class Copy : System.Windows.Forms.Form
     {
         public bool endCopy = true;
-        public List<ElementId> ELTP = new List<ElementId>();
+        public List<ElementId> targetIds = new List<ElementId>();
         public bool withChecked;
         public bool withPaint;
         public string AllElemCount = "0";
@@ -92,7 +92,7 @@ namespace SOLMEREN
             {
                 listForCheck = elementsDuble.Where(e => e.GetTypeId() == elem.GetTypeId()).ToList();
             }
-            ELTP = listForCheck.Select(e => e.Id).ToList();
+            targetIds = listForCheck.Select(e => e.Id).ToList();
             AllElemCount = (listForCheck.Count + 1).ToString();
             endCopy = false;
         }

@@ -17,13 +17,13 @@ namespace SOLMEREN
     {
         private const BuiltInCategory DataStorageOnlyCategory = (BuiltInCategory)(-2000980);
         private const BuiltInCategory StackedWallCategory = (BuiltInCategory)(-2003500);
-        private const BuiltInCategory ReinforcementCategory = (BuiltInCategory)(-2009016);
+        private const BuiltInCategory ReinforcementCategory = BuiltInCategory.OST_FabricReinforcement;
 
         public Result Execute(ExternalCommandData commandData, ref string message, ElementSet elements)
         {
-            SetWBSMain secondMain = new SetWBSMain();
+            SetWBSMain setWBSMain = new SetWBSMain();
             UIApplication uiapp = commandData.Application;
-            Element oneEl = secondMain.SelectElement(uiapp);
+            Element oneEl = setWBSMain.SelectElement(uiapp);
             if (oneEl == null)
             {
                 return Result.Cancelled;
@@ -43,7 +43,7 @@ namespace SOLMEREN
                 return Result.Succeeded;
             }
 
-            if (SetWBSCopy(commandData, oneEl, dial.ELTP, dial.withChecked, dial.withPaint, dial.AllElemCount))
+            if (SetWBSCopy(commandData, oneEl, dial.targetIds, dial.withChecked, dial.withPaint, dial.AllElemCount))
             {
                 return Result.Succeeded;
             }
@@ -51,7 +51,7 @@ namespace SOLMEREN
             return Result.Failed;
         }
 
-        public static bool SetWBSCopy(ExternalCommandData commandData, Element elem, List<ElementId> ELTP, bool withChecked, bool withPaint, string allElemCount)
+        public static bool SetWBSCopy(ExternalCommandData commandData, Element elem, List<ElementId> targetIds, bool withChecked, bool withPaint, string allElemCount)
         {
             UIDocument uidoc = commandData.Application.ActiveUIDocument;
             BuiltInCategory bc = SetSOLMERENMain.GetBuiltInCategory(elem.Category);
@@ -80,21 +80,20 @@ namespace SOLMEREN
             D1.TitleAutoPrefix = false;
             D1.Title = "АВС";
             D1.AllowCancellation = true;
-            D1.MainContent = "Установить значение АВС для  " + ELTP.Count.ToString() + " элементов " + "\" " + Class1.Show_Name_Family_Full(elem) + " " + str + "\"" + "  из " + allElemCount + ".";
+            D1.MainContent = "Установить значение АВС для  " + targetIds.Count.ToString() + " элементов " + "\" " + Class1.Show_Name_Family_Full(elem) + " " + str + "\"" + "  из " + allElemCount + ".";
             D1.CommonButtons = TaskDialogCommonButtons.Yes | TaskDialogCommonButtons.No;
             if (D1.Show() == TaskDialogResult.Yes)
             {
-                int count2 = ELTP.Count();
                 if (withChecked && bc != StackedWallCategory)
                 {
-                    strException.Append(exampleWBS.SetWBSWithCheckElementTransaction(commandData, ELTP, out elemCopy, withPaint));
+                    strException.Append(exampleWBS.SetWBSWithCheckElementTransaction(commandData, targetIds, out elemCopy, withPaint));
                 }
                 else
                 {
                     if (SetSOLMERENMain.GetBuiltInCategory(elem.Category) == StackedWallCategory)
                     {
                         string msg = string.Empty;
-                        msg = DuplicateForStackedWall((Wall)elem, commandData, ELTP, out elemCopy);
+                        msg = DuplicateForStackedWall((Wall)elem, commandData, targetIds, out elemCopy);
                         if (!string.IsNullOrEmpty(msg))
                         {
                             strException.Append("\n" + msg);
@@ -102,7 +101,7 @@ namespace SOLMEREN
                     }
                     else
                     {
-                        strException.Append(exampleWBS.SetWBSWithoutCheckWithTransaction(commandData, ELTP, out elemCopy, withPaint));
+                        strException.Append(exampleWBS.SetWBSWithoutCheckWithTransaction(commandData, targetIds, out elemCopy, withPaint));
                     }
                 }
                 if (strException.Length != 0)
@@ -148,8 +147,7 @@ namespace SOLMEREN
             Document doc = wall.Document;
             WBSForDataStorage catWBS = new WBSForDataStorage();
             string tekstWBS = catWBS.GetTextWBS(wall);
-            char slash = '?';
-            string[] array = tekstWBS.Split(slash);
+            string[] array = tekstWBS.Split('?');
             string ExceptionDuplicateForStacked = string.Empty;
             Transaction tr = new Transaction(doc, "Дублирование");
             tr.Start();
@@ -170,7 +168,6 @@ namespace SOLMEREN
                             if (i1 != -1 && i2 != -1)
                             {
 
-                                string s2 = String.Empty;
                                 string wallIdOldElemStr = str.Substring(i1 + 1, i2 - i1 - 1);
                                 string only = Class1.Only_Digital(wallIdOldElemStr);
                                 ElementId checkElemet = int.TryParse(only, out int idOld) ? doc.GetElement(new ElementId(idOld))?.GetTypeId() : null;
@@ -513,7 +510,6 @@ namespace SOLMEREN
                                 if (index != -1 && index2 != -1)
                                 {
 
-                                    string s2 = String.Empty;
                                     string wallIdOldElemStr = str.Substring(index + 1, index2 - index - 1);
                                     if (wallIdOldElemStr.Length > 2 && !wallIdOldElemStr.Contains('.') && !wallIdOldElemStr.Contains('!'))
                                     {
@@ -526,9 +522,6 @@ namespace SOLMEREN
                                 }
                                 SetWBSMain set = new SetWBSMain();
                                 string reststr3 = SetWBSMain.GetStringForSetElement(str);
-                                Guid gProprtyWbs = Guid.Parse("be5a2704-1510-40b2-a346-8e3ddb9dc2dc");
-                                Parameter par = el.get_Parameter(gProprtyWbs);
-                                SetWBSMain set2 = new SetWBSMain();
                                 if (set.setWBSWithoutTransaction(el, reststr3, str))
                                 {
                                     elemId.Add(el.Id);
@@ -579,7 +572,6 @@ namespace SOLMEREN
                             {
 
                                 string wallIdOldElemStr = reststr3.Substring(index + 1, index2 - index - 1);
-                                string s2 = String.Empty;
                                 if (wallIdOldElemStr.Length > 2 && !wallIdOldElemStr.Contains('.'))
                                 {
                                     reststr3 = reststr3.Replace(wallIdOldElemStr, item.Id?.ToString());
@@ -651,7 +643,6 @@ namespace SOLMEREN
                             {
 
                                 string wallIdOldElemStr = reststr3.Substring(index + 1, index2 - index - 1);
-                                string s2 = String.Empty;
                                 if (wallIdOldElemStr.Length > 2 && !wallIdOldElemStr.Contains('.') && !wallIdOldElemStr.Contains('!'))
                                 {
                                     reststr3 = reststr3.Replace(wallIdOldElemStr, elemOne.Id?.ToString());
@@ -815,7 +806,6 @@ namespace SOLMEREN
                                 if (index != -1 && index2 != -1)
                                 {
 
-                                    string s2 = String.Empty;
                                     string wallIdOldElemStr = str.Substring(index + 1, index2 - index - 1);
                                     if (wallIdOldElemStr.Length > 2 && !wallIdOldElemStr.Contains('.') && !wallIdOldElemStr.Contains('!'))
                                     {
@@ -909,16 +899,16 @@ namespace SOLMEREN
                 string[] ar = valEach.Split(del2);
                 foreach (var item in ar)
                 {
-                    string checkSolmeren91 = item;
+                    string itemHead = item;
                     int indexAfter = item.IndexOf('*');
                     if (indexAfter != -1)
                     {
-                        checkSolmeren91 = item.Substring(0, indexAfter);
+                        itemHead = item.Substring(0, indexAfter);
                     }
-                    int indexSolmerenR = checkSolmeren91.IndexOf("RVT");
-                    if (indexSolmerenR != -1)
+                    int indexRVT = itemHead.IndexOf("RVT");
+                    if (indexRVT != -1)
                     {
-                        string paramName = checkSolmeren91.Remove(0, indexSolmerenR + 4);
+                        string paramName = itemHead.Remove(0, indexRVT + 4);
                         int lastIndex = paramName.LastIndexOf(".");
                         if (lastIndex != -1 && char.IsDigit(paramName.ElementAt(lastIndex + 1)))//если параметр в форме числа с плавающей точкой
                         {

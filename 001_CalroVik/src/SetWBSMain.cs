@@ -64,7 +64,7 @@ namespace SOLMEREN
 				return null;
 			}
 			DefinitionBindingMap dbm = doc.ParameterBindings;
-			DefinitionBindingMapIterator it = dbm.ForwardIterator() as DefinitionBindingMapIterator;
+			DefinitionBindingMapIterator it = dbm.ForwardIterator();
 			ElementBinding eb = null;
 			CategorySet catSet = uiApp.Application.Create.NewCategorySet();
 
@@ -340,7 +340,7 @@ namespace SOLMEREN
 				BindingMap bm = doc.ParameterBindings;
 				Definition def = null;
 
-				DefinitionBindingMapIterator de = bm.ForwardIterator() as DefinitionBindingMapIterator;
+				DefinitionBindingMapIterator de = bm.ForwardIterator();
 				de.Reset();
 				while (de.MoveNext())
 				{
@@ -356,21 +356,21 @@ namespace SOLMEREN
 				{
 					T.Start();
 					
-								var ddd = (def as InternalDefinition);
-								if (ddd != null && ((elemPick.GroupId.IntegerValue != -1 && ddd.VariesAcrossGroups == false) ||
-									(elemPick.GroupId.IntegerValue == -1 && ddd.VariesAcrossGroups == true)))
+								var intDef = (def as InternalDefinition);
+								if (intDef != null && ((elemPick.GroupId.IntegerValue != -1 && intDef.VariesAcrossGroups == false) ||
+									(elemPick.GroupId.IntegerValue == -1 && intDef.VariesAcrossGroups == true)))
 								{
 									var subtran = new SubTransaction(doc);
 									subtran.Start();
-									if (ddd != null)
+									if (intDef != null)
 									{
 										if (elemPick.GroupId.IntegerValue != -1)
 										{
-											ddd.SetAllowVaryBetweenGroups(doc, true);
+											intDef.SetAllowVaryBetweenGroups(doc, true);
 										}
 										else
 										{
-											ddd.SetAllowVaryBetweenGroups(doc, false);
+											intDef.SetAllowVaryBetweenGroups(doc, false);
 										}
 									}
 									subtran.Commit();
@@ -387,9 +387,8 @@ namespace SOLMEREN
 
 								var failureHandling = T.GetFailureHandlingOptions();
 								T.SetFailureHandlingOptions(failureHandling.SetClearAfterRollback(true));
-								var r = T.Commit();
 								
-								 return r;
+								 return T.Commit();
 				}
 			}
 			catch (Exception ex)
@@ -406,8 +405,8 @@ namespace SOLMEREN
 
 				Transaction T = new Transaction(doc, "Установка значения АВС");
 				T.Start();
-				SOLMERENForDataStorage estlSOLMEREN = new SOLMERENForDataStorage();
-				bool tmpVal = estlSOLMEREN.StoreSOLMEREN(elemPick, valStorage);
+				SOLMERENForDataStorage forStorage = new SOLMERENForDataStorage();
+				bool tmpVal = forStorage.StoreSOLMEREN(elemPick, valStorage);
 				T.Commit();
 				if (tmpVal == true)
 				{
@@ -450,7 +449,7 @@ namespace SOLMEREN
 				WBSForDataStorage forStorage = new WBSForDataStorage();
 				BindingMap bm = doc.ParameterBindings;
 				Definition def = null;
-				DefinitionBindingMapIterator de = bm.ForwardIterator() as DefinitionBindingMapIterator;
+				DefinitionBindingMapIterator de = bm.ForwardIterator();
 				de.Reset();
 				while (de.MoveNext())
 				{
@@ -460,20 +459,20 @@ namespace SOLMEREN
 						def = definition;
 					}
 				}
-					var ddd = (def as InternalDefinition);
+					var intDef = (def as InternalDefinition);
 
-					if (ddd != null && ((elemPick.GroupId.IntegerValue != -1 && ddd.VariesAcrossGroups == false) ||
-						(elemPick.GroupId.IntegerValue == -1 && ddd.VariesAcrossGroups == true)))
+					if (intDef != null && ((elemPick.GroupId.IntegerValue != -1 && intDef.VariesAcrossGroups == false) ||
+						(elemPick.GroupId.IntegerValue == -1 && intDef.VariesAcrossGroups == true)))
 					{
-						if (ddd != null)
+						if (intDef != null)
 						{
 							if (elemPick.GroupId.IntegerValue != -1)
 							{
-								ddd.SetAllowVaryBetweenGroups(doc, true);
+								intDef.SetAllowVaryBetweenGroups(doc, true);
 							}
 							else
 							{
-								ddd.SetAllowVaryBetweenGroups(doc, false);
+								intDef.SetAllowVaryBetweenGroups(doc, false);
 							}
 						}
 					}
@@ -712,7 +711,7 @@ namespace SOLMEREN
 
 		public IEnumerable<Definition> GetDefinitionsByName(BindingMap bindingMap, string name)
 		{
-			var iterator = bindingMap.ForwardIterator() as DefinitionBindingMapIterator;
+			var iterator = bindingMap.ForwardIterator();
 			while (iterator.MoveNext())
 			{
 				var definition = iterator.Key;
@@ -857,7 +856,7 @@ namespace SOLMEREN
 				foreach (var pair in dict)
 				{
 					var elem1 = doc.GetElement(pair.Key);
-					if (SetSOLMERENMain.GetBuiltInCategory(doc.GetElement(pair.Key).Category) == (BuiltInCategory)(-2009016))
+					if (SetSOLMERENMain.GetBuiltInCategory(doc.GetElement(pair.Key).Category) == BuiltInCategory.OST_FabricReinforcement)
 					{
 						SetParamRabar(cData, doc.GetElement(pair.Key), pair.Value);
 					}
@@ -871,10 +870,10 @@ namespace SOLMEREN
 
 							foreach (var e in listId)
 							{
-								var zz = doc.GetElement(e);
+								var rebarElem = doc.GetElement(e);
 								string actRebar = "#arm_" + e.ToString() + "#";
 								string newReb = pair.Value.Replace(oldReb, actRebar);
-								SetParamRabar(cData, zz, newReb);
+								SetParamRabar(cData, rebarElem, newReb);
 							}
 						}
 					}
@@ -891,7 +890,7 @@ namespace SOLMEREN
 				return false;
 			}
 		}
-		public bool SetSOLMERENRebarINElement(ExternalCommandData cData, Dictionary<ElementId, string> dict, List<GroupRebar> listRebar, List<ElementId> fabreecScheet)
+		public bool SetSOLMERENRebarINElement(ExternalCommandData cData, Dictionary<ElementId, string> dict, List<GroupRebar> listRebar, List<ElementId> fabricSheets)
 		{
 			try
 			{
@@ -900,9 +899,9 @@ namespace SOLMEREN
 				Transaction T = new Transaction(doc, "Установить значение всем арматурам");
 
 				T.Start();
-				if(fabreecScheet != null)
+				if(fabricSheets != null)
 				{
-					foreach (var id in fabreecScheet)
+					foreach (var id in fabricSheets)
 					{
 						var elem = doc.GetElement(id);
 						if (dict == null || !dict.ContainsKey(id))
@@ -935,8 +934,8 @@ namespace SOLMEREN
 						foreach (var pair in dict)
 						{
 							string searchStr = ("#arm_" + pair.Key + "#");
-							var par = doc.GetElement(repId);
-							var parAr = par.get_Parameter(Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc"));
+							var repElem = doc.GetElement(repId);
+							var parAr = repElem.get_Parameter(Guid.Parse("be5a7083-1510-40b2-a346-8e3ddb9dc1dc"));
 							if (repId == pair.Key)
 							{
 								var rebarVal = pair.Value;
@@ -967,7 +966,7 @@ namespace SOLMEREN
 
 								BindingMap dbm = doc.ParameterBindings;
 								Definition def = null;
-								DefinitionBindingMapIterator it = dbm.ForwardIterator() as DefinitionBindingMapIterator;
+								DefinitionBindingMapIterator it = dbm.ForwardIterator();
 								it.Reset();
 								while (it.MoveNext())
 								{
@@ -977,33 +976,33 @@ namespace SOLMEREN
 										def = definition;
 									}
 								}
-								var dddd = (def as InternalDefinition);
+								var intDef = (def as InternalDefinition);
 								InstanceBinding instanceBinding = new InstanceBinding();
-								if (!Class1.HasParameter(par))
+								if (!Class1.HasParameter(repElem))
 								{
-									Definition definition_SOLMEREN = InsertPropertyWBS(par, cData, out instanceBinding);
+									Definition definition_SOLMEREN = InsertPropertyWBS(repElem, cData, out instanceBinding);
 									if (definition_SOLMEREN != null)
 									{
-										if (!InsertParametrWBSforTrans(definition_SOLMEREN, instanceBinding, par.Document))
+										if (!InsertParametrWBSforTrans(definition_SOLMEREN, instanceBinding, repElem.Document))
 										{
-											MessageBox.Show("Свойсто АВС не может быть назначено категории " + par.Category.Name, "SOLMEREN");
+											MessageBox.Show("Свойсто АВС не может быть назначено категории " + repElem.Category.Name, "SOLMEREN");
 										}
 									}
 
 								}
 
-								if (dddd != null && ((par.GroupId.IntegerValue != -1 && dddd.VariesAcrossGroups == false) ||
-									(par.GroupId.IntegerValue == -1 && dddd.VariesAcrossGroups == true)))
+								if (intDef != null && ((repElem.GroupId.IntegerValue != -1 && intDef.VariesAcrossGroups == false) ||
+									(repElem.GroupId.IntegerValue == -1 && intDef.VariesAcrossGroups == true)))
 								{
-									if (dddd != null)
+									if (intDef != null)
 									{
-										if (par.GroupId.IntegerValue != -1)
+										if (repElem.GroupId.IntegerValue != -1)
 										{
-											dddd.SetAllowVaryBetweenGroups(doc, true);
+											intDef.SetAllowVaryBetweenGroups(doc, true);
 										}
 										else
 										{
-											dddd.SetAllowVaryBetweenGroups(doc, false);
+											intDef.SetAllowVaryBetweenGroups(doc, false);
 										}
 									}
 								}
@@ -1012,7 +1011,7 @@ namespace SOLMEREN
 									var elem1 = doc.GetElement(idRebar);
 									string actRebar = "#arm_" + idRebar.ToString() + "#";
 									string newReb = valStorage1.Replace(searchStr, actRebar);
-									SetParamRabar(cData, elem1, val, newReb, dddd);
+									SetParamRabar(cData, elem1, val, newReb, intDef);
 								}
 							}
 						}
@@ -1037,13 +1036,12 @@ namespace SOLMEREN
 			try
 			{
 				var doc = cData.Application.ActiveUIDocument.Document;
-				RebarStorage storage = new RebarStorage();
 				Transaction T = new Transaction(doc, "Установить значение всем арматурам");
 				T.Start();
 				foreach (var pair in dict)
 				{
 					var elem1 = doc.GetElement(pair.Key);
-					if (SetSOLMERENMain.GetBuiltInCategory(doc.GetElement(pair.Key).Category) == (BuiltInCategory)(-2009016))
+					if (SetSOLMERENMain.GetBuiltInCategory(doc.GetElement(pair.Key).Category) == BuiltInCategory.OST_FabricReinforcement)
 					{
 						SetParamRabar(cData, elem1, pair.Value);
 					}
@@ -1057,10 +1055,10 @@ namespace SOLMEREN
 
 							foreach (var e in listId)
 							{
-								var zz = doc.GetElement(e);
+								var rebarElem = doc.GetElement(e);
 								string actRebar = "#arm_" + e.ToString() + "#";
 								string newReb = pair.Value.Replace(oldReb, actRebar);
-								SetParamRabar(cData, zz, newReb);
+								SetParamRabar(cData, rebarElem, newReb);
 							}
 						}
 					}
