@@ -25,7 +25,7 @@ namespace SOLMEREN
 
         private static WindowHandle hwndRevit;
         Process process;
-        public NavigatorForm hideForm;
+        public NavigatorForm navigatorForm;
         public delegate void FormCreated();
         public static event FormCreated FormOpen;
         private const string kSharedParamsGroupSOLMEREN = "SOLMEREN_Parameters";
@@ -42,8 +42,8 @@ namespace SOLMEREN
 
         private void Doc_DocumentClosing(object sender, DocumentClosingEventArgs e)
         {
-            hideForm.formCloseFromDoc = true;
-            hideForm.Close();
+            navigatorForm.formCloseFromDoc = true;
+            navigatorForm.Close();
         }
         #endregion
     }

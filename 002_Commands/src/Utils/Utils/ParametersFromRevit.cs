@@ -24,16 +24,13 @@ namespace SOLMEREN
         /// </summary>
         public static string Get_Value_Parameter_From_Revit_Sborka_Multi(ExternalCommandData cData, Element elm, string sub_str, out String Err, out ElementId materialID,string infParam)
         {
-            Guid paramGuid = new Guid("be5a7083-1510-40b2-a346-8e3ddb9dc1dc");
             string paramValue = Class1.GetStringParameterSOLMEREN(elm);
             IList<CompoundStructureLayer> layers;
             SetSOLMERENMain.IsMultiLayers(elm.Document, elm, out layers);
             string StrWidth = "";
             string strlayerID = "";
 
-            BuiltInCategory catBuilt = SetSOLMERENMain.GetBuiltInCategory(elm.Category);
             int IDInt = 0;
-            string name = "";
             string ErrLayers = "";
             materialID = new ElementId(-1);
 
@@ -161,7 +158,6 @@ namespace SOLMEREN
             string StrWidth = "";
             string strlayerID = "";
             int IDInt = 0;
-            string name = "";
             string ErrLayers = "";
             materialID = new ElementId(-1);
 
@@ -179,9 +175,6 @@ namespace SOLMEREN
                 materialID = layer.MaterialId;
                 StrWidth = (layer.Width * 304.8).ToString();
             }
-            char[] separators = new char[] { '*',
-                    '\'' };
-            string[] s_arr = sub_str.Split(separators);
             //для сборок из нескольких материалов
             string str = Class1.CollectParametersForSOLMEREN_multy(cData, elm, layers.First(), StrWidth, stParam, Class1.Action.export).Replace("*", "");
             char ch = '\n';
@@ -241,7 +234,7 @@ namespace SOLMEREN
         /// <summary>
         /// Метод получения параметров для Сборка
         /// </summary>
-        public static string Get_Value_Parameter_From_Revit_Sborka_Elem(ExternalCommandData cData, Element elm, string sub_str, string[] I, out String Err)
+        public static string Get_Value_Parameter_From_Revit_Sborka_Elem(ExternalCommandData cData, Element elm, string sub_str, string[] paramLines, out String Err)
         {
             string idPaint = string.Empty;
             Err = string.Empty;
@@ -261,14 +254,13 @@ namespace SOLMEREN
             }
             /* замена строк на значение параметров и их возврат в основную функцию */
             string StrParameter = string.Empty, StrValue = string.Empty;
-            Document _doc = elm.Document;
             int Count;
-            Count = I.Count();
+            Count = paramLines.Count();
 
             for (int i = 0; i < Count; i++)
             {
-                string item = I[i];
-                if (string.IsNullOrEmpty(I[i]) || string.IsNullOrWhiteSpace(I[i])) continue;
+                string item = paramLines[i];
+                if (string.IsNullOrEmpty(paramLines[i]) || string.IsNullOrWhiteSpace(paramLines[i])) continue;
 
                 int position = item.IndexOf("=");
                 if (position != -1)
@@ -301,7 +293,7 @@ namespace SOLMEREN
                                     if (indxParamProp > -1)
                                     {
                                         strParamsProperty = strParamsProperty.Substring(1, strParamsProperty.Length - 2);
-                                        Class1.ReplaceCoeffInEstimatePropertyDouble(I, strParamsProperty, out paramProperty);
+                                        Class1.ReplaceCoeffInEstimatePropertyDouble(paramLines, strParamsProperty, out paramProperty);
                                         string sub = string.Empty;
                                         if (paramProperty == string.Empty)
                                         {
@@ -391,7 +383,6 @@ namespace SOLMEREN
         {
             Err = string.Empty;
             string sub_str_work = sub_str;
-            string pm = string.Empty, pv = string.Empty;
             char ch = '\n';
             string[] StrIdent = inf.Split(ch);
             string[] StrParameter = new string[StrIdent.Count()];
@@ -444,7 +435,7 @@ namespace SOLMEREN
         /// </summary>
         public static string GetParametersStairs(ExternalCommandData cData, Element elm, string idPartStairs, out String Err, out string MatId)
         {
-            ElementId Mindx = null;
+            ElementId materialId = null;
             MatId = string.Empty;
             Document doc = elm.Document;
             Stairs _stairs = elm as Stairs;
@@ -491,7 +482,7 @@ namespace SOLMEREN
                 {
                     ElementId id = ids.First();
                     var landing = doc.GetElement(id) as StairsLanding;
-                    res = Class1.GetParametersStairsLanding(landing, idPartStairs, out Mindx);
+                    res = Class1.GetParametersStairsLanding(landing, idPartStairs, out materialId);
                 }
             }
 
@@ -503,13 +494,13 @@ namespace SOLMEREN
                 {
                     ElementId id = ids.First();
                     var run = doc.GetElement(id) as StairsRun;
-                    res = Class1.GetParametersStairsRun(run, idPartStairs, out Mindx);
+                    res = Class1.GetParametersStairsRun(run, idPartStairs, out materialId);
                 }
             }
 
-            if (Mindx != null && Mindx.IntegerValue != -1)
+            if (materialId != null && materialId.IntegerValue != -1)
             {
-                MatId = doc.GetElement(Mindx).Name;
+                MatId = doc.GetElement(materialId).Name;
             }
 
             return res;
